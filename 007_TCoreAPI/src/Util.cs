@@ -858,9 +858,8 @@ namespace TCoreAPI
 
                         if (price == ts.price)
                         {
-                            // On the first or last boundary, both directions use that band's own
-                            // tick.
-                            if (i == 0 || i == info.TickSizeList.Count - 1)
+                            // On the first boundary, both directions use that band's own tick.
+                            if (i == 0)
                             {
                                 retList.Add(ts.value);
                                 retList.Add(ts.value);
