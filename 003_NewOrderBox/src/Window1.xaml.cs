@@ -15,11 +15,6 @@ namespace NewOrderBox
     using System.Windows.Media;
     using System.Windows.Threading;
     using TCoreAPI;
-    using TCoreAPI.XAML_Item;
-    using TCoreAPI.XAML_Item.CustomTextBoxClass;
-    using TCoreAPI.XAML_Item.CustomWindow;
-    using TCoreAPI.XAML_Item.DataGridClass;
-    using TCoreAPI.XAML_Item.TextBlockClass;
     using TCTradeWrapperAPILib;
     using TCTradeWrapperAPILib.Enum;
     using Newtonsoft.Json;

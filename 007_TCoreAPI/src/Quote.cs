@@ -116,14 +116,14 @@ namespace TCoreAPI
                             // null and is returned as is.
                             QuoteAPI = (TCQuoteAPIEx)iDispatch;
 
-                            Func.SystemLogger(Define.LogStatus.LOG_INFO, "TCoreAPI.Quote","[GetQuoteAPI] use ApiLoader.dll");
+                            Func.SystemLogger(I4Framework.Define.LogStatus.LOG_INFO, "TCoreAPI.Quote","[GetQuoteAPI] use ApiLoader.dll");
                         }
                         else
                         {
                             Type type = Type.GetTypeFromCLSID(new Guid("A9728003-7B76-47BF-9F13-5D4102534292"));
 
                             QuoteAPI = (TCQuoteAPIEx)Activator.CreateInstance(type);
-                            Func.SystemLogger(Define.LogStatus.LOG_INFO, "TCoreAPI.Quote", "[GetQuoteAPI] new api");
+                            Func.SystemLogger(I4Framework.Define.LogStatus.LOG_INFO, "TCoreAPI.Quote", "[GetQuoteAPI] new api");
                         }
                     }
                     else
@@ -131,17 +131,17 @@ namespace TCoreAPI
                         Type type = Type.GetTypeFromCLSID(new Guid("A9728003-7B76-47BF-9F13-5D4102534292"));
 
                         QuoteAPI = (TCQuoteAPIEx)Activator.CreateInstance(type);
-                        Func.SystemLogger(Define.LogStatus.LOG_INFO, "TCoreAPI.Quote", "[GetQuoteAPI] new api");
+                        Func.SystemLogger(I4Framework.Define.LogStatus.LOG_INFO, "TCoreAPI.Quote", "[GetQuoteAPI] new api");
                     }
                 }
                 catch (Exception ex)
                 {
-                    Func.SystemLogger(Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
 
                     Type type = Type.GetTypeFromCLSID(new Guid("A9728003-7B76-47BF-9F13-5D4102534292"));
 
                     QuoteAPI = (TCQuoteAPIEx)Activator.CreateInstance(type);
-                    Func.SystemLogger(Define.LogStatus.LOG_INFO, "TCoreAPI.Quote", "[GetQuoteAPI] new api");
+                    Func.SystemLogger(I4Framework.Define.LogStatus.LOG_INFO, "TCoreAPI.Quote", "[GetQuoteAPI] new api");
                 }
             });
 
@@ -151,6 +151,48 @@ namespace TCoreAPI
             return QuoteAPI;
         }
 
+
+        public enum ServerType
+        {
+            RealTime = 1,
+        }
+
+        /// <summary>
+        /// OnCommandMsg: MsgType Connect carries the connection status as an ErrorStatus code.
+        /// </summary>
+        public enum NotifyStatus
+        {
+            Connect = 2,
+        }
+
+        public enum ErrorStatus
+        {
+            Connect = 0,
+            Success = 1,
+        }
+
+        public enum SymbolType
+        {
+            All = 0,
+            Stock = 1,
+            Future = 2,
+            Option = 3,
+        }
+
+        public enum DataType
+        {
+            RealTime = 1,
+        }
+
+        /// <summary>
+        /// A new quote API, connected; the caller hooks its events.
+        /// </summary>
+        public static TCQuoteAPIEx NewQuote()
+        {
+            TCQuoteAPIEx QuoteAPI = GetQuoteAPI();
+            Connect(QuoteAPI);
+            return QuoteAPI;
+        }
 
         /// <summary>
         /// The lock serialises connects across threads. Returns 0 for a null API or any exception.
@@ -165,7 +207,7 @@ namespace TCoreAPI
 
                     count++;
 
-                    Func.SystemLogger(Define.LogStatus.LOG_INFO, "TCoreAPI", "TCoreAPI Quote Connect (" + count + ") Start");
+                    Func.SystemLogger(I4Framework.Define.LogStatus.LOG_INFO, "TCoreAPI", "TCoreAPI Quote Connect (" + count + ") Start");
 
 
                     string _SessionType = I4Framework.Func.GetAppGlobalPermanentData("SessionType", "").ToString();
@@ -182,14 +224,14 @@ namespace TCoreAPI
                                                 ConnectType);
 
 
-                    Func.SystemLogger(Define.LogStatus.LOG_INFO, "TCoreAPI", "TCoreAPI Quote Connect (" + count + ") ret=" + nRet);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.LOG_INFO, "TCoreAPI", "TCoreAPI Quote Connect (" + count + ") ret=" + nRet);
 
 
                     return nRet;
                 }
                 catch (Exception ex)
                 {
-                    Func.SystemLogger(Define.LogStatus.LOG_ERROR, "TCoreAPI", ex.Message + Environment.NewLine + ex.StackTrace);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI", ex.Message + Environment.NewLine + ex.StackTrace);
 
                     return 0;
                 }
@@ -221,7 +263,7 @@ namespace TCoreAPI
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
             return "";
@@ -277,7 +319,7 @@ namespace TCoreAPI
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
             return "";
@@ -321,7 +363,7 @@ namespace TCoreAPI
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
             // Outside the try, so a null QuoteAPI or an API error reaches the caller; if setting a
@@ -350,7 +392,7 @@ namespace TCoreAPI
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
             return "";
@@ -400,7 +442,7 @@ namespace TCoreAPI
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
             return "";
@@ -438,7 +480,7 @@ namespace TCoreAPI
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
             return symbolList; 

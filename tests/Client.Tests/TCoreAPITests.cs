@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using I4Framework;
 using TCoreAPI;
+using TCTradeWrapperAPILib;
 using Xunit;
 
 namespace Client.Tests
@@ -86,6 +88,22 @@ namespace Client.Tests
             Assert.Equal(1.64822, greeks.Theory, 4);
             Assert.Equal(-0.48747, greeks.Delta, 4);
             Assert.Equal(0.2, greeks.IV, 3);
+        }
+
+        [Fact]
+        public void TradeConnectUsesTheSessionsSystemName()
+        {
+            CTCTradeAPIExClass api = new CTCTradeAPIExClass();
+            Func.SetAppGlobalPermanentData("TCHostAddress", "localhost");
+            Func.SetAppGlobalPermanentData("TCSystemName", "CORE");
+            Func.SetAppGlobalPermanentData("SessionType", "SIM");
+
+            int ret = Trade.Connect(api, 0);
+
+            Assert.Equal(1, ret);
+            Assert.Equal("localhost", api.HostAddress);
+            Assert.Equal("CORE_SIM", api.SystemName);
+            Assert.Equal(0, Trade.Connect(null, 0));
         }
     }
 }

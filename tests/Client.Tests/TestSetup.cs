@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using I4Framework;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
+namespace Client.Tests
+{
+    internal static class TestSetup
+    {
+        /// <summary>
+        /// Settings, logs and data files go to a fresh folder, not the user's.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ClientTests-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            Prop.AppUsersRootPath = folder;
+        }
+    }
+}
