@@ -1,0 +1,146 @@
+// Stand-in for the framework's host program, which starts every hosted part:
+//   I4Host <assembly>... [--page <type>] [argument...]
+// It loads the part assemblies, creates the main window (Prop.MainWindow) and the page (Prop.MainPage,
+// a type of the loaded assemblies), raises the start-up statuses on every static
+// I4EventInitialize(I4EventArgs) of the loaded assemblies, and runs. The other arguments become
+// Prop.CommandLineArguments. AppID, ServiceKey and AppManager are read from the settings of the
+// program's .config, where the app manager writes them for the apps it installs.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Xml.Linq;
+using I4Framework;
+using I4Framework.Define;
+
+namespace I4Host
+{
+    public static class Program
+    {
+        private static readonly List<Type> types = new List<Type>();
+
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            string page = null;
+            List<string> arguments = new List<string>();
+            for (int i = 0; i < args.Length; i++)
+            {
+                string ext = Path.GetExtension(args[i]).ToLowerInvariant();
+                if (args[i] == "--page" && i + 1 < args.Length)
+                {
+                    page = args[++i];
+                }
+                else if ((ext == ".dll" || ext == ".exe") && File.Exists(args[i]))
+                {
+                    Assembly part = Assembly.LoadFrom(Path.GetFullPath(args[i]));
+                    try
+                    {
+                        types.AddRange(part.GetTypes());
+                    }
+                    catch (ReflectionTypeLoadException ex)
+                    {
+                        types.AddRange(ex.Types.Where(t => t != null));
+                    }
+                }
+                else
+                {
+                    arguments.Add(args[i]);
+                }
+            }
+            Prop.CommandLineArguments = arguments.ToArray();
+            ReadSettings();
+            Prop.AppCulture = Func.GetAppGlobalPermanentData("AppCulture", Prop.AppCulture);
+
+            Application app = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
+            Window splash = new Window { WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize, SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterScreen, ShowInTaskbar = false, Content = new TextBlock { Text = page ?? "I4Host", Margin = new Thickness(40) } };
+            splash.Show();
+            Prop.SplashScreen = splash;
+            if (Directory.Exists(Prop.AppDictionariesAPath))
+            {
+                foreach (string file in Directory.GetFiles(Prop.AppDictionariesAPath, "*.xaml"))
+                {
+                    Func.LoadResourceDictionary(file);
+                }
+            }
+
+            HostWindow window = new HostWindow();
+            window.Title = Func.GetResource("App.Name", page ?? "I4Host").ToString();
+            window.I4F_MainWindowTitle.Content = Prop.MainWindowTitle = window.Title;
+            app.MainWindow = window;
+            Prop.MainWindow = window;
+            Raise(Status.ComponentsReady);
+            if (page != null)
+            {
+                Type type = types.FirstOrDefault(t => t.FullName == page) ?? types.First(t => t.Name == page);
+                Prop.MainPage = (FrameworkElement)Activator.CreateInstance(type);
+                window.PageHost.Content = Prop.MainPage;
+            }
+            Raise(Status.MainWindowReady);
+            window.Loaded += (s, e) => Raise(Status.MainLoaded);
+            EventHandler activated = null;
+            activated = (s, e) =>
+            {
+                window.Activated -= activated;
+                Raise(Status.MainWindowActived);
+            };
+            window.Activated += activated;
+            if (Prop.IsShowMainWindow)
+            {
+                window.Show();
+                Func.CloseSplashScreen();
+            }
+            app.Run();
+        }
+
+        private static void ReadSettings()
+        {
+            string config = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            if (!File.Exists(config))
+            {
+                return;
+            }
+            foreach (XElement setting in XDocument.Load(config).Descendants("setting"))
+            {
+                string value = (string)setting.Element("value");
+                switch ((string)setting.Attribute("name"))
+                {
+                    case "AppID":
+                        Prop.AppID = value;
+                        Prop.AppUsersRootPath = Prop.AppGlobalRootPath + value + Path.DirectorySeparatorChar;
+                        break;
+                    case "ServiceKey":
+                        Prop.AppServiceKey = value;
+                        break;
+                    case "AppManager":
+                        Prop.AppManagerPath = value;
+                        break;
+                }
+            }
+        }
+
+        /// <summary>Calls every static I4EventInitialize(I4EventArgs) of the loaded assemblies with the status.</summary>
+        private static void Raise(Status status)
+        {
+            foreach (Type type in types)
+            {
+                MethodInfo method = type.GetMethod("I4EventInitialize", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(I4EventArgs) }, null);
+                if (method == null)
+                {
+                    continue;
+                }
+                try
+                {
+                    method.Invoke(null, new object[] { new I4EventArgs(status) });
+                }
+                catch (TargetInvocationException ex)
+                {
+                    Func.SystemLogger(LogStatus.ERROR, type.FullName, "[I4EventInitialize] " + status + " " + ex.InnerException);
+                }
+            }
+        }
+    }
+}
