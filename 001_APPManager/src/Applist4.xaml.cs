@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using SevenZip;
 using TCoreAPI;
 using I4Framework.Define;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 
 namespace APPManager
 {

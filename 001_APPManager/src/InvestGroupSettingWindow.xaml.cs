@@ -15,16 +15,9 @@ using System.Windows;
 using System.Windows.Input;
 
 
-using CefSharp.Wpf;
 
 
 using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.Editing;
-using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Highlighting.Xshd;
-using ICSharpCode.AvalonEdit.Rendering;
-using ICSharpCode.AvalonEdit.CodeCompletion;
-using ICSharpCode.AvalonEdit.Document;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using System.Web;

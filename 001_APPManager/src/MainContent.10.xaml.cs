@@ -22,7 +22,6 @@ using System.Windows.Documents;
 using WebModules;
 using System.Windows.Media.TextFormatting;
 using APPManager.SystemManager;
-using CefSharp;
 using System.Windows.Media.Effects;
 using System.Windows.Controls;
 using System.Linq;

@@ -1,4 +1,3 @@
-using CefSharp;
 using I4Framework;
 using I4Framework.TIPs;
 using Newtonsoft.Json.Linq;

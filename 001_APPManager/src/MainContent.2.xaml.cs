@@ -19,7 +19,6 @@ using System.Net;
 using System.Web;
 using I4Framework.Win32;
 using APPManager.SysFonts;
-using AutoUpdaterDotNET;
 using APPManager.ComUIs;
 using System.Diagnostics;
 using System.Windows.Threading;

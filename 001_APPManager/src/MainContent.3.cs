@@ -1,8 +1,6 @@
 namespace APPManager
 {
     using Button = System.Windows.Controls.Button;
-    using CefSharp;
-    using CefSharp.Wpf;
     using I4Framework;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

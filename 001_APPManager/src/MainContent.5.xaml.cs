@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Diagnostics;
 using I4Framework;
 using System.Net;
-using UACHelper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using APPManager.Download;

@@ -20,8 +20,6 @@ using I4Framework.Serializable;
 using APPManager.Download;
 
 using System.Windows.Forms.Integration;
-using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 
 namespace APPManager
 {

@@ -14,7 +14,6 @@ using Xceed.Wpf.Toolkit;
 using APPManager.SystemManager;
 using APPManager.Download;
 using System.Diagnostics;
-using CefSharp;
 using System.Xml;
 using System.Collections;
 

@@ -1,4 +1,3 @@
-using Gma.QrCodeNet.Encoding;
 using I4Framework;
 using Newtonsoft.Json.Linq;
 using System;

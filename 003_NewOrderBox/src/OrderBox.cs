@@ -13,9 +13,7 @@ using System.IO;
 using System.Xml.XPath;
 using System.Text.RegularExpressions;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
 using System.Timers;
-using Xceed.Wpf.Toolkit.Core.Utilities;
 
 namespace NewOrderBox
 {

@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Wpf;
 using I4Framework;
 using Newtonsoft.Json;
 using System;

@@ -17,7 +17,6 @@ using System.Security.Policy;
 using System.Diagnostics;
 using System.Windows.Controls;
 using System.Management;
-using CefSharp;
 using TCoreAPI;
 
 namespace APPManager.SystemManager
