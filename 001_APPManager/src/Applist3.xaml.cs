@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WebModules;
 using APPManager.Properties;
 using I4Framework.Utilities;
 using Newtonsoft.Json;

@@ -19,7 +19,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shell;
 using System.Windows.Media;
 using System.Windows.Documents;
-using WebModules;
 using System.Windows.Media.TextFormatting;
 using APPManager.SystemManager;
 using System.Windows.Media.Effects;

@@ -1,4 +1,3 @@
-using println;
 using System;
 using System.Collections.Generic;
 using System.Linq;

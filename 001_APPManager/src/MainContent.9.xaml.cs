@@ -23,7 +23,6 @@ using I4Framework.Serializable;
 using I4Framework.UIControl;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using ProcessAPI;
 using SevenZip;
 using TCoreAPI;
 using Thread = System.Threading.Thread;

@@ -23,7 +23,6 @@ using TCQuoteAccountAPILib;
 using TCQuoteAdvAPILib;
 using TCTradeAdvAPILib;
 using APPManager.SystemManager;
-using WebModules;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using Define2 = Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using EntityClass;
 using I4Framework;
 using I4Framework.Define;
 using System;

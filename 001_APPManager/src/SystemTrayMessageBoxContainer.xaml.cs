@@ -1,13 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using TCore.XmlMessage;
 using TCoreAPI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Windows.Media.Effects;
 using I4Framework;
-using TCore.PostOffice;
 using System.Security.Cryptography;
 using APPManager.ChartPages.SingleCharts;
 using APPManager.Model;

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using TCTradeWrapperAPILib;
 using TCoreAPI;
-using Interface;
 using System.Windows.Controls.Primitives;
 using Xceed.Wpf.Toolkit;
 using I4Framework;

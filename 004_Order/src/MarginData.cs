@@ -9,7 +9,6 @@ using System.Collections.ObjectModel;
 using I4Framework;
 using I4Framework.Define;
 using Microsoft.Win32;
-using CommonControl;
 
 namespace Order
 {

@@ -16,7 +16,6 @@ using System.Linq;
 using I4Framework.Define;
 using TCTradeWrapperAPILib;
 using Order;
-using CommonControl;
 
 namespace Order
 {

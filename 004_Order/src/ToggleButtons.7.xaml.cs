@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using I4Framework;
-using CommonControl;
 
 namespace Order
 {

@@ -11,7 +11,6 @@ using System.Threading;
 using I4Framework;
 using System.Windows.Threading;
 using TCoreAPI;
-using CommonControl;
 using System.Windows.Resources;
 
 namespace Quote

@@ -11,7 +11,6 @@ using TCoreAPI;
 using TCQuoteWrapperAPILib;
 using MessageBox = System.Windows.MessageBox;
 using System.Threading;
-using CommonControl;
 
 namespace TQuote
 {

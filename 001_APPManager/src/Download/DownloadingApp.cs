@@ -17,9 +17,7 @@ using Newtonsoft.Json;
 using SevenZip;
 using System.Threading;
 using APPManager;
-using ReadINI.sharpini;
 using I4Framework.Serializable;
-using WebModules;
 
 namespace APPManager.Download
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using TCLib;
 using I4Framework;
 using I4Framework.Define;
 using System.ComponentModel;

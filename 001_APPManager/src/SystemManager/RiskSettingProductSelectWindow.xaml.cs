@@ -14,7 +14,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using WebModules;
 using TCoreAPI;
 using System.Diagnostics;
 

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using I4Framework;
-using ReadINI;
 
 namespace APPManager.SystemManager
 {
