@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using APPManager.Properties;
 using I4Framework.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,6 @@
 using I4Framework;
 using System.Windows;
 using System.Windows.Controls;
-using APPManager.Properties;
 using I4Framework.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

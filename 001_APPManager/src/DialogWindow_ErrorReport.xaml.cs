@@ -18,7 +18,6 @@ using System.Windows.Media;
 using Microsoft.Win32;
 using System.Diagnostics;
 using System.Threading;
-using APPManager.Function;
 using APPManager;
 
 using I4Framework;

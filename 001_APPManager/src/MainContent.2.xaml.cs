@@ -18,17 +18,13 @@ using APPManager.Download;
 using System.Net;
 using System.Web;
 using I4Framework.Win32;
-using APPManager.SysFonts;
-using APPManager.ComUIs;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using APPManager.Source;
 using System.Drawing.Imaging;
 using SevenZip;
 using System.Security.Cryptography;
 using I4Framework.DBConfig;
-using APPManager.ImportLayout;
 
 namespace APPManager
 {

@@ -13,7 +13,6 @@ using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using APPManager.Download;
-using APPManager.Functions;
 using System.Threading;
 using System.Windows.Threading;
 using TCoreAPI;

@@ -9,8 +9,6 @@ using System.Windows.Media.Effects;
 using I4Framework;
 using System.Windows.Input;
 using System.Security.Cryptography;
-using APPManager.ChartPages.SingleCharts;
-using APPManager.Model;
 using System.Collections.Generic;
 using System.Threading;
 

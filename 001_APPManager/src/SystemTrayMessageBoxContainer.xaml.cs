@@ -7,8 +7,6 @@ using Newtonsoft.Json.Linq;
 using System.Windows.Media.Effects;
 using I4Framework;
 using System.Security.Cryptography;
-using APPManager.ChartPages.SingleCharts;
-using APPManager.Model;
 
 namespace APPManager
 {

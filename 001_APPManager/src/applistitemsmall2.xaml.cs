@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 
 using APPManager.Download;
-using APPManager.AppMgmt;
 
 namespace APPManager
 {

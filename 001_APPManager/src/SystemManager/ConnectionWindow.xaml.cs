@@ -7,11 +7,8 @@ using System.ComponentModel;
 using System.Windows.Media;
 
 using System.Management;
-using APPManager.MenuManager;
-using APPManager.ContentManager;
 using Newtonsoft.Json;
 using I4Framework;
-using APPManager.SystemManager.Model;
 
 namespace APPManager.SystemManager
 {

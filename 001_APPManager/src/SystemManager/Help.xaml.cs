@@ -15,7 +15,6 @@ using System.Windows.Media.Effects;
 using System.IO;
 using Serializable = I4Framework.Serializable;
 
-using APPManager.LanguageResource;
 using System.Diagnostics;
 
 using System.Xml;
