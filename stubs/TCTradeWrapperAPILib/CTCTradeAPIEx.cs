@@ -1,34 +1,271 @@
 // Stand-in for the trading core's trade COM library TCTradeWrapperAPILib (CTCTradeAPIEx).
 // The core is a server that trades with brokers and is not rebuilt: this stand-in keeps what it is
-// given and reports it back through its events; it makes no fills of its own.
+// given (orders, and the accounts, positions, margins and reports put into it) and reports it back
+// through its events; it sends nothing to a broker and makes no fills of its own.
+using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace TCTradeWrapperAPILib
 {
+    public delegate void _ICTCTradeAPIExEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
+
+    public delegate void _ICTCTradeAPIExEvents_OnAccountUpdateEventHandler(int DataType, string AccMask, int ItemCount);
+
+    public delegate void _ICTCTradeAPIExEvents_OnExecutionReportEventHandler(string ReportID);
+
+    public delegate void _ICTCTradeAPIExEvents_OnExecTCReportEventHandler(string ReportID);
+
+    public delegate void _ICTCTradeAPIExEvents_OnReportResetEventHandler();
+
+    public delegate void _ICTCTradeAPIExEvents_OnInstrumentInfoUpdateEventHandler();
+
     [ComImport, Guid("8F3D2B61-4A7C-4E19-B0D5-7C2E9A1F6B83"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface ICTCTradeAPIEx
     {
         int Connect(string HostAddress, string SystemName, string ServiceKey, int ConnectType);
+
+        void SetAccountSubscriptionLevel(int Level);
+
+        int GetAccountData(int DataType, int Index, string AccMask, object Data);
+
+        void QueryAccountData(int DataType, string BrokerID, string Account);
+
+        int GetReportData(int DataType, string ReportID, object Data);
+
+        string GetOrderTypeMatrix(string BrokerID, string Account, string Symbol, int Column);
+
+        int NewOrder(int OrderKind, object Order);
+
+        int NewOrder2(int OrderKind, object Order);
+
+        int ReplaceOrder(NOPReplaceOrder Order);
+
+        int CancelOrder(string ReportID, string Reserved);
+
+        void GeneralQuery(int Type, string Command, string Data, int Flag, string Key);
+    }
+
+    public interface _ICTCTradeAPIExEvents_Event
+    {
+        event _ICTCTradeAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
+
+        event _ICTCTradeAPIExEvents_OnAccountUpdateEventHandler OnAccountUpdate;
+
+        event _ICTCTradeAPIExEvents_OnExecutionReportEventHandler OnExecutionReport;
+
+        event _ICTCTradeAPIExEvents_OnExecTCReportEventHandler OnExecTCReport;
+
+        event _ICTCTradeAPIExEvents_OnReportResetEventHandler OnReportReset;
+
+        event _ICTCTradeAPIExEvents_OnInstrumentInfoUpdateEventHandler OnInstrumentInfoUpdate;
     }
 
     [ComImport, Guid("8F3D2B61-4A7C-4E19-B0D5-7C2E9A1F6B83"), CoClass(typeof(CTCTradeAPIExClass))]
-    public interface CTCTradeAPIEx : ICTCTradeAPIEx
+    public interface CTCTradeAPIEx : ICTCTradeAPIEx, _ICTCTradeAPIExEvents_Event
     {
     }
 
     [Guid("3B7E5C14-9D2A-4F68-8E41-B6A0C3D7F295"), ClassInterface(ClassInterfaceType.None)]
     public class CTCTradeAPIExClass : CTCTradeAPIEx
     {
+        /// <summary>Data type of the account list (1, the complete account data).</summary>
+        public const int Accounts = 1;
+
+        /// <summary>Execution type of a cancelled order (one of the final states the callers group as done: 8, 9).</summary>
+        public const int Cancelled = 8;
+
+        private readonly Dictionary<string, List<object>> accountData = new Dictionary<string, List<object>>();
+        private readonly Dictionary<string, object> reports = new Dictionary<string, object>();
+        private readonly List<string> orderReports = new List<string>();
+        private readonly Dictionary<string, string> orderTypeMatrix = new Dictionary<string, string>();
+        private int lastID;
+
+        /// <summary>The general requests sent (exercise, self-close, ...), as "Command|Data|Key".</summary>
+        public readonly List<string> GeneralQueries = new List<string>();
+
         public string HostAddress { get; private set; }
 
         public string SystemName { get; private set; }
 
-        /// <summary>Records the host and system; 1 means the request was taken.</summary>
+        public int SubscriptionLevel { get; private set; }
+
+        public event _ICTCTradeAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
+
+        public event _ICTCTradeAPIExEvents_OnAccountUpdateEventHandler OnAccountUpdate;
+
+        public event _ICTCTradeAPIExEvents_OnExecutionReportEventHandler OnExecutionReport;
+
+        public event _ICTCTradeAPIExEvents_OnExecTCReportEventHandler OnExecTCReport;
+
+        public event _ICTCTradeAPIExEvents_OnReportResetEventHandler OnReportReset;
+
+        public event _ICTCTradeAPIExEvents_OnInstrumentInfoUpdateEventHandler OnInstrumentInfoUpdate;
+
+        /// <summary>
+        /// Records the host and system and, before it returns, reports the trade link up (OnCommandMsg
+        /// 2/1) and the account list it holds (OnAccountUpdate, data type 1), and returns 1. An app that
+        /// presents a service key gets the link down (2/0) and 0, since the sign-in service grants no key.
+        /// </summary>
         public int Connect(string HostAddress, string SystemName, string ServiceKey, int ConnectType)
         {
             this.HostAddress = HostAddress;
             this.SystemName = SystemName;
+            int connected = string.IsNullOrEmpty(ServiceKey) ? 1 : 0;
+            if (OnCommandMsg != null) OnCommandMsg(2, connected, "");
+            if (connected == 1 && OnAccountUpdate != null) OnAccountUpdate(Accounts, "", Held(Accounts, "").Count);
+            return connected;
+        }
+
+        public void SetAccountSubscriptionLevel(int Level)
+        {
+            SubscriptionLevel = Level;
+        }
+
+        /// <summary>Copies item Index of the data held for DataType and AccMask into Data; 1 when there is one.</summary>
+        public int GetAccountData(int DataType, int Index, string AccMask, object Data)
+        {
+            List<object> items = Held(DataType, AccMask);
+            if (Index < 0 || Index >= items.Count) return 0;
+            Records.Copy(items[Index], Data);
             return 1;
+        }
+
+        /// <summary>Answers with OnAccountUpdate for the data held for this account ("BrokerID-Account").</summary>
+        public void QueryAccountData(int DataType, string BrokerID, string Account)
+        {
+            string accMask = BrokerID + "-" + Account;
+            if (OnAccountUpdate != null) OnAccountUpdate(DataType, accMask, Held(DataType, accMask).Count);
+        }
+
+        /// <summary>
+        /// Type 0 copies the report (order or fill) with this id into Data; type 3 fills an RPTReports
+        /// with the ids of every order report. 1 when found.
+        /// </summary>
+        public int GetReportData(int DataType, string ReportID, object Data)
+        {
+            object report;
+            if (DataType == 3 && Data is RPTReports)
+            {
+                ((RPTReports)Data).ReportIDs = new List<string>(orderReports);
+                return 1;
+            }
+            if (DataType != 0 || ReportID == null || !reports.TryGetValue(ReportID, out report) || report.GetType() != Data.GetType()) return 0;
+            Records.Copy(report, Data);
+            return 1;
+        }
+
+        /// <summary>The matrix put in for the broker and column, else "".</summary>
+        public string GetOrderTypeMatrix(string BrokerID, string Account, string Symbol, int Column)
+        {
+            string matrix;
+            return orderTypeMatrix.TryGetValue(BrokerID + "|" + Column, out matrix) ? matrix : "";
+        }
+
+        public int NewOrder(int OrderKind, object Order)
+        {
+            return NewOrder2(OrderKind, Order);
+        }
+
+        /// <summary>
+        /// Keeps the order (NOPStock or NOPFutOpt) as a new, working order report with a new order
+        /// id and reports it through OnExecutionReport; 1 means it was taken.
+        /// </summary>
+        public int NewOrder2(int OrderKind, object Order)
+        {
+            RPTExecutionReport report = new RPTExecutionReport();
+            Records.Copy(Order, report);
+            NOPStock stock = Order as NOPStock;
+            NOPFutOpt futOpt = Order as NOPFutOpt;
+            report.Price = Price(stock != null ? stock.Price : futOpt.Price);
+            report.StopPrice = Price(stock != null ? stock.StopPrice : futOpt.StopPrice);
+            report.ReportID = report.OrderID = (++lastID).ToString();
+            report.ExecType = 0;
+            report.OriginalQty = report.LeavesQty = report.OrderQty;
+            report.AvgPrice = long.MinValue;
+            report.OrderStatusCount = 1;
+            DateTime now = DateTime.UtcNow;
+            report.TransactDate = int.Parse(now.ToString("yyyyMMdd"));
+            report.TransactTime = int.Parse(now.ToString("HHmmss"));
+            PutReport(report);
+            return 1;
+        }
+
+        /// <summary>
+        /// Changes the working order: price for types 0 and 2, quantity (OrderQty is the amount taken
+        /// off) for types 1 and 2, the stop price and time in force when given; -1 for an unknown order.
+        /// </summary>
+        public int ReplaceOrder(NOPReplaceOrder Order)
+        {
+            RPTExecutionReport report = Working(Order.ReportID);
+            if (report == null) return -1;
+            if (Order.ReplaceExecType == 0 || Order.ReplaceExecType == 2) report.Price = Order.Price;
+            if (Order.ReplaceExecType == 1 || Order.ReplaceExecType == 2) report.LeavesQty = Math.Max(0, report.LeavesQty - Order.OrderQty);
+            if (Order.StopPrice != 0) report.StopPrice = Order.StopPrice;
+            if (Order.TimeInForce != 0) report.TimeInForce = Order.TimeInForce;
+            PutReport(report);
+            return 1;
+        }
+
+        /// <summary>Cancels what is left of the working order; -1 for an unknown order.</summary>
+        public int CancelOrder(string ReportID, string Reserved)
+        {
+            RPTExecutionReport report = Working(ReportID);
+            if (report == null) return -1;
+            report.LeavesQty = 0;
+            report.ExecType = Cancelled;
+            PutReport(report);
+            return 1;
+        }
+
+        public void GeneralQuery(int Type, string Command, string Data, int Flag, string Key)
+        {
+            GeneralQueries.Add(Command + "|" + Data + "|" + Key);
+        }
+
+        /// <summary>Puts a record (ADIAccount, ADIPosition, ADIMargin, ...) in under its data type and
+        /// account ("" for the account lists, else "BrokerID-Account") and raises OnAccountUpdate.</summary>
+        public void PutAccountData(int DataType, string AccMask, object Data)
+        {
+            List<object> items = Held(DataType, AccMask);
+            items.Add(Data);
+            accountData[DataType + "|" + AccMask] = items;
+            if (OnAccountUpdate != null) OnAccountUpdate(DataType, AccMask, items.Count);
+        }
+
+        /// <summary>Puts a report (RPTExecutionReport or RptFilledOrder) in under its ReportID; an
+        /// order report is announced through OnExecutionReport.</summary>
+        public void PutReport(object Report)
+        {
+            RPTExecutionReport order = Report as RPTExecutionReport;
+            string id = order != null ? order.ReportID : ((RptFilledOrder)Report).ReportID;
+            reports[id] = Report;
+            if (order == null) return;
+            if (!orderReports.Contains(id)) orderReports.Add(id);
+            if (OnExecutionReport != null) OnExecutionReport(id);
+        }
+
+        public void SetOrderTypeMatrix(string BrokerID, int Column, string Matrix)
+        {
+            orderTypeMatrix[BrokerID + "|" + Column] = Matrix;
+        }
+
+        private List<object> Held(int DataType, string AccMask)
+        {
+            List<object> items;
+            return accountData.TryGetValue(DataType + "|" + AccMask, out items) ? items : new List<object>();
+        }
+
+        private RPTExecutionReport Working(string ReportID)
+        {
+            object report;
+            return ReportID != null && reports.TryGetValue(ReportID, out report) ? report as RPTExecutionReport : null;
+        }
+
+        private static long Price(string Value)
+        {
+            long price;
+            return long.TryParse(Value, out price) ? price : 0;
         }
     }
 }
