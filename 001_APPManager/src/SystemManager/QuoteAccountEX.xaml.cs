@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using TCCommonLibEx;
 
 namespace APPManager.SystemManager
 {

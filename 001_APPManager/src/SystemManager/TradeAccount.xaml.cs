@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using TCMemberLoginAPILib;
 using TCTradeAccountAPILib;
-using TCUtilitieAPILib;
 
 namespace APPManager.SystemManager
 {
