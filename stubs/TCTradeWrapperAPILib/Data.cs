@@ -1,8 +1,10 @@
 // Stand-in for the trading core's trade COM library TCTradeWrapperAPILib: the account, position,
 // margin and report records, the order requests, and the constants the callers name. Prices are
-// scaled by 1e10 and long.MinValue means "no value", as the callers read them.
+// scaled by 1e10 and long.MinValue means "no value", as the callers read them. The order requests
+// carry the CLSIDs the callers create them by.
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace TCTradeWrapperAPILib
 {
@@ -91,12 +93,14 @@ namespace TCTradeWrapperAPILib
         public string GetReportID(int Index) { return ReportIDs[Index]; }
     }
 
+    [Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")]
     public class NOPStock
     {
         public string BrokerID, Account, Symbol, Exchange, Security, Price, StopPrice, TouchPrice, Strategy, ExtCommands, UserKey1, UserKey2, UserKey3;
         public int Side, OrderQty, OrderType, TimeInForce, TouchField, TouchCondition, Synthetic;
     }
 
+    [Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")]
     public class NOPFutOpt
     {
         public string BrokerID, Account, Symbol, Exchange, Security, Month, Price, StopPrice, TouchPrice, ChasePrice, Strategy, ExtCommands, GroupID, UserKey1, UserKey2, UserKey3;
