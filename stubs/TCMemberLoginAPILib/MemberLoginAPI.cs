@@ -34,6 +34,8 @@ namespace TCMemberLoginAPILib
         void AddTradeAccount(string BrokerID, string InvestorID, string Password, int Type);
 
         void RemoveTradeAccount(string BrokerID, string InvestorID);
+
+        int MemberLogin(string ServerAddress, string MemberID, string Password, string BrokerID, string Account);
     }
 
     public interface _IMemberLoginAPIEvents_Event
@@ -126,6 +128,12 @@ namespace TCMemberLoginAPILib
 
         public void RemoveTradeAccount(string BrokerID, string InvestorID)
         {
+        }
+
+        /// <summary>The member sign-in (the shell's login window): nobody is signed in, so the request is refused (0).</summary>
+        public int MemberLogin(string ServerAddress, string MemberID, string Password, string BrokerID, string Account)
+        {
+            return 0;
         }
     }
 }
