@@ -10,7 +10,6 @@ using I4Framework;
 using System.Xml.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using SevenZip;
 using System.Management;
 using APPManager.Download;
 using System.Text;
@@ -299,7 +298,7 @@ namespace APPManager
 
 			try
 			{
-				Serializable.Property<string, string> mapData = AppInfo.GetAppInfoMap(path + "AppInfo.xml", this);
+				I4Framework.Serializable.Property<string, string> mapData = AppInfo.GetAppInfoMap(path + "AppInfo.xml", this);
 				if (mapData == null)
 				{
 					ReDownloadErrorApp(appId);

@@ -1,5 +1,4 @@
 using I4Framework;
-using I4Framework.TIPs;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.ComponentModel;
 
-using I4Framework.UserControls;
 using I4Framework;
 using I4Framework.Define;
 using APPManager.SystemManager;
@@ -17,14 +16,11 @@ using System.Security.Principal;
 using APPManager.Download;
 using System.Net;
 using System.Web;
-using I4Framework.Win32;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Drawing.Imaging;
-using SevenZip;
 using System.Security.Cryptography;
-using I4Framework.DBConfig;
 
 namespace APPManager
 {
@@ -332,7 +328,7 @@ namespace APPManager
                 return;
             }
 
-            Style btn_Style = APPManager.Func.GetResource("APPM.SystemSettingItem_Selected") as Style;
+            Style btn_Style = I4Framework.Func.GetResource("APPM.SystemSettingItem_Selected") as Style;
             if (SystemSettingPage.self.btn_trade.Style == btn_Style)//交易帳號登出
             {
                 SystemSettingPage.self.Context.Content = page3;
@@ -373,7 +369,7 @@ namespace APPManager
 
                 if (System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Control)
                 {
-                    APPManager.Func.SystemLogger(LogStatus.REL, this, "CloseSystem from btn_exit_Click");
+                    I4Framework.Func.SystemLogger(LogStatus.REL, this, "CloseSystem from btn_exit_Click");
                     bool kill_all = true;
                     CloseSystem(kill_all);
                 }
@@ -818,9 +814,9 @@ namespace APPManager
                                 Border border_bottom = I4Framework.Prop.MainWindow.FindName("border_bottom") as Border;
                                 Border border_status = I4Framework.Prop.MainWindow.FindName("border_status") as Border;
                                 Border I4F_MainWindowBorder = I4Framework.Prop.MainWindow.FindName("I4F_MainWindowBorder") as Border;
-                                _MainWindowMinimize.Style = APPManager.Func.GetResource("CommonMinimizeRadialButton2") as Style;
-                                _MainWindowMaximize.Style = APPManager.Func.GetResource("CommonMaximizeRadialButton2") as Style;
-                                btn_closeSystem.Style = APPManager.Func.GetResource("CommonCloseRadialButton2") as Style;
+                                _MainWindowMinimize.Style = I4Framework.Func.GetResource("CommonMinimizeRadialButton2") as Style;
+                                _MainWindowMaximize.Style = I4Framework.Func.GetResource("CommonMaximizeRadialButton2") as Style;
+                                btn_closeSystem.Style = I4Framework.Func.GetResource("CommonCloseRadialButton2") as Style;
 
                                 if (border_bottom != null)
                                 {

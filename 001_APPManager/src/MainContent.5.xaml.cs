@@ -166,7 +166,7 @@ namespace APPManager {
                                 if (!File.Exists(fname2)) {
                                     continue;
                                 }
-                                Serializable.Property<string, string> prop = APPManager.Download.AppInfo.GetAppInfoMap(fname2, this, true);
+                                I4Framework.Serializable.Property<string, string> prop = APPManager.Download.AppInfo.GetAppInfoMap(fname2, this, true);
                                 if (prop == null) {
                                     continue;
                                 }

@@ -20,10 +20,8 @@ using APPManager.Download;
 using I4Framework;
 using I4Framework.Define;
 using I4Framework.Serializable;
-using I4Framework.UIControl;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using SevenZip;
 using TCoreAPI;
 using Thread = System.Threading.Thread;
 

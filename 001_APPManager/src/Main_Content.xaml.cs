@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using I4Framework;
 using APPManager.Download;
-using Define = I4Framework.Define;
 using Func = I4Framework.Func;
 using Prop = I4Framework.Prop;
 
