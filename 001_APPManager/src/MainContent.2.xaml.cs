@@ -473,7 +473,7 @@ namespace APPManager
                 }
 
             
-                if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                 {
                     System.Windows.Forms.ToolStripMenuItem tsi;
                     foreach (var obj in m_notifyIcon.ContextMenuStrip.Items)
@@ -515,7 +515,7 @@ namespace APPManager
                     LockGrid.Visibility = Visibility.Collapsed;
                 }
 
-                if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                 {
                     System.Windows.Forms.ToolStripMenuItem tsi;
                     foreach (var obj in m_notifyIcon.ContextMenuStrip.Items)

@@ -407,6 +407,7 @@ namespace APPManager
                                         {
                                             bool result = false;
                                             string xml = MsgString;
+                                            if (xml != "") result = bool.Parse(xml);
                                             if (result)
                                             {
                                                 DialogWindow dialog = new DialogWindow(MsgCode, false, "", "", MainWindowPostfix == "4");
@@ -1056,9 +1057,7 @@ namespace APPManager
                         {
                             loginMenuItem.Text = Func.GetResource("APPM.k801", "Log out").ToString() + " (" + Common.id + ")";
                         }
-                        // This test reads ContextMenu, but the loop uses ContextMenuStrip; only a
-                        // tray icon with both set gets the unlock item hidden.
-                        if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                        if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                         {
                             foreach (var item in m_notifyIcon.ContextMenuStrip.Items)
                             {

@@ -428,7 +428,7 @@ namespace APPManager
             {
                 if (border.Visibility == Visibility.Visible)
                 {
-                    if (m_notifyIcon.ContextMenu != null)
+                    if (m_notifyIcon.ContextMenuStrip != null)
                     {
                         foreach (object obj in m_notifyIcon.ContextMenuStrip.Items)
                         {
