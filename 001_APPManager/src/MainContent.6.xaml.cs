@@ -345,7 +345,7 @@ namespace APPManager
                                     if (dict_appName.ContainsKey(appid))
                                         name = dict_appName[appid] as string;
                                     if (ProcessRunning(exe, appid, name, true, true))
-                                        return;
+                                        continue;
                                     try
                                     {
                                         Func.WriteRegistry(data_info["UID"], "temp");
