@@ -244,7 +244,7 @@ namespace APPManager
 					loadingDialog.Show();
 					loadingDialog.Activate();
 					System.Diagnostics.Process mc_process = System.Diagnostics.Process.Start(startInfo);
-					mc_process.EnableRaisingEvents = true;
+					if (mc_process != null) mc_process.EnableRaisingEvents = true;
 					if (mc_process == null)
 					{
 						GrayWindow(false);
@@ -851,7 +851,6 @@ namespace APPManager
 						{
 							if (stream == null)
 							{
-								stream.Close();
 							}
 							else
 							{

@@ -117,7 +117,6 @@ namespace APPManager {
                             using (HttpWebResponse httpres = (HttpWebResponse)req.GetResponse()) {
                                 using (Stream sm = httpres.GetResponseStream()) {
                                     if (sm == null) {
-                                        sm.Close();
                                     }
                                     else {
                                         Encoding encoding = System.Text.Encoding.GetEncoding("utf-8");
