@@ -10,12 +10,13 @@ namespace APPManager
     {
         //查找窗体 find window
         [DllImport("user32.dll")]
-        public static extern int EnumWindows(FindHandleCallBack callPtr, PID2H lPar);
+        public static extern int EnumWindows(FindHandleCallBack callPtr, [In, Out] PID2H lPar);
 
         //注册回掉函数
-        public delegate bool FindHandleCallBack(IntPtr hwnd, PID2H lParam);
+        public delegate bool FindHandleCallBack(IntPtr hwnd, [In, Out] PID2H lParam);
 
         //定义返回参数
+        [StructLayout(LayoutKind.Sequential)]
         public class PID2H
         {
             public int Handle;
