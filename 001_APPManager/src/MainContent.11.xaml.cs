@@ -26,6 +26,7 @@ namespace APPManager {
 			public System.Drawing.Rectangle rcNormalPosition;
 		}
 
+#if BJ_SOUND // bj's other half (sc, wav_path) is not in the tree, so this class is left out of the build.
 		private sealed partial class bj {
 			public bj() {
 			}
@@ -45,6 +46,7 @@ namespace APPManager {
 				}
 			}
 		}
+#endif
 
 		private sealed class AppWindowActivation {
 			public ProcessStartInfo psinfo;

@@ -771,6 +771,9 @@ namespace APPManager
                                             break;
                                     }
                                     break;
+                                case 2: //登入完成，系統就緒
+                                    AfterLoginReady();
+                                    break;
                             }
                             break;
                     }
@@ -1039,9 +1042,8 @@ namespace APPManager
 
                         if (Func.GetAppGlobalPermanentData("KillTCore", "1", false) == "0")
                         {
-                            // Calling the handler directly with message 9.2 is done only when
-                            // KillTCore is "0"; the shown handler has no case for token code 2, so
-                            // it only logs and starts a thread.
+                            // With KillTCore "0" the core was already running and ready, so the
+                            // handler is given its ready message (9.2) directly.
                             memberAPI_OnCommandMsg(9, 2, "");
                         }
 

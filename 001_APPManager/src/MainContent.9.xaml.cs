@@ -1053,7 +1053,7 @@ namespace APPManager
                     hwnd = IntPtr.Zero;
                     try
                     {
-                        Thread thr = new Thread(find_application_process);
+                        Thread thr = new Thread(new AppWindowActivation { psinfo = psinfo, eprocess = eprocess, loading = Loading(loadingWin, app, appId, exeFileName, restoreOpenApp, appName) }.ActivateWindow);
                         // The finder runs on its own MTA thread, so this UI thread does not block
                         // while waiting for the window.
                         thr.SetApartmentState(ApartmentState.MTA);
@@ -1062,7 +1062,7 @@ namespace APPManager
                     catch (Exception ex)
                     {
                         Func.SystemLogger(LogStatus.ERROR, this, "[ExecuteApp] 5 " + ex.Message + Environment.NewLine + ex.StackTrace);
-                        Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(exec_error));
+                        Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(Loading(loadingWin, app, appId, exeFileName, restoreOpenApp, appName).ReleaseLoading));
                         ReDownloadErrorApp(appId);
                     }
                 }
@@ -1070,7 +1070,7 @@ namespace APPManager
                 {
                     Func.SystemLogger(LogStatus.ERROR, Application.Current,
                         "(" + ex.NativeErrorCode + ") " + ex.Message + Environment.NewLine + ex.StackTrace);
-                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(exec_error));
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(new AppStartFailure { ex2 = ex, loading = Loading(loadingWin, app, appId, exeFileName, restoreOpenApp, appName) }.ReportFailure));
                     // Native error 740 means the operation requires elevation. It is only
                     // reported, since re-downloading would not help. Any other start failure
                     // queues a re-download.
@@ -1082,7 +1082,7 @@ namespace APPManager
                 catch (Exception ex)
                 {
                     Func.SystemLogger(LogStatus.ERROR, this, "[ExecuteApp] 6 " + ex.Message + Environment.NewLine + ex.StackTrace);
-                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(exec_error));
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(Loading(loadingWin, app, appId, exeFileName, restoreOpenApp, appName).ReleaseLoadingFallback));
                     ReDownloadErrorApp(appId);
                 }
             }

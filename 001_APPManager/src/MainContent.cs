@@ -704,6 +704,8 @@ namespace APPManager
             try
             {
                 MainContent.TCore_ReConnect_count = 0;
+                memberAPIConnected = true;
+                SendBrokerListUrlDomain();
                 // A login window that already exists is reused and only has its buttons enabled;
                 // the window type is chosen only when one is first created.
                 if (loginWin != null)

@@ -239,6 +239,7 @@ namespace APPManager
         private void SystemEvents_SessionEnding(object sender, Microsoft.Win32.SessionEndingEventArgs e)
         {
             Func.SystemLogger(Define.LogStatus.INFO, this, "[SystemEvents_SessionEnding] start");
+            KillAndSaveAllRunningApps();
             switch (e.Reason)
             {
                 case Microsoft.Win32.SessionEndReasons.Logoff:

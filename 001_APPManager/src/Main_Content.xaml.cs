@@ -1140,6 +1140,7 @@ namespace APPManager
                     // The pending update count is broadcast on every call, so badges stay in step
                     // with hash_update_app.
                     Func.SendMessage(this, Define.MessageType.Normal, hash_update_app.Count, "RefreshUpdateCount");
+                    Func.SendMessage(this, Define.MessageType.Normal, (hash_update_app.Count + hash_update_system.Count).ToString(), "UpdateAppCountText");
                 }
                 catch (Exception ex)
                 {
