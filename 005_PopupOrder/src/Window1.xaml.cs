@@ -62,6 +62,34 @@ namespace PopupOrder
         }
 
         /// <summary>
+        /// The host calls this at each start-up status. Both windows are made, hidden, before the
+        /// page exists: their constructors register the message groups they answer.
+        /// </summary>
+        public static void I4EventInitialize(I4Framework.I4EventArgs i4e)
+        {
+            if (i4e.Status == Define.Status.ComponentsReady)
+            {
+                new Window1();
+                new Window2();
+            }
+        }
+
+        /// <summary>
+        /// The APIs are made on the first show; the connect then subscribes the requested contract
+        /// and fills the accounts.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.QuoteAPI = Quote.GetQuoteAPI();
+            this.QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            this.QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            this.TradeAPI = TCoreAPI.Trade.GetTradeAPI();
+            this.TradeAPI.OnCommandMsg += TradeAPI_OnCommandMsg;
+            this.TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+            Connect(ALL);
+        }
+
+        /// <summary>
         /// Closing is cancelled unless bClosing is set, so the window is only hidden and can be
         /// shown again for the next order request.
         /// </summary>
@@ -550,9 +578,28 @@ namespace PopupOrder
         }
         #endregion
 
+        /// <summary>
+        /// As Window2's: drops the current contract (orderID) when bUnSub is set and subscribes
+        /// strSymbol; the contract already current is left as it is.
+        /// </summary>
         private void SubQuote(int nType, string strSymbol, string strName, bool bUnSub)
         {
             if (this.QuoteAPI == null) return;
+
+            if (bUnSub && !string.IsNullOrEmpty(this.orderID) && this.orderID == strSymbol)
+                return;
+
+            try
+            {
+                if (bUnSub && !string.IsNullOrEmpty(this.orderID))
+                    Quote.UnSubSymbol(this.QuoteAPI, (int)Quote.DataType.RealTime, this.orderID);
+
+                if (strSymbol != string.Empty)
+                    Quote.SubSymbol(this.QuoteAPI, (int)Quote.DataType.RealTime, strSymbol);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>

@@ -63,6 +63,38 @@ namespace PopupOrder
 
         #region methods
         /// <summary>
+        /// Made hidden at start-up (Window1.I4EventInitialize): registers the groups it answers and
+        /// connects its quote API, whose first connect restores the saved alerts.
+        /// </summary>
+        public Window2()
+        {
+            InitializeComponent();
+
+            _AlertData = new ObservableCollection<AlertData>();
+            _DataList1 = new ObservableCollection<W2_ListBoxData>();
+            for (int i = 0; i < 7; i++)
+                _DataList1.Add(new W2_ListBoxData());
+            mapSymbol2Alert = new Dictionary<string, AlertData>();
+            SettingDataGrid.ItemsSource = _AlertData;
+            ListBox1.ItemsSource = _DataList1;
+
+            Func.RegisterMessage(this, Defines.GROUP_ALERT_SETTING, false);
+            Func.RegisterMessage(this, Defines.GROUP_REQUEST_ALERT_STATUS, false);
+
+            QuoteAPI = Quote.GetQuoteAPI();
+            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI.OnQuoteTrigger += QuoteAPI_OnQuoteTrigger;
+            Connect();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ColumnField.ItemsSource = AlertData.FieldList;
+            ColumnCondition.ItemsSource = AlertData.ConditionList;
+        }
+
+        /// <summary>
         /// Hooks the custom close button and title bar if the window template provides them.
         /// Dragging the title bar moves the window.
         /// </summary>
