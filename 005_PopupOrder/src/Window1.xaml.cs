@@ -484,9 +484,9 @@ namespace PopupOrder
 
             var objects = this.orderID.Split('.');
 
-            // Without a complete account list no order is sent; the connect started above has not
-            // delivered accounts yet.
-            if (this.accountMap.Count == 0)
+            // Without a complete account list or a selected account no order is sent; the connect
+            // started above has not delivered accounts yet.
+            if (!this.accountMap.ContainsKey(this.AccountComboBox.SelectedIndex))
                 return;
 
             var account = this.accountMap[this.AccountComboBox.SelectedIndex];
@@ -498,9 +498,9 @@ namespace PopupOrder
                 nop.Security = objects[1];
                 nop.BrokerID = account.BrokerID;
                 nop.Account = account.Account;
-                // The price box value is scaled by 10^10 and truncated, e.g. 12.345 becomes
+                // The price box value is scaled by 10^10 and rounded, e.g. 12.345 becomes
                 // "123450000000".
-                nop.Price = ((Int64)(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
+                nop.Price = ((Int64)Math.Round(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
                 nop.OrderQty = Convert.ToInt32(this.QtyBox.Text);
                 if ((bool)this.RadioBuy.IsChecked)
                 {
@@ -537,7 +537,7 @@ namespace PopupOrder
                 nop.BrokerID = account.BrokerID;
                 nop.Account = account.Account;
                 nop.Month = objects[2];
-                nop.Price = ((Int64)(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
+                nop.Price = ((Int64)Math.Round(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
                 nop.OrderQty = Convert.ToInt32(this.QtyBox.Text);
                 if ((bool)this.RadioBuy.IsChecked)
                 {
