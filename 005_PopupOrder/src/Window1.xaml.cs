@@ -213,8 +213,8 @@ namespace PopupOrder
 
                      if (myData[8] != null)
                      {
-                         // The incoming price is scaled by 10^6, so "12345000" fills in 12.345.
-                         var price = Convert.ToDouble(myData[8]) / 1000000.0;
+                         // The incoming price is scaled by 10^10, so "123450000000" fills in 12.345.
+                         var price = Convert.ToDouble(myData[8]) / factor;
                          this.PriceBox.Text = $"{price:0.##########}";
                      }
 
