@@ -34,7 +34,7 @@ namespace PopupOrder
         /// </summary>
         private const double factor = 10000000000.0;
 
-        private string orderID;
+        private string orderID = "";
         private Int32 nSecurityType = -1;
 
         private Boolean isQuoteConnected = false;

@@ -34,7 +34,7 @@ namespace PopupOrder
         public const double factor = 1e+10;
 
         private int nSecurityType;
-        private string strSecurity;
+        private string strSecurity = "";
         private string strSecurityName;
         private bool isQuoteConnected = false;
         private bool isAlertLoaded = false;
