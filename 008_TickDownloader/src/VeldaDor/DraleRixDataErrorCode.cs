@@ -7,6 +7,7 @@ namespace VeldaDor
     public enum DraleRixDataErrorCode
     {
         LOGIN_FAIL,
+        ID_PW_ERROR = LOGIN_FAIL,
         REMOTE_HASH_DOWNLOAD_FAIL,
         DOWNLOAD_FILE_FAIL,
         SERVER_PATH_FAIL
