@@ -107,9 +107,9 @@ namespace TickDownloader
             }
             else
             {
-                // Start is offered only for Waiting or Error; any other unfinished state
-                // (Downloading, Pause) shows pause instead.
-                if (status == DownloadItemStatus.Waiting || status == DownloadItemStatus.Error)
+                // Start is offered for Pause or Error; any other unfinished state
+                // (Downloading, Waiting) shows pause instead.
+                if (status == DownloadItemStatus.Pause || status == DownloadItemStatus.Error)
                 {
                     (this.ContextMenu.Items[0] as MenuItem).Visibility = Visibility.Visible;
                     (this.ContextMenu.Items[1] as MenuItem).Visibility = Visibility.Hidden;

@@ -22,7 +22,7 @@ namespace TickDownloader
             InitializeComponent();
             this.Owner = Application.Current.MainWindow;
             // Ensures the data folder exists before Export counts its files.
-            System.IO.Directory.CreateDirectory("C:\\ProgramData\\PriraDor\\TCData");
+            System.IO.Directory.CreateDirectory("C:\\ProgramData\\TCore\\TCData");
             m_type = type;
             if (m_type == ImportExportWindowType.Export)
             {
@@ -68,19 +68,19 @@ namespace TickDownloader
             string step = "-1000";
             try
             {
-                string tcData = "C:\\ProgramData\\PriraDor\\TCData";
+                string tcData = "C:\\ProgramData\\TCore\\TCData";
                 // The temp subfolder is moved out of the data folder so it is neither archived on
                 // export nor deleted on import; ZIPFinished moves it back.
                 if (System.IO.Directory.Exists(tcData + "\\temp"))
                 {
                     step = "-1001";
-                    if (System.IO.Directory.Exists("C:\\ProgramData\\PriraDor\\temp"))
+                    if (System.IO.Directory.Exists("C:\\ProgramData\\TCore\\temp"))
                     {
                         step = "-1002";
-                        System.IO.Directory.Delete("C:\\ProgramData\\PriraDor\\temp", true);
+                        System.IO.Directory.Delete("C:\\ProgramData\\TCore\\temp", true);
                     }
                     step = "-1003";
-                    System.IO.Directory.Move(tcData + "\\temp", "C:\\ProgramData\\PriraDor\\temp");
+                    System.IO.Directory.Move(tcData + "\\temp", "C:\\ProgramData\\TCore\\temp");
                 }
                 this.abort = false;
                 this.btn_ok.IsEnabled = false;
@@ -94,6 +94,8 @@ namespace TickDownloader
                     {
                         MessageBox.Show("无数据资料", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                         btn_ok.IsEnabled = true;
+                        if (System.IO.Directory.Exists("C:\\ProgramData\\TCore\\temp"))
+                            System.IO.Directory.Move("C:\\ProgramData\\TCore\\temp", tcData + "\\temp");
                         return;
                     }
                 }
@@ -137,12 +139,12 @@ namespace TickDownloader
                     if (!this.abort)
                         this.PB_progress.Value = 100;
                     btn_ok.IsEnabled = true;
-                    string tcData = "C:\\ProgramData\\PriraDor\\TCData";
+                    string tcData = "C:\\ProgramData\\TCore\\TCData";
                     step = "-1009";
-                    if (System.IO.Directory.Exists("C:\\ProgramData\\PriraDor\\temp"))
+                    if (System.IO.Directory.Exists("C:\\ProgramData\\TCore\\temp"))
                     {
                         // Restores the temp folder moved aside in btn_ok_Click.
-                        System.IO.Directory.Move("C:\\ProgramData\\PriraDor\\temp", tcData + "\\temp");
+                        System.IO.Directory.Move("C:\\ProgramData\\TCore\\temp", tcData + "\\temp");
                     }
                     step = "-1010";
                     if (!this.abort)
@@ -166,14 +168,14 @@ namespace TickDownloader
                     SevenZipCompressor zip = new SevenZipCompressor();
                     zip.CompressionFinished += new EventHandler<EventArgs>(ZIPFinished);
                     zip.Compressing += new EventHandler<ProgressEventArgs>(ZIPProgressing);
-                    zip.CompressDirectory("C:\\ProgramData\\PriraDor\\TCData", pathStr);                
+                    zip.CompressDirectory("C:\\ProgramData\\TCore\\TCData", pathStr);                
                 }
                 else
                 {
                     SevenZipExtractor zip = new SevenZipExtractor(pathStr);
                     zip.Extracting += new EventHandler<ProgressEventArgs>(ZIPProgressing);
                     zip.ExtractionFinished += new EventHandler<EventArgs>(ZIPFinished);
-                    zip.ExtractArchive("C:\\ProgramData\\PriraDor\\TCData");
+                    zip.ExtractArchive("C:\\ProgramData\\TCore\\TCData");
                 }
             }
             catch (Exception)
