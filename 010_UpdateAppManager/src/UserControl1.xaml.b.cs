@@ -429,7 +429,7 @@ namespace UpdateAppManager {
                                 myClass.Name = "";
                                 myClass.Version = "";
                                 progress.Visibility = Visibility.Collapsed;
-                                myClass.Message = I4Framework.Func.GetResource("UpdateAppManager.k10", "AppManager execute fail!\n[name] not exist!").ToString().Replace("\\n", "\r\n").Replace("[path]", app_manager_exe);
+                                myClass.Message = I4Framework.Func.GetResource("UpdateAppManager.k10", "AppManager execute fail!\n[path] not exist!").ToString().Replace("\\n", "\r\n").Replace("[path]", app_manager_exe);
                             } catch (Exception ex) {
                                 I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
                             }
@@ -742,10 +742,10 @@ namespace UpdateAppManager {
                                             if (copyFileFlag == 0) {
                                                 I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Info, this, new string[] { "TCore 更新失敗 回復備份檔" });
                                                 myClass.Message = I4Framework.Func.GetResource("UpdateAppManager.k04", "更新失敗 檔案回復中...").ToString();
-                                                if (File.Exists(rootDir + "TCoreRelease_dll.bak.zip") && RestoreBakZipFile("TCoreRelease", "TCoreRelease_dll.bak.zip")) {
+                                                if (File.Exists(rootDir + "TCoreRelease_dll.bak.zip") && RestoreBakZipFile("TCoreRelease", rootDir + "TCoreRelease_dll.bak.zip")) {
                                                     File.Delete(rootDir + "TCoreRelease_dll.bak.zip");
                                                 }
-                                                if (File.Exists(rootDir + "TCoreRelease_exe.bak.zip") && RestoreBakZipFile("TCoreRelease", "TCoreRelease_exe.bak.zip")) {
+                                                if (File.Exists(rootDir + "TCoreRelease_exe.bak.zip") && RestoreBakZipFile("TCoreRelease", rootDir + "TCoreRelease_exe.bak.zip")) {
                                                     File.Delete(rootDir + "TCoreRelease_exe.bak.zip");
                                                 }
                                                 if (Directory.Exists(unzipDir)) {
@@ -1397,6 +1397,7 @@ namespace UpdateAppManager {
                     string sevenZipExe = I4Framework.Prop.AppRootPath + "UpdateAppManager\\Components\\7z\\7z.exe";
                     if (File.Exists(sevenZipExe)) {
                         I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Info, this, new string[] { "UnZip by 7z.exe" });
+                        myClass.Total = 100d;
                         Process process7z = new Process();
                         process7z.StartInfo.FileName = sevenZipExe;
                         process7z.StartInfo.Arguments = "x \"" + zipFilePath + "\" -o\"" + outputDir + "\" -y -bsp1";
