@@ -11,15 +11,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WebModules;
-using APPManager.Properties;
 using I4Framework.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SevenZip;
 using TCoreAPI;
 using I4Framework.Define;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 namespace APPManager
 {
     /// <summary>

@@ -1,15 +1,12 @@
 using I4Framework;
 using System.Windows;
 using System.Windows.Controls;
-using WebModules;
-using APPManager.Properties;
 using I4Framework.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SevenZip;
 using TCoreAPI;
 using I4Framework.Define;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 
 namespace APPManager
 {

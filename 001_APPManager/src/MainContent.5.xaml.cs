@@ -1,4 +1,3 @@
-using println;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,11 +10,9 @@ using System.Windows.Input;
 using System.Diagnostics;
 using I4Framework;
 using System.Net;
-using UACHelper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using APPManager.Download;
-using APPManager.Functions;
 using System.Threading;
 using System.Windows.Threading;
 using TCoreAPI;

@@ -2,17 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using TCore.XmlMessage;
 using TCoreAPI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Windows.Media.Effects;
 using I4Framework;
 using System.Windows.Input;
-using TCore.PostOffice;
 using System.Security.Cryptography;
-using APPManager.ChartPages.SingleCharts;
-using APPManager.Model;
 using System.Collections.Generic;
 using System.Threading;
 

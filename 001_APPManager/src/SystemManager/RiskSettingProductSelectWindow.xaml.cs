@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Wpf;
 using I4Framework;
 using Newtonsoft.Json;
 using System;
@@ -16,7 +14,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using WebModules;
 using TCoreAPI;
 using System.Diagnostics;
 

@@ -10,14 +10,11 @@ using System.Windows.Input;
 using System.IO;
 using System.Resources;
 using I4Framework;
-using WebModules;
 using Newtonsoft.Json.Linq;
-using Service.API.Common;
 using System.Security.Policy;
 using System.Diagnostics;
 using System.Windows.Controls;
 using System.Management;
-using CefSharp;
 using TCoreAPI;
 
 namespace APPManager.SystemManager
