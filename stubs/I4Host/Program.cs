@@ -3,8 +3,9 @@
 // It loads the part assemblies, creates the main window (Prop.MainWindow) and the page (Prop.MainPage,
 // a type of the loaded assemblies), raises the start-up statuses on every static
 // I4EventInitialize(I4EventArgs) of the loaded assemblies, and runs. The other arguments become
-// Prop.CommandLineArguments. AppID, ServiceKey and AppManager are read from the settings of the
-// program's .config, where the app manager writes them for the apps it installs.
+// Prop.CommandLineArguments. AppID, ServiceKey, AppManager and AppBinaryEncoding (default utf-8) are read
+// from the settings of the program's .config, where the app manager writes them for the apps it installs;
+// a copy of the host with another name may also give its Parts and Page there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,10 +23,11 @@ namespace I4Host
     {
         private static readonly List<Type> types = new List<Type>();
 
+        private static string page;
+
         [STAThread]
         public static void Main(string[] args)
         {
-            string page = null;
             List<string> arguments = new List<string>();
             for (int i = 0; i < args.Length; i++)
             {
@@ -36,15 +38,7 @@ namespace I4Host
                 }
                 else if ((ext == ".dll" || ext == ".exe") && File.Exists(args[i]))
                 {
-                    Assembly part = Assembly.LoadFrom(Path.GetFullPath(args[i]));
-                    try
-                    {
-                        types.AddRange(part.GetTypes());
-                    }
-                    catch (ReflectionTypeLoadException ex)
-                    {
-                        types.AddRange(ex.Types.Where(t => t != null));
-                    }
+                    Load(args[i]);
                 }
                 else
                 {
@@ -52,6 +46,7 @@ namespace I4Host
                 }
             }
             Prop.CommandLineArguments = arguments.ToArray();
+            Func.SetAppProperty("AppBinaryEncoding", "utf-8");
             ReadSettings();
             Prop.AppCulture = Func.GetAppGlobalPermanentData("AppCulture", Prop.AppCulture);
 
@@ -118,7 +113,37 @@ namespace I4Host
                     case "AppManager":
                         Prop.AppManagerPath = value;
                         break;
+                    case "AppBinaryEncoding":
+                        Func.SetAppProperty("AppBinaryEncoding", value);
+                        break;
+                    // A copy of the host under another name (e.g. UpdateI4Framework.exe) names its
+                    // parts and page here, since its caller passes only the page's own arguments.
+                    case "Parts":
+                        if (types.Count == 0)
+                        {
+                            foreach (string part in value.Split(','))
+                            {
+                                Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, part.Trim()));
+                            }
+                        }
+                        break;
+                    case "Page":
+                        page = page ?? value;
+                        break;
                 }
+            }
+        }
+
+        private static void Load(string file)
+        {
+            Assembly part = Assembly.LoadFrom(Path.GetFullPath(file));
+            try
+            {
+                types.AddRange(part.GetTypes());
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types.AddRange(ex.Types.Where(t => t != null));
             }
         }
 
