@@ -108,6 +108,48 @@ namespace TQuote
         }
 
         /// <summary>
+        /// Gets the selector's quote API, hooks the classification updates and, when the board has none yet,
+        /// makes it the board's API with the board's quote handler; then connects and loads the selection.
+        /// </summary>
+        private void Initialize()
+        {
+            QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
+            if (QuoteAPI == null)
+                return;
+            QuoteAPI.OnSymbolClassificationsUpdate += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnSymbolClassificationsUpdateEventHandler(QuoteAPI_OnSymbolClassificationsUpdate);
+            if (TQuoteUC.self != null && TQuoteUC.QuoteAPI == null)
+            {
+                TQuoteUC.QuoteAPI = QuoteAPI;
+                QuoteAPI.OnQuoteData += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnQuoteDataEventHandler(TQuoteUC.self.QuoteAPI_OnQuoteData);
+            }
+            TCoreAPI.Quote.Connect(QuoteAPI, 0);
+            GetData();
+        }
+
+        /// <summary>
+        /// Shows the series of a classification path "tag0,exchange,product,month[,side]" chosen elsewhere (the
+        /// quote page's category tree): tag0 becomes the fixed key and the others the remembered choices, and
+        /// the boxes load again from the first level. Shorter paths are ignored.
+        /// </summary>
+        public void SelectSeries(string path)
+        {
+            string[] split = path.Split(',');
+            if (split.Length < 4)
+                return;
+            DefaultKey = split[0];
+            SelectExchange = split[1];
+            SelectProduct = split[2];
+            SelectMonth = split[3];
+            combobox_exchange.SelectionChanged -= new SelectionChangedEventHandler(combobox_exchange_SelectionChanged);
+            combobox_exchange.Items.Clear();
+            combobox_product.SelectionChanged -= new SelectionChangedEventHandler(combobox_product_SelectionChanged);
+            combobox_product.Items.Clear();
+            combobox_month.SelectionChanged -= new SelectionChangedEventHandler(combobox_month_SelectionChanged);
+            combobox_month.Items.Clear();
+            GetData();
+        }
+
+        /// <summary>
         /// Clears both lower levels. Their handlers stay detached until GetSymbolClassification
         /// refills them, so clearing does not trigger extra loads.
         /// </summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows;
 using I4Framework;
-using Define = I4Framework.Define;
 using System.Diagnostics;
 using System.Windows.Input;
 using System.Windows.Ink;
@@ -81,6 +80,21 @@ namespace TQuote
                 this.text_buyprice.Visibility = Visibility.Hidden;
                 this.text_sellprice.Visibility = Visibility.Hidden;
             }
+        }
+
+        /// <summary>
+        /// Gets the panel's quote API, hooks its login message and the board's quote handler (the panel's
+        /// quotes show through the board), then connects; the login message subscribes the target symbols.
+        /// </summary>
+        private void q()
+        {
+            QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
+            if (QuoteAPI == null)
+                return;
+            QuoteAPI.OnCommandMsg += new _ITCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg);
+            if (TQuoteUC.self != null)
+                QuoteAPI.OnQuoteData += new _ITCQuoteAPIExEvents_OnQuoteDataEventHandler(TQuoteUC.self.QuoteAPI_OnQuoteData);
+            TCoreAPI.Quote.Connect(QuoteAPI, 0);
         }
 
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
