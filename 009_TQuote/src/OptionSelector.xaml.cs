@@ -230,10 +230,13 @@ namespace TQuote
 
                     Common.list_sub_symbols.Clear();
                     Common.ClearData();
+                    if (TQuoteUC.self != null)
+                    {
                     TQuoteUC.self.dataGrid_Call.ItemsSource = null;
 
                     TQuoteUC.self.dataGrid_Put.ItemsSource = null;
                     TQuoteUC.self.dataGrid_Price.ItemsSource = null;
+                    }
 
 
                     // DefaultKey holds up to five comma-separated tags, for example "A,B" giving
@@ -423,13 +426,11 @@ namespace TQuote
                                     }
                                     else
                                     {
-                                        // Needs an exchange to be selected. When none is, this
-                                        // throws and the product box keeps only the items added so
-                                        // far.
-                                        ComboBoxItem cmb_item = combobox_exchange.SelectedItem as ComboBoxItem;
-                                        if (dict_exchange.ContainsKey(cmb_item.Tag.ToString()))
+                                        // The exchange is param2, whether DefaultKey fixes it or
+                                        // the exchange box chose it.
+                                        if (dict_exchange.ContainsKey(param2))
                                         {
-                                            string select_product = dict_exchange[cmb_item.Tag.ToString()];
+                                            string select_product = dict_exchange[param2];
                                             if (item.Tag.ToString() == select_product)
                                             {
                                                 selected = i;
@@ -493,10 +494,9 @@ namespace TQuote
                                     }
                                     else
                                     {
-                                        ComboBoxItem cmb_item = combobox_product.SelectedItem as ComboBoxItem;
-                                        if (dict_product.ContainsKey(cmb_item.Tag.ToString()))
+                                        if (dict_product.ContainsKey(param3))
                                         {
-                                            string select_month = dict_product[cmb_item.Tag.ToString()];
+                                            string select_month = dict_product[param3];
                                             if (item.Tag.ToString() == select_month)
                                             {
                                                 selected = i;
