@@ -10,9 +10,7 @@ using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Threading;
 using I4Framework;
-using I4Framework.Config;
 using System.Data;
-using I4Framework.Global;
 
 
 namespace Quote
@@ -119,6 +117,21 @@ namespace Quote
 
             Func.RegisterMessage(this, "QuoteCustomChangeSymbol");
             Func.RegisterMessage(this, "SearchedSymbol");
+        }
+
+        /// <summary>
+        /// Gets the tree's quote API, hooks the classification updates and the login message, connects, and
+        /// loads the categories the core already holds.
+        /// </summary>
+        private void av()
+        {
+            QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
+            if (QuoteAPI == null)
+                return;
+            QuoteAPI.OnSymbolClassificationsUpdate += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnSymbolClassificationsUpdateEventHandler(QuoteAPI_OnSymbolClassificationsUpdate);
+            QuoteAPI.OnCommandMsg += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg);
+            TCoreAPI.Quote.Connect(QuoteAPI, 0);
+            QuoteAPI_OnSymbolClassificationsUpdate();
         }
 
         private void QuoteAPI_OnSymbolClassificationsUpdate()

@@ -13,7 +13,6 @@ using System.Windows.Interop;
 using TCoreAPI;
 using TQuote;
 using TCQuoteWrapperAPILib;
-using Define = I4Framework.Define;
 using MessageType = I4Framework.Define.MessageType;
 
 namespace Quote {
@@ -88,7 +87,7 @@ namespace Quote {
 
                     if (Cursor_Trash == null)
                     {
-                        Cursor_Trash = Utilities.CursorHelper.CreateCursor(new Image() { Source = Func.GetBitmapImage(this, "trash_can.png", true, true), Height = 72 }, 0, 0, 96, 96);
+                        Cursor_Trash = I4Framework.Utilities.CursorHelper.CreateCursor(new Image() { Source = Func.GetBitmapImage(this, "trash_can.png", true, true), Height = 72 }, 0, 0, 96, 96);
                     }
 
                     // Registration is how this tile receives OnFrameworkMessageEx calls for these
@@ -374,7 +373,7 @@ namespace Quote {
                             dragData.SetData("a_name", m_name);
                             dragData.SetData("a_num", numberBox.Value);
 
-                            Cursor_self = Utilities.CursorHelper.CreateCursor(this, 0, 0, 96, 96);
+                            Cursor_self = I4Framework.Utilities.CursorHelper.CreateCursor(this, 0, 0, 96, 96);
 
                             GiveFeedbackEventHandler gfe = new GiveFeedbackEventHandler(DragSource_GiveFeedback);
                             this.GiveFeedback += gfe;
@@ -462,6 +461,21 @@ namespace Quote {
                 t.Start();
                 
             }
+        }
+
+        /// <summary>
+        /// Gets the tile's quote API, hooks its quotes, login message and symbol updates, and connects; the login
+        /// message subscribes the tile's symbol.
+        /// </summary>
+        private void bt()
+        {
+            QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
+            if (QuoteAPI == null)
+                return;
+            QuoteAPI.OnQuoteData += new _ITCQuoteAPIExEvents_OnQuoteDataEventHandler(QuoteAPI_OnQuoteData);
+            QuoteAPI.OnCommandMsg += new _ITCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg);
+            QuoteAPI.OnSymbolLookupUpdate += new _ITCQuoteAPIExEvents_OnSymbolLookupUpdateEventHandler(QuoteAPI_OnSymbolLookupUpdate);
+            TCoreAPI.Quote.Connect(QuoteAPI, 0);
         }
 
         private void UserControl7_DragOver(object sender, DragEventArgs e)
