@@ -47,6 +47,45 @@ namespace Quote
         /// </summary>
         List<string> alert_symbol = new List<string>();
 
+        /// <summary>
+        /// Wires the tile's buttons, mouse and drag handlers, makes the shared trash cursor, registers the tile's
+        /// messages and gets its quote API with the quote and login handlers; AddIdFromOther connects it.
+        /// </summary>
+        public UserControl3()
+        {
+            try
+            {
+                InitializeComponent();
+                buyButton.Click += buyButton_Click;
+                sellButton.Click += sellButton_Click;
+                MouseLeftButtonDown += UserControl3_MouseLeftButtonDown;
+                MouseLeftButtonUp += UserControl3_MouseLeftButtonUp;
+                MouseMove += UserControl3_MouseMove;
+                DragOver += UserControl3_DragOver;
+                DragEnter += UserControl3_DragEnter;
+                DragLeave += UserControl3_DragLeave;
+                numberBox.MouseEnter += numberBox_MouseEnter;
+                numberBox.MouseLeave += numberBox_MouseLeave;
+
+                if (Cursor_Trash == null)
+                    Cursor_Trash = CursorHelper.CreateCursor(new Image() { Source = Func.GetBitmapImage(this, "trash_can.png", true, true), Height = 72 }, 0, 0, 96, 96);
+
+                Func.RegisterMessage(this, "QuoteCustomClearBorder", false);
+                Func.RegisterMessage(this, "UpdateAlertStatus", false);
+
+                QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
+                if (QuoteAPI != null)
+                {
+                    QuoteAPI.OnQuoteData += new _ITCQuoteAPIExEvents_OnQuoteDataEventHandler(QuoteAPI_OnQuoteData);
+                    QuoteAPI.OnCommandMsg += new _ITCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg);
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
         }
@@ -66,9 +105,9 @@ namespace Quote
                 TCoreAPI.DataObject data = new TCoreAPI.DataObject();
                 data.Symbol = m_symbol;
                 data.SecurityName = nameLabel.Content.ToString();
-                data.Price = buyButton.Content.ToString();
-                data.Qty = "2";
-                data.Side = numberBox.Value.ToString();
+                data.Price = sellButton.Content.ToString();
+                data.Qty = numberBox.Value.ToString();
+                data.Side = "2";
 
                 Func.SendMessage(this, MessageType.CtmChgSymbol, data, "QuoteCustomChangeSymbol");
             }
@@ -94,8 +133,8 @@ namespace Quote
                 data.Symbol = m_symbol;
                 data.SecurityName = nameLabel.Content.ToString();
                 data.Price = buyButton.Content.ToString();
-                data.Qty = "1";
-                data.Side = numberBox.Value.ToString();
+                data.Qty = numberBox.Value.ToString();
+                data.Side = "1";
 
                 Func.SendMessage(this, MessageType.CtmChgSymbol, data, "QuoteCustomChangeSymbol");
             }

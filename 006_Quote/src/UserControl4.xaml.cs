@@ -31,8 +31,13 @@ namespace Quote
             {
                 new Thread(new ThreadStart(() =>
                 {
-
-
+                    // The log's trade API: its account and execution reports, then the connection.
+                    TradeAPI = TCoreAPI.Trade.GetTradeAPI();
+                    if (TradeAPI == null)
+                        return;
+                    TradeAPI.OnAccountUpdate += new TCTradeWrapperAPILib._ICTCTradeAPIExEvents_OnAccountUpdateEventHandler(TradeAPI_OnAccountUpdate);
+                    TradeAPI.OnExecutionReport += new TCTradeWrapperAPILib._ICTCTradeAPIExEvents_OnExecutionReportEventHandler(TradeAPI_OnExecutionReport);
+                    TCoreAPI.Trade.Connect(TradeAPI, 0);
                 })).Start();
             }
         }
