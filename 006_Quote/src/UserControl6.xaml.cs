@@ -174,6 +174,7 @@ namespace Quote
                     {
                         QuoteAPI.OnQuoteData += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnQuoteDataEventHandler(QuoteAPI_OnQuoteData);
                         QuoteAPI.OnCommandMsg += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg);
+                        TCoreAPI.Quote.Connect(QuoteAPI, 0);
                     }
                 });
                 thread.Start();
@@ -796,6 +797,22 @@ namespace Quote
                 {
                     return;
                 }
+
+                // The last symbol's quote and trades are dropped and the new symbol's taken; the
+                // panel is cleared and shows the new symbol's name when its first quote comes.
+                if (!string.IsNullOrEmpty(strLastSubSymbol))
+                {
+                    TCoreAPI.Quote.UnSubSymbol(QuoteAPI, (int)I4Def.DataType.DATATYPE_QUOTE, strLastSubSymbol);
+                    TCoreAPI.Quote.UnSubSymbol(QuoteAPI, (int)I4Def.DataType.DATATYPE_TIMEANDSALES, strLastSubSymbol);
+                }
+                strLastSubSymbol = strSymbol;
+                strLastSymbolName = strName;
+                nLastSymbolType = nType;
+                bUpdateName = true;
+                strId = strSymbol;
+                ClearData();
+                TCoreAPI.Quote.SubSymbol(QuoteAPI, (int)I4Def.DataType.DATATYPE_QUOTE, strSymbol);
+                TCoreAPI.Quote.SubSymbol(QuoteAPI, (int)I4Def.DataType.DATATYPE_TIMEANDSALES, strSymbol);
 
 
 
