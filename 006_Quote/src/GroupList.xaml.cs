@@ -612,7 +612,7 @@ namespace Quote
                         bool issame = false;
                         foreach (System.Windows.Controls.ComboBoxItem ComboBoxitem in comboBox.Items)
                         {
-                            if (ComboBoxitem.Name == item)
+                            if (ComboBoxitem.Tag.ToString() == tagValue)
                             {
                                 issame = true;
                             }
@@ -621,7 +621,7 @@ namespace Quote
                         {
                             if (this.DefaultSymbolClassType == tagValue || this.DefaultSymbolClassType == contentValue)
                             {
-                                activeIndex = i;
+                                activeIndex = comboBox.Items.Count;
                                 m_classification = tagValue;
                             }
                             System.Windows.Controls.ComboBoxItem comboItem = new System.Windows.Controls.ComboBoxItem();
@@ -810,7 +810,7 @@ namespace Quote
 
         /// <summary>
         /// Walks down from id by appending the first child key at each level until the reply is a
-        /// leaf list ("TC.") or "Call,C|Put,P", then shows it through TransToQuote. For example,
+        /// leaf list ("TC.") or a call/put pair, then shows it through TransToQuote. For example,
         /// "A" queries ("A"), then "A,k", and so on. An id with more than five parts makes no query
         /// and returns. This bounds the recursion.
         /// </summary>
@@ -871,7 +871,7 @@ namespace Quote
                 if (symbolClassificationarr.Count() > 0)
                 {
                     string[] temp = symbolClassificationarr[0].Split(new char[] { ',' });
-                    if (symbolClassification.StartsWith("TC.") || symbolClassification == "Call,C|Put,P")
+                    if (symbolClassification.StartsWith("TC.") || symbolClassification == "Call,C|Put,P" || symbolClassification == "Call,Call|Put,Put")
                     {
                         // For a call/put reply the first key is "Call", so the class name passed
                         // on ends in ",Call", the same form GetChildItem saves.

@@ -66,10 +66,6 @@ namespace Quote {
                     buyButton.Click += buyButton_Click;
                     sellButton.Click += sellButton_Click;
 
-                    // These values are read but not used in the constructor.
-                    short ShowName = Convert.ToInt16(Func.GetAppProperty("ShowName", ""));
-                    short ShowID = Convert.ToInt16(Func.GetAppProperty("ShowID", ""));
-
                     MouseLeftButtonDown += UserControl7_MouseLeftButtonDown;
                     MouseMove += UserControl7_MouseMove;
                     MouseLeave += UserControl7_MouseLeave;
@@ -853,6 +849,7 @@ namespace Quote {
                 }
                 string[] ss = results[0].Split(',');
                 m_name = ss[1];
+                CD.Name = m_name;
                 TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, symbol);
 
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
