@@ -73,8 +73,8 @@ namespace Client.Tests
         {
             QuoteStandIn.Api.AddSymbol(2, "TC.F.T1.LOOKUP.202612", "Lookup future");
 
-            string key = Quote.SubSymbol(QuoteStandIn.Api, 1, "TC.F.T1.LOOKUP.202612");
-            List<string> found = Quote.SymbolLookup(null, 0, "T1.LOOKUP");
+            string key = TCoreAPI.Quote.SubSymbol(QuoteStandIn.Api, 1, "TC.F.T1.LOOKUP.202612");
+            List<string> found = TCoreAPI.Quote.SymbolLookup(null, 0, "T1.LOOKUP");
 
             Assert.Contains(key, QuoteStandIn.Api.Subscriptions);
             Assert.Equal(new[] { "TC.F.T1.LOOKUP.202612,Lookup future" }, found);
