@@ -61,8 +61,9 @@ namespace Quote
         {
             try
             {
-                foreach (Data data in list)
-                    TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, data.Symbol);
+                if (QuoteAPI != null)
+                    foreach (Data data in list)
+                        TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, data.Symbol);
                 list.Clear();
                 this.isSub = isSub;
                 foreach (string entry in symbols)
