@@ -130,14 +130,21 @@ namespace TQuote
         /// </summary>
         private void SubTarget(string underlying, string future)
         {
-            if (TargetQuote.self == null || Common.target_symbol_underlying != "")
-                return;
-            TargetQuote.self.SubUnderlying(underlying);
-            string[] parts = underlying.Split('.');
-            if (underlying.StartsWith("TC.F.") && parts.Length > 4)
-                TargetQuote.self.SubHot(string.Join(".", parts, 0, 4) + ".HOT");
-            if (!string.IsNullOrEmpty(future))
-                TargetQuote.self.SubFuture(future);
+            try
+            {
+                if (TargetQuote.self == null || Common.target_symbol_underlying != "")
+                    return;
+                TargetQuote.self.SubUnderlying(underlying);
+                string[] parts = underlying.Split('.');
+                if (underlying.StartsWith("TC.F.") && parts.Length > 4)
+                    TargetQuote.self.SubHot(string.Join(".", parts, 0, 4) + ".HOT");
+                if (!string.IsNullOrEmpty(future))
+                    TargetQuote.self.SubFuture(future);
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Client.Tests
 {
+    [Collection("QuoteStandIn")]
     public class QuoteTests
     {
         [Fact]

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Client.Tests
 {
+    [Collection("QuoteStandIn")]
     public class TCoreAPITests
     {
         private static string Instrument(string symbol, string tickSize, string denominator = "")

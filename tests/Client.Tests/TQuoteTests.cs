@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Client.Tests
 {
+    [Collection("QuoteStandIn")]
     public class TQuoteTests
     {
         private static OptionData Load(string symbol, decimal strike, bool call)
