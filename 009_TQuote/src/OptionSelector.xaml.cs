@@ -108,6 +108,48 @@ namespace TQuote
         }
 
         /// <summary>
+        /// Gets the selector's quote API, hooks the classification updates and, when the board has none yet,
+        /// makes it the board's API with the board's quote handler; then connects and loads the selection.
+        /// </summary>
+        private void Initialize()
+        {
+            QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
+            if (QuoteAPI == null)
+                return;
+            QuoteAPI.OnSymbolClassificationsUpdate += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnSymbolClassificationsUpdateEventHandler(QuoteAPI_OnSymbolClassificationsUpdate);
+            if (TQuoteUC.self != null && TQuoteUC.QuoteAPI == null)
+            {
+                TQuoteUC.QuoteAPI = QuoteAPI;
+                QuoteAPI.OnQuoteData += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnQuoteDataEventHandler(TQuoteUC.self.QuoteAPI_OnQuoteData);
+            }
+            TCoreAPI.Quote.Connect(QuoteAPI, 0);
+            GetData();
+        }
+
+        /// <summary>
+        /// Shows the series of a classification path "tag0,exchange,product,month[,side]" chosen elsewhere (the
+        /// quote page's category tree): tag0 becomes the fixed key and the others the remembered choices, and
+        /// the boxes load again from the first level. Shorter paths are ignored.
+        /// </summary>
+        public void SelectSeries(string path)
+        {
+            string[] split = path.Split(',');
+            if (split.Length < 4)
+                return;
+            DefaultKey = split[0];
+            SelectExchange = split[1];
+            SelectProduct = split[2];
+            SelectMonth = split[3];
+            combobox_exchange.SelectionChanged -= new SelectionChangedEventHandler(combobox_exchange_SelectionChanged);
+            combobox_exchange.Items.Clear();
+            combobox_product.SelectionChanged -= new SelectionChangedEventHandler(combobox_product_SelectionChanged);
+            combobox_product.Items.Clear();
+            combobox_month.SelectionChanged -= new SelectionChangedEventHandler(combobox_month_SelectionChanged);
+            combobox_month.Items.Clear();
+            GetData();
+        }
+
+        /// <summary>
         /// Clears both lower levels. Their handlers stay detached until GetSymbolClassification
         /// refills them, so clearing does not trigger extra loads.
         /// </summary>
@@ -188,10 +230,13 @@ namespace TQuote
 
                     Common.list_sub_symbols.Clear();
                     Common.ClearData();
+                    if (TQuoteUC.self != null)
+                    {
                     TQuoteUC.self.dataGrid_Call.ItemsSource = null;
 
                     TQuoteUC.self.dataGrid_Put.ItemsSource = null;
                     TQuoteUC.self.dataGrid_Price.ItemsSource = null;
+                    }
 
 
                     // DefaultKey holds up to five comma-separated tags, for example "A,B" giving
@@ -381,13 +426,11 @@ namespace TQuote
                                     }
                                     else
                                     {
-                                        // Needs an exchange to be selected. When none is, this
-                                        // throws and the product box keeps only the items added so
-                                        // far.
-                                        ComboBoxItem cmb_item = combobox_exchange.SelectedItem as ComboBoxItem;
-                                        if (dict_exchange.ContainsKey(cmb_item.Tag.ToString()))
+                                        // The exchange is param2, whether DefaultKey fixes it or
+                                        // the exchange box chose it.
+                                        if (dict_exchange.ContainsKey(param2))
                                         {
-                                            string select_product = dict_exchange[cmb_item.Tag.ToString()];
+                                            string select_product = dict_exchange[param2];
                                             if (item.Tag.ToString() == select_product)
                                             {
                                                 selected = i;
@@ -451,10 +494,9 @@ namespace TQuote
                                     }
                                     else
                                     {
-                                        ComboBoxItem cmb_item = combobox_product.SelectedItem as ComboBoxItem;
-                                        if (dict_product.ContainsKey(cmb_item.Tag.ToString()))
+                                        if (dict_product.ContainsKey(param3))
                                         {
-                                            string select_month = dict_product[cmb_item.Tag.ToString()];
+                                            string select_month = dict_product[param3];
                                             if (item.Tag.ToString() == select_month)
                                             {
                                                 selected = i;

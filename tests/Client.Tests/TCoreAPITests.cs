@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Client.Tests
 {
+    [Collection("QuoteStandIn")]
     public class TCoreAPITests
     {
         private static string Instrument(string symbol, string tickSize, string denominator = "")
@@ -73,8 +74,8 @@ namespace Client.Tests
         {
             QuoteStandIn.Api.AddSymbol(2, "TC.F.T1.LOOKUP.202612", "Lookup future");
 
-            string key = Quote.SubSymbol(QuoteStandIn.Api, 1, "TC.F.T1.LOOKUP.202612");
-            List<string> found = Quote.SymbolLookup(null, 0, "T1.LOOKUP");
+            string key = TCoreAPI.Quote.SubSymbol(QuoteStandIn.Api, 1, "TC.F.T1.LOOKUP.202612");
+            List<string> found = TCoreAPI.Quote.SymbolLookup(null, 0, "T1.LOOKUP");
 
             Assert.Contains(key, QuoteStandIn.Api.Subscriptions);
             Assert.Equal(new[] { "TC.F.T1.LOOKUP.202612,Lookup future" }, found);
