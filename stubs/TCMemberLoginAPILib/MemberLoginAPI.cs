@@ -12,6 +12,8 @@ namespace TCMemberLoginAPILib
 
     public delegate void _IMemberLoginAPIEvents_OnTopicPublishEventHandler(string strTopic, int lParam, string strParam, ref object pVarRet);
 
+    public delegate void _IMemberLoginAPIEvents_OnServerTimeDiffEventHandler(int TimeDiff);
+
     [ComImport, Guid("2E5B7A90-8C41-4F0D-A6E3-51B9C8D2F047"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IMemberLoginAPI
     {
@@ -43,6 +45,8 @@ namespace TCMemberLoginAPILib
         event _IMemberLoginAPIEvents_OnMemberStatusEventHandler OnMemberStatus;
 
         event _IMemberLoginAPIEvents_OnTopicPublishEventHandler OnTopicPublish;
+
+        event _IMemberLoginAPIEvents_OnServerTimeDiffEventHandler OnServerTimeDiff;
     }
 
     [ComImport, Guid("2E5B7A90-8C41-4F0D-A6E3-51B9C8D2F047"), CoClass(typeof(MemberLoginAPIClass))]
@@ -71,15 +75,20 @@ namespace TCMemberLoginAPILib
 
         public event _IMemberLoginAPIEvents_OnTopicPublishEventHandler OnTopicPublish;
 
+        /// <summary>The seconds the core's clock is ahead of this machine's; the stand-in's core is this machine, so 0.</summary>
+        public event _IMemberLoginAPIEvents_OnServerTimeDiffEventHandler OnServerTimeDiff;
+
         /// <summary>
         /// Records the host and system and reports the link to the core up (OnCommandMsg 5/1, which the
-        /// shell reads as linked) before it returns; 1 means the request was taken. No member is signed in.
+        /// shell reads as linked) and the server time difference before it returns; 1 means the request was taken.
+        /// No member is signed in.
         /// </summary>
         public int Connect(string HostAddress, string SystemName)
         {
             this.HostAddress = HostAddress;
             this.SystemName = SystemName;
             if (OnCommandMsg != null) OnCommandMsg(5, 1, "");
+            if (OnServerTimeDiff != null) OnServerTimeDiff(0);
             return 1;
         }
 
