@@ -98,6 +98,9 @@ namespace TCTradeWrapperAPILib
     {
         public string BrokerID, Account, Symbol, Exchange, Security, Price, StopPrice, TouchPrice, Strategy, ExtCommands, UserKey1, UserKey2, UserKey3;
         public int Side, OrderQty, OrderType, TimeInForce, TouchField, TouchCondition, Synthetic;
+
+        /// <summary>Text fields start empty, as the COM object's do.</summary>
+        public NOPStock() { Records.Blank(this); }
     }
 
     [Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")]
@@ -105,6 +108,8 @@ namespace TCTradeWrapperAPILib
     {
         public string BrokerID, Account, Symbol, Exchange, Security, Month, Price, StopPrice, TouchPrice, ChasePrice, Strategy, ExtCommands, GroupID, UserKey1, UserKey2, UserKey3;
         public int Side, OrderQty, OrderType, TimeInForce, PositionEffect, TouchField, TouchCondition, Synthetic, SlicedType, DiscloseQty, Variance, GroupType;
+
+        public NOPFutOpt() { Records.Blank(this); }
     }
 
     public class NOPReplaceOrder
@@ -127,6 +132,12 @@ namespace TCTradeWrapperAPILib
         {
             string value;
             return Key != null && Items.TryGetValue(Key, out value) ? value : "";
+        }
+
+        public static void Blank(object Record)
+        {
+            foreach (FieldInfo field in Record.GetType().GetFields())
+                if (field.FieldType == typeof(string)) field.SetValue(Record, "");
         }
 
         /// <summary>Copies the public fields and settable properties that From and To share by name and type.</summary>
