@@ -19,6 +19,14 @@ namespace NewOrderBox
             btn_ok.Click += new RoutedEventHandler(btn_ok_Click);
             btn_no.Click += new RoutedEventHandler(btn_no_Click);
         }
+        /// <summary>
+        /// The "don't show again" checkbox is shown only when asked for; callers that want it
+        /// shown also set its Visibility themselves.
+        /// </summary>
+        public DialogWindow(bool showCheckBox) : this()
+        {
+            checkBox.Visibility = showCheckBox ? Visibility.Visible : Visibility.Collapsed;
+        }
         void btn_no_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;

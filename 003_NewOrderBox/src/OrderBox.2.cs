@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Drawing;
@@ -130,6 +131,8 @@ namespace NewOrderBox
             panel_account.Children.Add(this.textBox_accountname);
             panel_account.Children.Add(this.combobox_account);
             panel_account.Children.Add(this.acclockimage);
+            this.textBox_accountname.IsReadOnly = true;
+            this.textBox_accountname.SetBinding(TextBox.TextProperty, new Binding("AccountName") { Mode = BindingMode.OneWay });
             root.Children.Add(panel_account);
 
             // 合约
@@ -139,6 +142,20 @@ namespace NewOrderBox
             this.symbolockimage = new System.Windows.Controls.Image();
             panel_contract.Children.Add(this.textBox_contract);
             panel_contract.Children.Add(this.symbolockimage);
+            // The search results (DoSymbolLookup makes the list the box's DataContext) show symbol and
+            // product; a pick puts the symbol in the box.
+            FrameworkElementFactory lookupRow = new FrameworkElementFactory(typeof(StackPanel));
+            lookupRow.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            foreach (string path in new[] { "ID", "Name" })
+            {
+                FrameworkElementFactory lookupText = new FrameworkElementFactory(typeof(TextBlock));
+                lookupText.SetBinding(TextBlock.TextProperty, new Binding(path));
+                lookupText.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 0, 8, 0));
+                lookupRow.AppendChild(lookupText);
+            }
+            this.textBox_contract.ItemTemplate = new DataTemplate { VisualTree = lookupRow };
+            this.textBox_contract.ValueMemberPath = "ID";
+            this.textBox_contract.SetBinding(AutoCompleteBox.ItemsSourceProperty, new Binding());
             this.border.Child = panel_contract;
             root.Children.Add(this.border);
 
@@ -148,7 +165,7 @@ namespace NewOrderBox
             {
                 this.grid_quote.ColumnDefinitions.Add(new ColumnDefinition());
             }
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < 9; i++)
             {
                 this.grid_quote.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             }
@@ -176,55 +193,79 @@ namespace NewOrderBox
 
             this.border_bidVolume1 = new Border();
             this.border_bidVolume1.MouseLeftButtonDown += new MouseButtonEventHandler(border_volume_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_bidVolume1, 2, 0);
+            AddToGrid(this.grid_quote, this.border_bidVolume1, 5, 0);
             this.border_bid1 = new Border();
             this.border_bid1.MouseLeftButtonDown += new MouseButtonEventHandler(border_price_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_bid1, 2, 1);
+            AddToGrid(this.grid_quote, this.border_bid1, 5, 1);
             this.border_ask1 = new Border();
             this.border_ask1.MouseLeftButtonDown += new MouseButtonEventHandler(border_price_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_ask1, 2, 2);
+            AddToGrid(this.grid_quote, this.border_ask1, 5, 2);
             this.border_askVolume1 = new Border();
             this.border_askVolume1.MouseLeftButtonDown += new MouseButtonEventHandler(border_volume_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_askVolume1, 2, 3);
+            AddToGrid(this.grid_quote, this.border_askVolume1, 5, 3);
 
             this.border_bidVolume2 = new Border();
             this.border_bidVolume2.MouseLeftButtonDown += new MouseButtonEventHandler(border_volume_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_bidVolume2, 3, 0);
+            AddToGrid(this.grid_quote, this.border_bidVolume2, 6, 0);
             this.border_bid2 = new Border();
             this.border_bid2.MouseLeftButtonDown += new MouseButtonEventHandler(border_price_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_bid2, 3, 1);
+            AddToGrid(this.grid_quote, this.border_bid2, 6, 1);
             this.border_ask2 = new Border();
             this.border_ask2.MouseLeftButtonDown += new MouseButtonEventHandler(border_price_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_ask2, 3, 2);
+            AddToGrid(this.grid_quote, this.border_ask2, 6, 2);
             this.border_askVolume2 = new Border();
             this.border_askVolume2.MouseLeftButtonDown += new MouseButtonEventHandler(border_volume_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_askVolume2, 3, 3);
+            AddToGrid(this.grid_quote, this.border_askVolume2, 6, 3);
 
             this.border_bidVolume3 = new Border();
             this.border_bidVolume3.MouseLeftButtonDown += new MouseButtonEventHandler(border_volume_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_bidVolume3, 4, 0);
+            AddToGrid(this.grid_quote, this.border_bidVolume3, 7, 0);
             this.border_bid3 = new Border();
             this.border_bid3.MouseLeftButtonDown += new MouseButtonEventHandler(border_price_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_bid3, 4, 1);
+            AddToGrid(this.grid_quote, this.border_bid3, 7, 1);
             this.border_ask3 = new Border();
             this.border_ask3.MouseLeftButtonDown += new MouseButtonEventHandler(border_price_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_ask3, 4, 2);
+            AddToGrid(this.grid_quote, this.border_ask3, 7, 2);
             this.border_askVolume3 = new Border();
             this.border_askVolume3.MouseLeftButtonDown += new MouseButtonEventHandler(border_volume_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_askVolume3, 4, 3);
+            AddToGrid(this.grid_quote, this.border_askVolume3, 7, 3);
 
             this.border_bidVolume4 = new Border();
             this.border_bidVolume4.MouseLeftButtonDown += new MouseButtonEventHandler(border_volume_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_bidVolume4, 5, 0);
+            AddToGrid(this.grid_quote, this.border_bidVolume4, 8, 0);
             this.border_bid4 = new Border();
             this.border_bid4.MouseLeftButtonDown += new MouseButtonEventHandler(border_price_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_bid4, 5, 1);
+            AddToGrid(this.grid_quote, this.border_bid4, 8, 1);
             this.border_ask4 = new Border();
             this.border_ask4.MouseLeftButtonDown += new MouseButtonEventHandler(border_price_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_ask4, 5, 2);
+            AddToGrid(this.grid_quote, this.border_ask4, 8, 2);
             this.border_askVolume4 = new Border();
             this.border_askVolume4.MouseLeftButtonDown += new MouseButtonEventHandler(border_volume_MouseLeftButtonDown);
-            AddToGrid(this.grid_quote, this.border_askVolume4, 5, 3);
+            AddToGrid(this.grid_quote, this.border_askVolume4, 8, 3);
+            // Rows 2-4: open, high, low, volume; name, change, change %.
+            string[] info = { "Open", "High", "Low", "Volume", "SymbolName", "Change", "ChangePercent" };
+            for (int i = 0; i < info.Length; i++)
+            {
+                TextBlock text = new TextBlock { Margin = new Thickness(4, 1, 4, 1) };
+                text.SetBinding(TextBlock.TextProperty, info[i]);
+                if (info[i].StartsWith("Change"))
+                {
+                    text.SetBinding(TextBlock.ForegroundProperty, new Binding("Color_Change") { TargetNullValue = System.Windows.SystemColors.ControlTextBrush });
+                }
+                AddToGrid(this.grid_quote, text, 2 + i / 4, i % 4);
+            }
+            Border[] cells = { border_volume_a, border_price_a, border_price_b, border_volume_b, border_price_c,
+                border_bidVolume1, border_bid1, border_ask1, border_askVolume1, border_bidVolume2, border_bid2, border_ask2, border_askVolume2,
+                border_bidVolume3, border_bid3, border_ask3, border_askVolume3, border_bidVolume4, border_bid4, border_ask4, border_askVolume4 };
+            string[] paths = { "BidVolume", "Bid", "Ask", "AskVolume", "Mid",
+                "BidVolume1", "Bid1", "Ask1", "AskVolume1", "BidVolume2", "Bid2", "Ask2", "AskVolume2",
+                "BidVolume3", "Bid3", "Ask3", "AskVolume3", "BidVolume4", "Bid4", "Ask4", "AskVolume4" };
+            for (int i = 0; i < cells.Length; i++)
+            {
+                ShowCell(cells[i], paths[i]);
+            }
+            this.btn_buyMarket.Content = "Buy MKT";
+            this.btn_sellMarket.Content = "Sell MKT";
             root.Children.Add(this.grid_quote);
 
             this.grid_lastFive = new Grid();
@@ -249,6 +290,39 @@ namespace NewOrderBox
             panel_orderParam.Children.Add(this.combobox_OrderType);
             panel_orderParam.Children.Add(this.combobox_TimeInForce);
             root.Children.Add(panel_orderParam);
+            // Position effects by index: 3/4 are the covered (sell-only "10", buy-only "11") items of
+            // SSE call options, 5/6 the close-today/close-yesterday items of SHFE and INE.
+            this.text_PositionEffect.Text = "Position";
+            string[,] effects = { { "Auto", "4" }, { "Open", "0" }, { "Close", "1" }, { "Covered open", "10" }, { "Covered close", "11" }, { "Close today", "3" }, { "Close yesterday", "1" } };
+            for (int i = 0; i < effects.GetLength(0); i++)
+            {
+                this.combobox_PositionEffect.Items.Add(new ComboBoxItem { Content = effects[i, 0], Tag = effects[i, 1] });
+            }
+            this.combobox_PositionEffect.SelectedIndex = 0;
+            TextBlock text_tqty = new TextBlock { Margin = new Thickness(0, 0, 8, 0) };
+            text_tqty.SetBinding(TextBlock.TextProperty, new Binding("TQty") { StringFormat = "T: {0}" });
+            TextBlock text_yqty = new TextBlock { Margin = new Thickness(0, 0, 8, 0) };
+            text_yqty.SetBinding(TextBlock.TextProperty, new Binding("YQty") { StringFormat = "Y: {0}" });
+            this.grid_position.Children.Add(new StackPanel { Orientation = Orientation.Horizontal, Children = { text_tqty, text_yqty } });
+            // The "+" button shows the local stop types 300/400 of the order-type list.
+            Button btn_more = new Button { Content = "+", HorizontalAlignment = HorizontalAlignment.Left };
+            btn_more.Click += new RoutedEventHandler(Button_Click);
+            panel_orderParam.Children.Insert(panel_orderParam.Children.IndexOf(this.combobox_OrderType) + 1, btn_more);
+            // Time in force: ROD, IOC and FOK at indexes 0-2; each is shown as the order-type matrix allows.
+            foreach (string tif in new[] { "ROD", "IOC", "FOK", "GTC", "GTD", "OPG", "TFXQ", "Iceberg" })
+            {
+                ComboBoxItem item = new ComboBoxItem { Content = tif, Tag = tif };
+                if (tif == "TFXQ" || tif == "Iceberg")
+                {
+                    item.Visibility = Visibility.Collapsed;
+                }
+                else
+                {
+                    item.SetBinding(UIElement.VisibilityProperty, tif + "Visibility");
+                }
+                this.combobox_TimeInForce.Items.Add(item);
+            }
+            this.combobox_TimeInForce.SelectedIndex = 0;
 
             // 价格
             Grid grid_orderPrice = new Grid();
@@ -312,6 +386,8 @@ namespace NewOrderBox
             this.buttonSpinner_limitPrice.Content = panel_limitPrice;
             AddToGrid(grid_orderPrice, this.buttonSpinner_limitPrice, 3, 1);
             root.Children.Add(grid_orderPrice);
+            this.btn_priceList1.Content = this.btn_priceList2.Content = this.btn_priceList3.Content = "…";
+            this.textBox_price_market.IsReadOnly = this.textBox_marketPrice.IsReadOnly = true;
 
             // 数量
             StackPanel panel_qty = new StackPanel { Orientation = Orientation.Horizontal };
@@ -343,6 +419,12 @@ namespace NewOrderBox
             this.stackPanel_Variance.Children.Add(this.intUpDown_Variance);
             this.stackPanel_Variance.Children.Add(this.labelpercent);
             root.Children.Add(this.stackPanel_Variance);
+            this.checkBox_iceberg.Content = "Iceberg";
+            this.labelqty.Text = "Disclose";
+            this.ComboBox_slice.Items.Add("Lots");
+            this.ComboBox_slice.Items.Add("%");
+            this.labelVariance.Text = "Variance";
+            this.labelpercent.Text = "%";
 
             // 止损止盈
             this.grid_stopLossProfit = new Grid();
@@ -363,6 +445,8 @@ namespace NewOrderBox
             this.intUpDown_stopProfit.AddHandler(CommandManager.PreviewExecutedEvent, new ExecutedRoutedEventHandler(textBox_PreviewExecuted));
             AddToGrid(this.grid_stopLossProfit, this.intUpDown_stopProfit, 0, 3);
             root.Children.Add(this.grid_stopLossProfit);
+            this.checkBox_stopLoss.Content = "Stop loss";
+            this.checkBox_stopProfit.Content = "Stop profit";
 
             // 买卖
             StackPanel panel_buySell = new StackPanel { Orientation = Orientation.Horizontal };
@@ -370,6 +454,11 @@ namespace NewOrderBox
             this.btn_sell = new Button();
             panel_buySell.Children.Add(this.btn_buy);
             panel_buySell.Children.Add(this.btn_sell);
+            this.btn_buy.Content = "Buy";
+            this.btn_sell.Content = "Sell";
+            Button btn_cancel = new Button { Content = "Cancel" };
+            btn_cancel.Click += new RoutedEventHandler(btn_cancel_Click);
+            panel_buySell.Children.Add(btn_cancel);
             root.Children.Add(panel_buySell);
 
             // 提示信息
@@ -382,6 +471,7 @@ namespace NewOrderBox
             this.stackPanel_msg1.Children.Add(this.text_context);
             this.stackPanel_msg1.Children.Add(this.text_endDate);
             this.stackPanel_msg1.Children.Add(this.text_leftday);
+            this.text_context.Text = Func.GetResource("NewOrderBox.k67", "期权合约临近到期日").ToString();
             this.stackPanel_msg2 = new StackPanel { Orientation = Orientation.Horizontal };
             this.text_delta = new TextBlock();
             this.stackPanel_msg2.Children.Add(this.text_delta);
@@ -414,8 +504,22 @@ namespace NewOrderBox
             panel_priceList.Children.Add(this.border_price4);
             panel_priceList.Children.Add(this.border_price5);
             this.floatingTip.Child = panel_priceList;
+            string[] listPaths = { "UpperLimitPrice", "Ask", "TradingPrice", "Bid", "LowerLimitPrice" };
+            TextBlock[] listTexts = { text_price1, text_price2, text_price3, text_price4, text_price5 };
+            Border[] listBorders = { border_price1, border_price2, border_price3, border_price4, border_price5 };
+            for (int i = 0; i < listTexts.Length; i++)
+            {
+                listTexts[i].SetBinding(TextBlock.TextProperty, listPaths[i]);
+                listBorders[i].Tag = (i + 1).ToString();
+                listBorders[i].Background = System.Windows.Media.Brushes.White;
+                listBorders[i].Padding = new Thickness(8, 2, 8, 2);
+            }
             root.Children.Add(this.floatingTip);
 
+            foreach (FrameworkElement box in new FrameworkElement[] { combobox_account, textBox_accountname, textBox_contract, textBox_price, textBox_price_market, textBox_stopPrice, textBox_marketPrice, textBox_limitPrice, intUpDown_qty, intUpDown_tick, intUpDown_disclose, intUpDown_Variance, intUpDown_stopLoss, intUpDown_stopProfit })
+            {
+                box.MinWidth = 60;
+            }
             this.Content = root;
         }
 
@@ -424,6 +528,18 @@ namespace NewOrderBox
             Grid.SetRow(element, row);
             Grid.SetColumn(element, column);
             grid.Children.Add(element);
+        }
+        /// <summary>
+        /// A quote cell shows the symbolData value of the path and carries it in its Tag, which the
+        /// click handlers read as a price or a quantity.
+        /// </summary>
+        private static void ShowCell(Border border, string path)
+        {
+            border.Background = System.Windows.Media.Brushes.Transparent;
+            border.SetBinding(FrameworkElement.TagProperty, path);
+            TextBlock text = new TextBlock { Margin = new Thickness(4, 1, 4, 1) };
+            text.SetBinding(TextBlock.TextProperty, path);
+            border.Child = text;
         }
         #endregion
 

@@ -650,7 +650,7 @@ namespace NewOrderBox
                                         DateTime dtNow = DateTime.Now;
                                         // Local time is shifted by diff_servertime seconds so the
                                         // day count follows the server's date.
-                                        dtNow = dtNow.AddSeconds(this.diff_servertime);
+                                        dtNow = dtNow.AddSeconds(diff_servertime);
                                         // The round trip through a date string drops the time of
                                         // day, so days left is a whole-day difference. For
                                         // example, 24/03/15 seen on 24/03/10 gives 5.

@@ -1,9 +1,6 @@
 //Framework Namespace
 using I4Framework;
 using I4Framework.Define;
-using I4Framework.Binding;
-using I4Framework.UIFactory;
-using I4Framework.UIFactory.Wpf;
 using System.Collections.Generic;
 
 //Core

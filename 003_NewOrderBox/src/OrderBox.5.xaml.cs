@@ -188,7 +188,7 @@ namespace NewOrderBox
                         dialog.Owner = Application.Current.MainWindow;
                     }
                     dialog.btn_no.Visibility = Visibility.Collapsed;
-                    dialog.txtBlock1.Text = Func.GetResource("NewOrderBox.k67", "输入价格不是最小变动价位的倍数").ToString();
+                    dialog.txtBlock1.Text = Func.GetResource("NewOrderBox.k68", "输入价格不是最小变动价位的倍数").ToString();
                     dialog.ShowDialog();
                 }
                 else
@@ -745,7 +745,7 @@ namespace NewOrderBox
                         long touchPrice = Util.ConvertToTrade(this.orderData.Symbol, this.textBox_stopPrice.Text);
                         stock.TouchPrice = touchPrice.ToString();
                         stock.TouchField = 1;
-                        stock.TouchCondition = 4;
+                        stock.TouchCondition = (side == 1) ? 4 : 2;
                         break;
                     }
                     case 8:
@@ -755,7 +755,7 @@ namespace NewOrderBox
                         long limitPrice = Util.ConvertToTrade(this.orderData.Symbol, this.textBox_limitPrice.Text);
                         stock.Price = limitPrice.ToString();
                         stock.TouchField = 1;
-                        stock.TouchCondition = 2;
+                        stock.TouchCondition = (side == 1) ? 4 : 2;
                         break;
                     }
                     case 9:

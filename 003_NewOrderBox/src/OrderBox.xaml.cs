@@ -169,7 +169,7 @@ namespace NewOrderBox
                                 I4Framework.Func.SystemLogger(Define.LogStatus.DEBUG, this, "[TradeAPI_OnAccountUpdate] (Group) BrokerID=" + account.BrokerID + " Account=" + account.Account + " AccountName=" + account.AccountName);
                                 if (orderData.BrokerID == account.BrokerID && orderData.Account == account.Account)
                                 {
-                                    orderData.Account = account.Account;
+                                    orderData.AccountName = account.AccountName;
                                 }
 
                                 bool bexist = false;

@@ -306,8 +306,8 @@ namespace NewOrderBox
                 {
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
                     {
-                        IcebergSetting(m_brokerid, m_brokerid, m_symbol);
-                        SlicedSetting(m_brokerid, m_brokerid, m_symbol);
+                        IcebergSetting(m_brokerid, m_account, m_symbol);
+                        SlicedSetting(m_brokerid, m_account, m_symbol);
                         ShowHideIceberg();
                         // SelectedItem is cast without a null check; when no time-in-force item is
                         // selected the exception is caught and logged below.
@@ -485,14 +485,19 @@ namespace NewOrderBox
                         STPLMT.ToolTip = toolti1;
                         combobox_OrderType.Items.Add(STPLMT);
 
-                        // The two local items make the count at least two, so this check always
-                        // passes. When ordertype is 2, the second item is chosen; this is LIMIT
-                        // only if the broker returns MARKET before LIMIT.
+                        // The "+" item reveals the local items; RestoreOrderTypeOption shows it again.
+                        ComboBoxItem more = new ComboBoxItem { Tag = "+", Content = "+" };
+                        more.PreviewMouseUp += ComboBoxItem_PreviewMouseUp;
+                        combobox_OrderType.Items.Add(more);
+
+                        // The local items make the count at least two, so this check always
+                        // passes. When ordertype is 2, LIMIT (tag "2") is chosen if the broker
+                        // offers it, else the first item.
                         if (combobox_OrderType.Items.Count > 0)
                         {
                             if (this.ordertype == 2)
                             {
-                                combobox_OrderType.SelectedIndex = 1;
+                                combobox_OrderType.SelectedItem = combobox_OrderType.Items.Cast<ComboBoxItem>().FirstOrDefault(c => "2".Equals(c.Tag)) ?? combobox_OrderType.Items[0];
                             }
                             else
                             {
