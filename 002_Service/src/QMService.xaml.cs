@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
+using DataObject = TCoreAPI.DataObject;
 
 namespace Service
 {
@@ -41,6 +42,12 @@ namespace Service
             {
                 Thread th = new Thread(delegate ()
                 {
+                    TradeAPI = TCoreAPI.Trade.GetTradeAPI();
+                    if (TradeAPI != null)
+                    {
+                        TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                        TCoreAPI.Trade.Connect(TradeAPI);
+                    }
                 });
                 th.Start();
             }
@@ -69,11 +76,11 @@ namespace Service
                     var orderbox = MsgData as DataObject;
                     var userAcc = NewUseAccount == null ? "" : NewUseAccount.Account;
                     var symbol = orderbox.Symbol;
-                    // A quantity of "0" becomes 1. Any other non-numeric text throws and is logged
-                    // by the catch below.
-                    var qty = orderbox.Qty == "0" ? 1 : Convert.ToInt32(orderbox.Qty);
+                    // A quantity of "0" or none becomes 1. Any other non-numeric text throws and is
+                    // logged by the catch below.
+                    var qty = (orderbox.Qty == "0" || string.IsNullOrWhiteSpace(orderbox.Qty)) ? 1 : Convert.ToInt32(orderbox.Qty);
                     var exchange = string.IsNullOrEmpty(orderbox.Exchange) ? "" : orderbox.Exchange;
-                    var seil = Convert.ToInt32(orderbox.Side);
+                    var seil = string.IsNullOrWhiteSpace(orderbox.Side) ? 0 : Convert.ToInt32(orderbox.Side);
                     var trigType = string.IsNullOrWhiteSpace(orderbox.Side) ? 1 : Convert.ToInt32(orderbox.Side);
                     // Side "0" always sends price "0", whatever Price holds. An empty Price also
                     // gives "0".
@@ -85,7 +92,9 @@ namespace Service
                     // strings.
                     var useAccount = NewUseAccount == null ? "" : NewUseAccount.Account;
                     var useBroker = NewUseAccount == null ? "" : NewUseAccount.BrokerID;
-                    NewOrderBox.MutilControl.ShowOrderBox(0, useAccount, useBroker, symbol, qty, trigType, exchange, accList, seil, price);
+                    // No underlying is passed (the exchange is none): the box takes an option's
+                    // underlying from its first quote.
+                    NewOrderBox.MutilControl.ShowOrderBox(0, useAccount, useBroker, symbol, qty, trigType, "", accList, seil, price);
                 }
                 else if (g == "OrderBox_QuoteMonitor")
                 {
@@ -118,9 +127,10 @@ namespace Service
                     else
                     {
                         Acc = Acc;
-                        NewUseAccount = accountGroupMap.FirstOrDefault(x => x.Account == Acc);
-                        var _tmpAccName = NewUseAccount.AccountName;
-                        var _tmpAcc = NewUseAccount.Account;
+                        // An unknown group leaves the chosen account as it was.
+                        NewUseAccount = accountGroupMap.FirstOrDefault(x => x.Account == Acc) ?? NewUseAccount;
+                        var _tmpAccName = NewUseAccount?.AccountName;
+                        var _tmpAcc = NewUseAccount?.Account;
                     }
                 }
             }
