@@ -423,6 +423,9 @@ namespace NewOrderBox
             this.labelqty.Text = "Disclose";
             this.ComboBox_slice.Items.Add("Lots");
             this.ComboBox_slice.Items.Add("%");
+            // Until the INI files give them, slicing counts lots and the variance is 0 (NewOrder reads both).
+            this.ComboBox_slice.SelectedIndex = 0;
+            this.intUpDown_Variance.Value = 0;
             this.labelVariance.Text = "Variance";
             this.labelpercent.Text = "%";
 
