@@ -14,6 +14,7 @@ using System.Drawing;
 using System.Windows.Threading;
 using System.Net.NetworkInformation;
 using TCoreAPI;
+using Quote;
 using System.Runtime.InteropServices;
 
 namespace NewOrderBox

@@ -7,6 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using TCTradeWrapperAPILib;
 using TCoreAPI;
+using Quote;
 using System.Windows.Controls.Primitives;
 using Xceed.Wpf.Toolkit;
 using I4Framework;

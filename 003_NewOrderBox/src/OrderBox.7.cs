@@ -10,6 +10,7 @@ using I4Framework;
 using I4Framework.Svc;
 using TCMemberLoginAPILib;
 using TCoreAPI;
+using Quote;
 using TCQuoteWrapperAPILib;
 using TCTradeWrapperAPILib;
 
