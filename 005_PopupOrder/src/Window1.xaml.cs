@@ -34,7 +34,7 @@ namespace PopupOrder
         /// </summary>
         private const double factor = 10000000000.0;
 
-        private string orderID;
+        private string orderID = "";
         private Int32 nSecurityType = -1;
 
         private Boolean isQuoteConnected = false;
@@ -59,6 +59,34 @@ namespace PopupOrder
             this.listBox1.ItemsSource = this._DataList1;
 
             I4Framework.Func.RegisterMessage(this, Defines.GROUP_PLACE_ORDER, false);
+        }
+
+        /// <summary>
+        /// The host calls this at each start-up status. Both windows are made, hidden, before the
+        /// page exists: their constructors register the message groups they answer.
+        /// </summary>
+        public static void I4EventInitialize(I4Framework.I4EventArgs i4e)
+        {
+            if (i4e.Status == Define.Status.ComponentsReady)
+            {
+                new Window1();
+                new Window2();
+            }
+        }
+
+        /// <summary>
+        /// The APIs are made on the first show; the connect then subscribes the requested contract
+        /// and fills the accounts.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.QuoteAPI = Quote.GetQuoteAPI();
+            this.QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            this.QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            this.TradeAPI = TCoreAPI.Trade.GetTradeAPI();
+            this.TradeAPI.OnCommandMsg += TradeAPI_OnCommandMsg;
+            this.TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+            Connect(ALL);
         }
 
         /// <summary>
@@ -185,8 +213,8 @@ namespace PopupOrder
 
                      if (myData[8] != null)
                      {
-                         // The incoming price is scaled by 10^6, so "12345000" fills in 12.345.
-                         var price = Convert.ToDouble(myData[8]) / 1000000.0;
+                         // The incoming price is scaled by 10^10, so "123450000000" fills in 12.345.
+                         var price = Convert.ToDouble(myData[8]) / factor;
                          this.PriceBox.Text = $"{price:0.##########}";
                      }
 
@@ -456,9 +484,9 @@ namespace PopupOrder
 
             var objects = this.orderID.Split('.');
 
-            // Without a complete account list no order is sent; the connect started above has not
-            // delivered accounts yet.
-            if (this.accountMap.Count == 0)
+            // Without a complete account list or a selected account no order is sent; the connect
+            // started above has not delivered accounts yet.
+            if (!this.accountMap.ContainsKey(this.AccountComboBox.SelectedIndex))
                 return;
 
             var account = this.accountMap[this.AccountComboBox.SelectedIndex];
@@ -470,9 +498,9 @@ namespace PopupOrder
                 nop.Security = objects[1];
                 nop.BrokerID = account.BrokerID;
                 nop.Account = account.Account;
-                // The price box value is scaled by 10^10 and truncated, e.g. 12.345 becomes
+                // The price box value is scaled by 10^10 and rounded, e.g. 12.345 becomes
                 // "123450000000".
-                nop.Price = ((Int64)(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
+                nop.Price = ((Int64)Math.Round(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
                 nop.OrderQty = Convert.ToInt32(this.QtyBox.Text);
                 if ((bool)this.RadioBuy.IsChecked)
                 {
@@ -509,7 +537,7 @@ namespace PopupOrder
                 nop.BrokerID = account.BrokerID;
                 nop.Account = account.Account;
                 nop.Month = objects[2];
-                nop.Price = ((Int64)(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
+                nop.Price = ((Int64)Math.Round(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
                 nop.OrderQty = Convert.ToInt32(this.QtyBox.Text);
                 if ((bool)this.RadioBuy.IsChecked)
                 {
@@ -550,9 +578,28 @@ namespace PopupOrder
         }
         #endregion
 
+        /// <summary>
+        /// As Window2's: drops the current contract (orderID) when bUnSub is set and subscribes
+        /// strSymbol; the contract already current is left as it is.
+        /// </summary>
         private void SubQuote(int nType, string strSymbol, string strName, bool bUnSub)
         {
             if (this.QuoteAPI == null) return;
+
+            if (bUnSub && !string.IsNullOrEmpty(this.orderID) && this.orderID == strSymbol)
+                return;
+
+            try
+            {
+                if (bUnSub && !string.IsNullOrEmpty(this.orderID))
+                    Quote.UnSubSymbol(this.QuoteAPI, (int)Quote.DataType.RealTime, this.orderID);
+
+                if (strSymbol != string.Empty)
+                    Quote.SubSymbol(this.QuoteAPI, (int)Quote.DataType.RealTime, strSymbol);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace PopupOrder
         public const double factor = 1e+10;
 
         private int nSecurityType;
-        private string strSecurity;
+        private string strSecurity = "";
         private string strSecurityName;
         private bool isQuoteConnected = false;
         private bool isAlertLoaded = false;
@@ -62,6 +62,38 @@ namespace PopupOrder
         #endregion
 
         #region methods
+        /// <summary>
+        /// Made hidden at start-up (Window1.I4EventInitialize): registers the groups it answers and
+        /// connects its quote API, whose first connect restores the saved alerts.
+        /// </summary>
+        public Window2()
+        {
+            InitializeComponent();
+
+            _AlertData = new ObservableCollection<AlertData>();
+            _DataList1 = new ObservableCollection<W2_ListBoxData>();
+            for (int i = 0; i < 7; i++)
+                _DataList1.Add(new W2_ListBoxData());
+            mapSymbol2Alert = new Dictionary<string, AlertData>();
+            SettingDataGrid.ItemsSource = _AlertData;
+            ListBox1.ItemsSource = _DataList1;
+
+            Func.RegisterMessage(this, Defines.GROUP_ALERT_SETTING, false);
+            Func.RegisterMessage(this, Defines.GROUP_REQUEST_ALERT_STATUS, false);
+
+            QuoteAPI = Quote.GetQuoteAPI();
+            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI.OnQuoteTrigger += QuoteAPI_OnQuoteTrigger;
+            Connect();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ColumnField.ItemsSource = AlertData.FieldList;
+            ColumnCondition.ItemsSource = AlertData.ConditionList;
+        }
+
         /// <summary>
         /// Hooks the custom close button and title bar if the window template provides them.
         /// Dragging the title bar moves the window.
@@ -117,10 +149,10 @@ namespace PopupOrder
                         {
                             TCQuoteWrapperAPILib.QuoteDataStock qdStock = (TCQuoteWrapperAPILib.QuoteDataStock)QuoteData;
                             var temp = qdStock.FilledTime.ToString();
-                            // FilledTime is read as a digit string whose first character is the
-                            // hour and the next four are minutes and seconds. For example, 93005
-                            // becomes "9:30:05". Only a single-digit hour fits this layout.
-                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, 1)), temp.Substring(1, 2), temp.Substring(3, 2));
+                            // FilledTime is read as a digit string whose last four characters are
+                            // minutes and seconds and the rest the hour. For example, 93005
+                            // becomes "9:30:05" and 143005 "14:30:05".
+                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, temp.Length - 4)), temp.Substring(temp.Length - 4, 2), temp.Substring(temp.Length - 2));
                             //convert UTC time to local time
                             DateTime utc = DateTime.SpecifyKind(DateTime.Parse(time), DateTimeKind.Utc);
                             DateTime local = utc.ToLocalTime();
@@ -131,7 +163,7 @@ namespace PopupOrder
                         {
                             TCQuoteWrapperAPILib.QuoteDataFuture qdFuture = (TCQuoteWrapperAPILib.QuoteDataFuture)QuoteData;
                             var temp = qdFuture.FilledTime.ToString();
-                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, 1)), temp.Substring(1, 2), temp.Substring(3, 2));
+                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, temp.Length - 4)), temp.Substring(temp.Length - 4, 2), temp.Substring(temp.Length - 2));
                             //convert UTC time to local time
                             DateTime utc = DateTime.SpecifyKind(DateTime.Parse(time), DateTimeKind.Utc);
                             DateTime local = utc.ToLocalTime();
@@ -142,7 +174,7 @@ namespace PopupOrder
                         {
                             TCQuoteWrapperAPILib.QuoteDataOption qdOption = (TCQuoteWrapperAPILib.QuoteDataOption)QuoteData;
                             var temp = qdOption.FilledTime.ToString();
-                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, 1)), temp.Substring(1, 2), temp.Substring(3, 2));
+                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, temp.Length - 4)), temp.Substring(temp.Length - 4, 2), temp.Substring(temp.Length - 2));
                             //convert UTC time to local time
                             DateTime utc = DateTime.SpecifyKind(DateTime.Parse(time), DateTimeKind.Utc);
                             DateTime local = utc.ToLocalTime();
