@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using TCoreAPI;
+using APPManager.SystemManager;
 
 namespace APPManager
 {

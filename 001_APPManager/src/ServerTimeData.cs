@@ -1,4 +1,5 @@
-// The clock UserInfo shows (MainContent.serverTimeData): the time, refreshed every second.
+// The clock UserInfo shows (MainContent.serverTimeData): the core's time (this machine's plus the
+// difference the member API reports), refreshed every second.
 using System;
 using System.ComponentModel;
 using System.Threading;
@@ -13,8 +14,11 @@ namespace APPManager
 
         public ServerTimeData()
         {
-            timer = new Timer(state => Time = DateTime.Now.ToString("HH:mm:ss"), null, 0, 1000);
+            timer = new Timer(state => Time = DateTime.Now.AddSeconds(TimeDiff).ToString("HH:mm:ss"), null, 0, 1000);
         }
+
+        /// <summary>The seconds the core's clock is ahead of this machine's.</summary>
+        public int TimeDiff { get; set; }
 
         public string Time
         {

@@ -8,7 +8,7 @@ using I4Framework;
 
 namespace APPManager
 {
-    public static partial class Setting
+    public static class Setting
     {
         private const uint ES_CONTINUOUS = 0x80000000, ES_SYSTEM_REQUIRED = 0x00000001;
 
