@@ -1,7 +1,8 @@
 // The shell's dialog, which its callers create by type code: a message, a question (OK/Cancel,
 // answered through DialogResult) or a progress note without buttons. p1 is the app's name (or the
-// title for type 0), p2 the text (type 0 and 16) or "1" for a forced update (type 2). Type 1 starts
-// the system update on OK; the loading dialog (4) shows a stop button when the app is slow to start.
+// title for type 0), p2 the text (type 0, and 16 when it asks to restart) or "1" for a forced update
+// (type 2). On OK type 1 starts the system update and the restart question restarts the shell; the
+// loading dialog (4) shows a stop button when the app is slow to start.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -22,6 +23,7 @@ namespace APPManager
         /// <summary>Set when the dialog was closed with its close button, which cancels the action.</summary>
         public bool cancel_exec = false;
         private readonly int type;
+        private readonly bool restartPrompt;
 
         private static readonly int[] progressTypes = { 4, 6, 15, 32, (int)DialogType.LoadingClose };
         private static readonly int[] messageTypes = { -1, 8, 9, 10, 11, 29, 30, 34, 36, 37, 44, 45, 46, 47, 48, 53, 58, 59 };
@@ -56,6 +58,7 @@ namespace APPManager
         {
             InitializeComponent();
             this.type = type;
+            restartPrompt = type == 16 && p2 != "";
             ShowInTaskbar = !owned;
             if (MainContent.AppExtendedResources == "Dark")
             {
@@ -92,6 +95,10 @@ namespace APPManager
             if (type == 1)
             {
                 MainContent.DoSystemUpdate();
+            }
+            else if (restartPrompt)
+            {
+                MainContent.ReStartAppManager();
             }
         }
 
