@@ -116,7 +116,7 @@ namespace APPManager.Download
 
                             this.statusCode = dict["COD"];
 
-                            String filename = "AppInfo.xml";
+                            String filename = MainContent.AppFilesPath + appId + "\\AppInfo.xml";
                             if (File.Exists(filename))
                             {
                                 Property<String, String> ProperID = new Property<String, String>();

@@ -307,16 +307,16 @@ namespace APPManager.Download
                                         // Placeholders become "key version", for example "[TCore]"
                                         // becomes "TCoreX 1.2.3" when tcore_key is "TCoreX". These
                                         // lookups throw if the server did not return the app,
-                                        // tcore, ".PermanentData" or ".Files" entries.
+                                        // tcore or ".PermanentData" entries; ".Files" is optional.
                                         total_update_info = total_update_info.Replace("[AppManager]", app_key + " " + dict[app_key]);
                                         total_update_info = total_update_info.Replace("[TCore]", tcore_key + " " + dict[tcore_key]);
                                         total_update_info = total_update_info.Replace("[PermanentData]", app_key + ".PermanentData " + dict[app_key + ".PermanentData"]);
-                                        total_update_info = total_update_info.Replace("[Files]", app_key + ".Files " + dict[app_key + ".Files"]);
+                                        total_update_info = total_update_info.Replace("[Files]", app_key + ".Files " + (dict.ContainsKey(app_key + ".Files") ? dict[app_key + ".Files"] : ""));
 
                                         app_manager_total_ver = app_key + " " + dict[app_key];
                                         tcore_total_ver = tcore_key + " " + dict[tcore_key];
                                         permanent_total_ver = app_key + ".PermanentData " + dict[app_key + ".PermanentData"];
-                                        file_total_ver = app_key + ".Files " + dict[app_key + ".Files"];
+                                        file_total_ver = app_key + ".Files " + (dict.ContainsKey(app_key + ".Files") ? dict[app_key + ".Files"] : "");
 
                                         // A title and notes are published only for packages that
                                         // actually have a pending version. The per-package notes
