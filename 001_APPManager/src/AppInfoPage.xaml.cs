@@ -313,7 +313,7 @@ namespace APPManager
                 ErrorMsg.Visibility = Visibility.Hidden;
 
                 btn_install.IsEnabled = false;
-                btn_install.IsEnabled = false;
+                btn_update.IsEnabled = false;
             });
         }
 
@@ -619,7 +619,7 @@ namespace APPManager
             // cancelDownload is static and shared by all downloads, so it is reset before each new
             // download window starts.
             DownloadingApp.cancelDownload = false;
-            downloadingWindow = new DownloadingApp(appId, appName, this.timeStamp, this.statusCode, this.cate, "", false, true);
+            downloadingWindow = new DownloadingApp(appId, appName, this.appVersion, this.timeStamp, this.statusCode, this.cate, false, true);
 
             try
             {
@@ -658,7 +658,7 @@ namespace APPManager
                 }
 
                 DownloadingApp.cancelDownload = false;
-                downloadingWindow = new DownloadingApp(appId, appName, this.timeStamp, this.statusCode, this.cate, "", false, true);
+                downloadingWindow = new DownloadingApp(appId, appName, this.appVersion, this.timeStamp, this.statusCode, this.cate, false, true);
 
                 try
                 {

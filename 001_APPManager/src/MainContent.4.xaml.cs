@@ -584,7 +584,7 @@ namespace APPManager
 					{
 						releaseType = "06";
 					};
-					APPManager.Download.DownloadingApp downloadingWindow = new APPManager.Download.DownloadingApp(appid, "", "", releaseType, "1", "", false, true);
+					APPManager.Download.DownloadingApp downloadingWindow = new APPManager.Download.DownloadingApp(appid, "", "", "", releaseType, "", false, true);
 					try
 					{
 						downloadingWindow.Owner = System.Windows.Application.Current.MainWindow;
