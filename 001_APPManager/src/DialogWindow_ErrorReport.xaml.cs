@@ -151,8 +151,7 @@ namespace APPManager
                 loading_win.Activate();
 
                 // Collecting and packing run off the UI thread to keep the loading window
-                // responsive, but the dialog and IsEnabled calls in the error paths below touch
-                // WPF objects from this thread.
+                // responsive; the dialogs of the error paths below are shown on the UI thread.
                 Thread thread = new Thread(new ThreadStart(delegate()
                 {
                     try
@@ -170,6 +169,7 @@ namespace APPManager
                             appinfo = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + m_appid + "\\AppInfo.xml", this, true);
                             if (appinfo == null)
                             {
+                                this.Dispatcher.Invoke(new Action(() => {
                                 DialogWindow win_msg = new DialogWindow(14, true, "", "", true);
                                 win_msg.text3.Text = Func.GetResource("APPM.k706", "Submit fail").ToString();
                                 try
@@ -186,6 +186,7 @@ namespace APPManager
                                 loading_win.Close();
                                 loading_win = null;
                                 this.IsEnabled = true;
+                                }));
                                 return;                                
                             }    
                         }
@@ -343,6 +344,7 @@ namespace APPManager
                         }
                         else
                         {
+                            this.Dispatcher.Invoke(new Action(() => {
                             DialogWindow win = new DialogWindow(14, true, "", "", true);
                             win.text3.Text = Func.GetResource("APPM.k706", "Submit fail").ToString();
                             try
@@ -359,11 +361,13 @@ namespace APPManager
                             loading_win.Close();
                             loading_win = null;
                             this.IsEnabled = true;
+                            }));
                         }
                     }
                     catch(Exception ex)
                     {
                         Func.SystemLogger(Define.LogStatus.FAIL, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                        this.Dispatcher.Invoke(new Action(() => {
                         DialogWindow win = new DialogWindow(14, true, "", "", true);
                         win.text3.Text = Func.GetResource("APPM.k706", "Submit fail").ToString();
                         try
@@ -380,6 +384,7 @@ namespace APPManager
                         loading_win.Close();
                         loading_win = null;
                         this.IsEnabled = true;
+                        }));
                     }
                 }));
                 thread.Start();
@@ -1002,7 +1007,7 @@ namespace APPManager
                 byte[] formitembytes = Encoding.UTF8.GetBytes(formitem);
                 // The trailer closes the single multipart part; the header is encoded as UTF-8 so
                 // a non-ASCII file name is counted in bytes, not characters, in the length below.
-                byte[] trailer = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
+                byte[] trailer = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
                 FileStream fileStream1 = new FileStream(uploadfile, FileMode.Open, FileAccess.Read);
                 // ContentLength must equal header bytes plus file bytes plus trailer bytes
                 // exactly, because HttpWebRequest rejects a request stream that writes more or
