@@ -54,7 +54,7 @@ namespace APPManager
 
 
         public bool isUpdateing = false;
-        private DownloadingApp downloadingWindow = null;
+        protected internal DownloadingApp downloadingWindow = null;
 
         public bool multiLine;
 
@@ -194,6 +194,7 @@ namespace APPManager
                             TSR = true;
                             btn_delete.IsEnabled = false;
                         }
+                        CheckVersion(appNewVersion);
                     }
                 }
                 catch (Exception) { }
@@ -842,7 +843,7 @@ namespace APPManager
                                 MainContent.hash_layout_appid.Remove(appId);
                             }
 
-                            if (!AppManagement2.self.stackPanel.Children.Contains(this))
+                            if (AppManagement2.self != null && !AppManagement2.self.stackPanel.Children.Contains(this))
                             {
                                 AppManagement2.self.AddItem(this.appId);
                             }
@@ -1138,6 +1139,142 @@ namespace APPManager
             catch (System.Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Notes the store's version: an installed app shows Delete, and Update when the store has another
+        /// version; an app not installed shows Install.
+        /// </summary>
+        public void CheckVersion(string version)
+        {
+            appNewVersion = version;
+            text_newVersion.Text = version;
+            needUpdate = appVersion != "" && MainContent.CompareVersion(version, appVersion);
+            if (!isUpdateing)
+            {
+                btn_install.Visibility = appVersion == "" ? Visibility.Visible : Visibility.Collapsed;
+                btn_update.Visibility = needUpdate ? Visibility.Visible : Visibility.Collapsed;
+                btn_delete.Visibility = appVersion == "" ? Visibility.Collapsed : Visibility.Visible;
+            }
+        }
+
+        /// <summary>Switches the item to the app installed since it was made: version, program, icon, buttons.</summary>
+        public void AfterInstalled()
+        {
+            Property<string, string> tmpAppInfo = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appId + "\\AppInfo.xml", this);
+            if (tmpAppInfo == null)
+                return;
+            appVersion = tmpAppInfo["APPVER"];
+            text_version.Text = "V" + appVersion;
+            appTimeStamp = tmpAppInfo.ContainsKey("TIMESTAMP") ? tmpAppInfo["TIMESTAMP"] : "";
+            ExeFileName = MainContent.AppFilesPath + appId + "\\" + tmpAppInfo["APPDIR"] + "\\" + tmpAppInfo["APPEXE"];
+            appWorkingPath = MainContent.AppFilesPath + appId + "\\" + tmpAppInfo["APPDIR"] + "\\";
+            IconFileName = MainContent.AppFilesPath + appId + "\\AppImg.ico";
+            dragDropEffect = DragDropEffects.Copy;
+            TSR = tmpAppInfo.ContainsKey("TSR") && tmpAppInfo["TSR"] == "1";
+            btn_delete.IsEnabled = !TSR;
+            image.Cursor = System.Windows.Input.Cursors.Hand;
+            image.IsHitTestVisible = true;
+            LoadExistImage();
+            CheckVersion(appNewVersion);
+        }
+
+        /// <summary>
+        /// Downloads and installs the store's version of the app in a DownloadingApp, whose progress this
+        /// item and the app's tile show and whose three events end it here. isInstall is a first install,
+        /// which clears a leftover folder first; for an update a running copy of the app is closed first:
+        /// forced (isForce), after asking (isAlert), else the update is not started. needOverWrite is the
+        /// callers' "replace the installed files", which every download does.
+        /// </summary>
+        public virtual void DoUpdate(bool isAlert, bool isForce, bool isInstall = false, bool needOverWrite = false)
+        {
+            try
+            {
+                if (isUpdateing)
+                    return;
+                if (isInstall)
+                {
+                    if (System.IO.Directory.Exists(MainContent.AppFilesPath + appId))
+                        MainContent.DeleteDirectory(MainContent.AppFilesPath + appId, this);
+                }
+                else if (MainContent.ProcessRunning(ExeFileName, appId, appName, isAlert, isForce))
+                {
+                    return;
+                }
+                isUpdateing = true;
+                DownloadingApp.cancelDownload = false;
+
+                string downloading = Func.GetResource("APPM.k947", "Downloading").ToString();
+                btn_install.IsEnabled = false;
+                btn_update.IsEnabled = false;
+                btn_delete.IsEnabled = false;
+                btn_install.Content = downloading;
+                btn_update.Content = downloading;
+                btn_cancel.Content = "Cancel";
+                btn_cancel.IsEnabled = true;
+                btn_cancel.Visibility = Visibility.Visible;
+                DownloadInfoIndicator2.GifSource = Prop.AppDictionariesAPath + @"Images\loading.gif";
+                DownloadInfoIndicator2.Visibility = Visibility.Visible;
+                foreach (AppListItemBig item in MainContent.list_appListItemBig)
+                {
+                    if (item.appId == appId)
+                    {
+                        item.image.IsEnabled = false;
+                        item.image.Opacity = 0.5;
+                    }
+                }
+                foreach (AppListItemBig2 item in MainContent.list_appListItemBig2)
+                {
+                    if (item.appId == appId)
+                    {
+                        item.btn_execute.Visibility = Visibility.Collapsed;
+                        item.btn_comingSoon.Visibility = Visibility.Collapsed;
+                        item.btn_install.Visibility = Visibility.Visible;
+                        item.btn_install.IsEnabled = false;
+                        item.btn_install.Content = downloading;
+                    }
+                }
+
+                downloadingWindow = new DownloadingApp(appId, appName, appVersion, appTimeStamp, statusCode, cate, false, true);
+                downloadingWindow.OnFailedEvent += new DownloadingApp.DownloadFailedDelegate(downloadingWindow_OnFailedEvent);
+                downloadingWindow.OnDownloadCompletedEvent += new DownloadingApp.DownloadCompletedDelegate(downloadingWindow_OnDownloadCompletedEvent);
+                downloadingWindow.OnInstalledCompletedEvent += new DownloadingApp.InstalledCompletedDelegate(downloadingWindow_OnInstalledCompletedEvent);
+                downloadingWindow.StartDownload();
+            }
+            catch (System.Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        private void btn_install_Click(object sender, RoutedEventArgs e)
+        {
+            DoUpdate(true, false, true);
+        }
+
+        private void btn_update_Click(object sender, RoutedEventArgs e)
+        {
+            DoUpdate(true, false);
+        }
+
+        private void btn_delete_Click(object sender, RoutedEventArgs e)
+        {
+            if (AppItemActions.Delete(appId, appName, appVersion, ExeFileName))
+            {
+                appVersion = "";
+                text_version.Text = "V" + appNewVersion;
+                CheckVersion(appNewVersion);
+            }
+        }
+
+        /// <summary>Stops the download; the item is reset as after a failed one.</summary>
+        public void btn_cancel_Click(object sender, RoutedEventArgs e)
+        {
+            if (downloadingWindow != null && isUpdateing)
+            {
+                downloadingWindow.CancelDownloadApp();
+                downloadingWindow_OnFailedEvent(this, EventArgs.Empty);
             }
         }
 
