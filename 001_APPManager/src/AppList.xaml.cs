@@ -16,7 +16,6 @@ using System.Net.NetworkInformation;
 using System.Collections.Specialized;
 using System.Management;
 using Newtonsoft.Json;
-using MessageBox = I4Framework.MessageBox;
 using I4Framework;
 using I4Framework.Utilities;
 using MenuItem = System.Windows.Controls.MenuItem;

@@ -212,7 +212,7 @@ namespace APPManager
                         string shortcutFileName = Path.GetTempPath() + obj.appName + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false) + ".lnk";
                         try
                         {
-                            DataObject dragDataObj = new DataObject();
+                            System.Windows.DataObject dragDataObj = new System.Windows.DataObject();
                             if (obj.dragDropEffect == DragDropEffects.Copy)
                             {
                                 // Only Copy tiles carry a file. The shortcut restarts this manager

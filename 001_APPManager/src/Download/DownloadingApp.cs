@@ -1035,7 +1035,7 @@ namespace APPManager.Download
 
             // GetHicon creates an unmanaged handle that Icon.FromHandle does not take ownership
             // of, so disposing the Icon does not free it.
-            return Icon.FromHandle(square.GetHicon());
+            return System.Drawing.Icon.FromHandle(square.GetHicon());
         }
 
         private void CloseWindow()
