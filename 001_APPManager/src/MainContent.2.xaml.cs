@@ -760,6 +760,9 @@ namespace APPManager
                         Trace.WriteLine("[I4EventInitialize] MainWindowReady");
                         Func.SystemLogger(LogStatus.REL, null, "[I4EventInitialize] MainWindowReady");
                         I4Framework.Prop.IsShowMainWindow = false;
+                        page1 = new AppList();
+                        page1_3 = new AppList3();
+                        appStoreWin = new AppStoreWindow();
 
                         Application.Current.MainWindow.Closing += new CancelEventHandler(MainWindow_Closing);
 

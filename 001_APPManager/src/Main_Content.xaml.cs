@@ -809,7 +809,7 @@ namespace APPManager
         }
 
 
-        public void ShowSystemTrayMessage(string title, string info, string url, string appid, string appver, bool newOnSale = false, int type = 0, int code = 0, string brokerName = "", string account = "", string msgDate = "", string msgTime = "", bool showPopMessage = true)
+        public void ShowSystemTrayMessage(string title, string info, string url = "", string appid = "", string appver = "", bool newOnSale = false, int type = 0, int code = 0, string brokerName = "", string account = "", string msgDate = "", string msgTime = "", bool showPopMessage = true)
         {
             try
             {
