@@ -762,7 +762,7 @@ namespace APPManager
                         I4Framework.Prop.IsShowMainWindow = false;
                         page1 = new AppList();
                         page1_3 = new AppList3();
-                        appStoreWin = new AppStoreWindow();
+                        if (MainWindowPostfix == "4") appStoreWin = new AppStoreWindow();
 
                         Application.Current.MainWindow.Closing += new CancelEventHandler(MainWindow_Closing);
 
