@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
+using I4Framework.Define;
 
 namespace APPManager.SystemManager
 {

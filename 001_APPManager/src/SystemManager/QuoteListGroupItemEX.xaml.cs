@@ -1,4 +1,3 @@
-using I4Framework.BuilderInterface;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

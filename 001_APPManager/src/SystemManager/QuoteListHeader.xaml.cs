@@ -1,5 +1,4 @@
 using I4Framework;
-using I4Framework.BuilderInterface;
 using I4Framework.Define;
 using System;
 using System.Collections.Generic;

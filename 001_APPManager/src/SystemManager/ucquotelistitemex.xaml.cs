@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using I4Framework.EntityHelper;
 using I4Framework;
 namespace APPManager.SystemManager
 {
