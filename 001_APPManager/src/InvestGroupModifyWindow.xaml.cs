@@ -333,6 +333,26 @@ namespace APPManager
             Func.SystemLogger(LogStatus.DEBUG, this, "[QuoteAPI_OnCommandMsg] MsgType=" + MsgType + " MsgCode=" + MsgCode + " MsgString=" + MsgString);
         }
         /// <summary>
+        /// Gets and connects the quote API of the product tree, hooks this window's handlers and
+        /// asks for the portfolio classifications; a reply already there marks them ready at once.
+        /// </summary>
+        private void ez()
+        {
+            try
+            {
+                TCQuoteAPIEx api = TCoreAPI.Quote.GetQuoteAPI();
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                TCoreAPI.Quote.Connect(api, 0);
+                QuoteAPI = api;
+                if (QuoteAPI.GetSymbolClassifications(param1, "", "", "", "") != "") QuoteAPI_OnSymbolClassificationsUpdate();
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+        /// <summary>
         /// Clearing group_name makes a later Reload on this instance start a new group instead of
         /// reopening this one.
         /// </summary>
@@ -572,8 +592,8 @@ namespace APPManager
             {
                 if (value != _IsExpanded)
                 {
-                    _IsExpanded = true;
-                    NotifyPropertyChanged("IsChecked");
+                    _IsExpanded = value;
+                    NotifyPropertyChanged("IsExpanded");
                 }
             }
         }

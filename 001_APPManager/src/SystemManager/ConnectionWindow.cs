@@ -566,7 +566,7 @@ namespace APPManager.SystemManager
                             }
                             if (quote != null)
                             {
-                                if (data.Password == null || data.Password == "")
+                                if (data.Password == null || data.Password == "" || data.Password == "xxxxxxxxxx")
                                 {
                                     data.Password = MainContent.TradeAccountAPI.GetAccountPassword(data.SelectBrokerID, data.InventorID);
                                 }

@@ -485,7 +485,7 @@ namespace APPManager.SystemManager
 
                         Client.DownloadProgressChanged += Client_DownloadProgressChanged;
                         Client.DownloadFileCompleted += Client_DownloadFileCompleted;
-                        Client.DownloadFileAsync(new Uri(I4Framework.Func.GetAppGlobalPermanentData("TeamViewerUrl_" + I4Framework.Prop.AppCulture, "", false)), "TeamViewerQS_" + I4Framework.Prop.AppCulture + ".exe");
+                        Client.DownloadFileAsync(new Uri(I4Framework.Func.GetAppGlobalPermanentData("TeamViewerUrl_" + I4Framework.Prop.AppCulture, "", false)), updateFile);
                         isDownloading = true;
                     }
                 }

@@ -102,6 +102,12 @@ namespace APPManager.SystemManager
             {
                 try
                 {
+                    string systemName = Func.GetAppGlobalPermanentData("TCSystemName", "JALRELOR") + (MainContent.SessionType == "SIM" ? "_SIM" : "");
+                    if (MainContent.QuoteAccountAPI == null) MainContent.QuoteAccountAPI = new TCQuoteAccountAPILib.QuoteAccountAPI();
+                    MainContent.QuoteAccountAPI.OnQuoteStatus += quoteAcc_OnQuoteStatus;
+                    MainContent.QuoteAccountAPI.OnCommandMsg += quoteAcc_OnCommandMsg;
+                    int ret = MainContent.QuoteAccountAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), systemName);
+                    Func.SystemLogger(LogStatus.TRACE, this, new string[] { "QuoteAccountAPI.Connect " + systemName + " ret=" + ret });
                 }
                 catch (Exception ex)
                 {
@@ -119,6 +125,12 @@ namespace APPManager.SystemManager
             {
                 try
                 {
+                    string systemName = Func.GetAppGlobalPermanentData("TCSystemName", "JALRELOR") + (MainContent.SessionType == "SIM" ? "_SIM" : "");
+                    if (MainContent.QuoteAdvAPI == null) MainContent.QuoteAdvAPI = new TCQuoteAdvAPILib.QuoteAdvAPI();
+                    MainContent.QuoteAdvAPI.OnCommandMsg += quoteAdv_OnCommandMsg;
+                    MainContent.QuoteAdvAPI.OnGreeksListUpadte += quoteAdv_OnGreeksListUpadte;
+                    int ret = MainContent.QuoteAdvAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), systemName);
+                    Func.SystemLogger(LogStatus.TRACE, this, new string[] { "QuoteAdvAPI.Connect " + systemName + " ret=" + ret });
                 }
                 catch (Exception ex)
                 {
@@ -267,12 +279,12 @@ namespace APPManager.SystemManager
                     if (list.Length > 0)
                     {
                         //扮演品牌分隔線功能
-                        QuoteListCategoryItemEX category = new QuoteListCategoryItemEX();
+                        QuoteListCategoryItemEX category = stackPanel1.Children.OfType<QuoteListCategoryItemEX>().FirstOrDefault(c => c.cate == "Greeks") ?? new QuoteListCategoryItemEX();
                         category.cate = "Greeks";
                         category.text.Text = Func.GetResource("SM.k148", "Greeks Quote Service").ToString();
-                        // Inserted at index 0 on each call, so the Greeks category stays at the
-                        // top of the list.
-                        stackPanel1.Children.Insert(0, category);//置頂
+                        // Inserted once at index 0, so the Greeks category stays at the top of the
+                        // list.
+                        if (!stackPanel1.Children.Contains(category)) stackPanel1.Children.Insert(0, category);//置頂
 
                         for (int i = 0; i < list.Length; i++)
                         {
@@ -304,9 +316,9 @@ namespace APPManager.SystemManager
                             quoteitem.group = "Greeks";
                             quoteitem.brokerGroupName = brokername;
 
-                            // A new header replaces any stored "Greeks" header on each pass, so
-                            // earlier Greeks headers stay in the panel but are no longer tracked.
-                            QuoteListHeader header = new QuoteListHeader(quoteitem.group);
+                            // The stored "Greeks" header is reused, so it keeps the groups attached
+                            // to it by earlier lists.
+                            QuoteListHeader header = dict_quoteHeader.ContainsKey(quoteitem.group) ? dict_quoteHeader[quoteitem.group] : new QuoteListHeader(quoteitem.group);
                             dict_quoteHeader[quoteitem.group] = header;
 
 
@@ -483,6 +495,8 @@ namespace APPManager.SystemManager
                                         }
                                     }
                                 }
+                                // The row goes under its header.
+                                if (!stackPanel1.Children.Contains(quoteitem)) stackPanel1.Children.Insert(stackPanel1.Children.IndexOf(header) + 1, quoteitem);
 
                                 // Refreshes the info page only when it shows this item's group.
                                 if (QuoteInfoPageEX.self != null)

@@ -15,6 +15,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
+using Quote;
 using System.Diagnostics;
 
 namespace APPManager.SystemManager
@@ -270,6 +271,27 @@ namespace APPManager.SystemManager
         void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
             Func.SystemLogger(Define.LogStatus.COMMAND, this, new string[] { "[QuoteAPI_OnCommandMsg] MsgType=" + MsgType + " MsgCode=" + MsgCode + " MsgString=" + MsgString });
+        }
+
+        /// <summary>
+        /// Gets and connects the quote API, hooks this window's handlers and asks for the root
+        /// classifications; a reply already there builds the tree at once.
+        /// </summary>
+        void hh()
+        {
+            try
+            {
+                TCQuoteWrapperAPILib.TCQuoteAPIEx api = TCoreAPI.Quote.GetQuoteAPI();
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                TCoreAPI.Quote.Connect(api, 0);
+                QuoteAPI = api;
+                if (QuoteAPI.GetSymbolClassifications("", "", "", "", "") != "") QuoteAPI_OnSymbolClassificationsUpdate();
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+            }
         }
 
         /// <summary>

@@ -52,6 +52,8 @@ namespace APPManager.SystemManager
 			// Only the first instance is kept in self. The static helpers below call into that
 			// instance.
 			if (self == null) self = this;
+			// The group panel that OnGroupAccountUpdate fills; TradeAccountGroupWindow shows it.
+			if (TradeAccountGroup.self == null) new TradeAccountGroup();
 
 			// The surrounding group box and margin are dropped in the embedded layouts.
 			if (MainContent.NewAppManager == "1" || MainContent.NewAppManager == "2" || MainContent.MainWindowPostfix == "4")
@@ -187,6 +189,34 @@ namespace APPManager.SystemManager
 			// The connection runs on a new thread, so the UI thread is not blocked.
 			System.Threading.Thread thread_TradeAccountAPI_Connect = new System.Threading.Thread(start_connect);
 			thread_TradeAccountAPI_Connect.Start();
+		}
+
+		/// <summary>
+		/// Creates the trade-adv and trade-account APIs where the shell has none yet, hooks this
+		/// page's handlers and connects them. The trade-adv API comes first, since the
+		/// order-security items that the broker list (OnCommandMsg 3) brings go through it.
+		/// </summary>
+		private void start_connect()
+		{
+			try
+			{
+				string host = Func.GetAppGlobalPermanentData("TCHostAddress", ".");
+				string systemName = Func.GetAppGlobalPermanentData("TCSystemName", "JALRELOR") + (MainContent.SessionType == "SIM" ? "_SIM" : "");
+				if (MainContent.TradeAdvAPI == null) MainContent.TradeAdvAPI = new TCTradeAdvAPILib.TradeAdvAPI();
+				Func.SystemLogger(LogStatus.INFO, this, new string[] { "[start_connect] TradeAdvAPI.Connect ret=" + MainContent.TradeAdvAPI.Connect(host, systemName) });
+				Setting.GetOrderSecurity();
+
+				if (MainContent.TradeAccountAPI == null) MainContent.TradeAccountAPI = new TradeAccountAPI();
+				MainContent.TradeAccountAPI.OnAccountUpdate += TradeAccountAPI_OnAccountUpdate;
+				MainContent.TradeAccountAPI.OnGroupAccountUpdate += TradeAccountAPI_OnGroupAccountUpdate;
+				MainContent.TradeAccountAPI.OnCommandMsg += TradeAccountAPI_OnCommandMsg;
+				MainContent.TradeAccountAPI.OnTradeStatus += TradeAccountAPI_OnTradeStatus;
+				Func.SystemLogger(LogStatus.INFO, this, new string[] { "[start_connect] TradeAccountAPI.Connect " + systemName + " ret=" + MainContent.TradeAccountAPI.Connect(host, systemName) });
+			}
+			catch (Exception exp)
+			{
+				Func.SystemLogger(LogStatus.FAIL, this, new string[] { exp.Message + Environment.NewLine + exp.StackTrace });
+			}
 		}
 
 		private void TradeAccountAPI_OnAccountUpdate(int lCount)
