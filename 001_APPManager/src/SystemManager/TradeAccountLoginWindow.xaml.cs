@@ -37,6 +37,8 @@ namespace APPManager.SystemManager
             this.textBox_account.GotKeyboardFocus += textBox_account_GotKeyboardFocus;
             this.textBox_pwd.GotKeyboardFocus += textBox_pwd_GotKeyboardFocus;
             this.textBox_account.KeyDown += textBox_account_KeyDown;
+            // The password watermark follows the box (Pwd is not bound).
+            this.textBox_pwd.PasswordChanged += (s, e) => loginData.Pwd = textBox_pwd.Password;
             this.textBox_pwd.KeyDown += textBox_pwd_KeyDown;
             this.btn_login.Click += btn_login_Click;
             this.btn_cancel.Click += btn_cancel_Click;
@@ -211,6 +213,8 @@ namespace APPManager.SystemManager
                 {
                     if (comboBox_connectType.Items.Count > 1)
                         loginData.ConnectTypeVisibility = Visibility.Visible;
+                    else
+                        loginData.ConnectTypeVisibility = Visibility.Collapsed;
                     comboBox_connectType.SelectedIndex = 0;
                 }
             }
@@ -431,8 +435,7 @@ namespace APPManager.SystemManager
                 }
                 _Pwd = value;
                 Notify("Pwd");
-                // Nothing in the XAML binds Pwd, because PasswordBox.Password cannot be bound, so
-                // this watermark changes only when code sets Pwd.
+                // PasswordBox.Password cannot be bound, so the windows set Pwd on PasswordChanged.
                 if (_Pwd == "")
                 {
                     PwdWatermarkVisibility = Visibility.Visible;

@@ -31,6 +31,8 @@ namespace APPManager.SystemManager
             this.textBox_account.GotKeyboardFocus += textBox_account_GotKeyboardFocus;
             this.textBox_pwd.GotKeyboardFocus += textBox_pwd_GotKeyboardFocus;
             this.textBox_account.KeyDown += textBox_account_KeyDown;
+            // The password watermark follows the box (Pwd is not bound).
+            this.textBox_pwd.PasswordChanged += (s, e) => loginData.Pwd = textBox_pwd.Password;
             this.textBox_pwd.KeyDown += textBox_pwd_KeyDown;            
             btn_login.Click += btn_login_Click;            
             OnApplyTemplate();
