@@ -1,7 +1,7 @@
 // Stand-in for the trading core's trade COM library TCTradeWrapperAPILib: the account, position,
-// margin and report records, the order requests, and the constants the callers name. Prices are
-// scaled by 1e10 and long.MinValue means "no value", as the callers read them. The order requests
-// carry the CLSIDs the callers create them by.
+// margin, closed-position and report records, the order requests, and the constants the callers
+// name. Prices are scaled by 1e10 and long.MinValue means "no value", as the callers read them.
+// The order requests carry the CLSIDs the callers create them by.
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -49,6 +49,14 @@ namespace TCTradeWrapperAPILib
         public Dictionary<string, string> ItemData = new Dictionary<string, string>();
 
         public string GetItemData(string Key) { return Records.Item(ItemData, Key); }
+    }
+
+    /// <summary>A closed position (realised P/L) of an account and symbol, as the answer to data type 12 lists them.</summary>
+    public class ADIClosedPosition
+    {
+        public string BrokerID, Account, AccountName, Symbol;
+        public int LongLots, ShortLots;
+        public long OpenPrice, ClosePrice, CloseProfitByDate, CloseProfitByTrade, Fee, Tax;
     }
 
     public class RPTExecutionReport
