@@ -51,7 +51,7 @@ namespace Order
                 // first selections happen. In that case no subscription is made.
                 new System.Threading.Thread(() =>
                 {
-                    QuoteAPI = Quote.NewQuote();
+                    QuoteAPI = TCoreAPI.Quote.NewQuote();
                     QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
                     QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
                 }).Start();

@@ -21,9 +21,10 @@ namespace Order
         /// Turns one execution report into a ReportData record and hands it on. reportType 0 keys
         /// the record into Common.dict_reportData and 1 into Common.dict_groupReportData, both by
         /// ReportID. Any other reportType leaves reportData null, so the later ExecType read throws
-        /// and only a warning is logged. With useDispatcher the open UserControl2 views are reached
-        /// through this control's Dispatcher at the given priority; without it the record goes into
-        /// Common.list_all_report or Common.groupReportDatas instead.
+        /// and only a warning is logged. With useDispatcher a new record goes into
+        /// Common.list_all_report (or Common.groupReportDatas) on this control's Dispatcher at the
+        /// given priority and the open UserControl2 views filter it in; without it the record only
+        /// goes into those lists, for the views' next full SetFilter.
         /// </summary>
         private void SendMessageToUC2(TCTradeWrapperAPILib.RPTExecutionReport report, bool useDispatcher, DispatcherPriority priority = DispatcherPriority.ContextIdle, int reportType = 0)
         {
@@ -316,11 +317,10 @@ namespace Order
                         #endregion  //一老二老
                         if (compare)
                         {
-                        // Each open view is updated on a thread-pool thread here, not through the
-                        // Dispatcher, even when useDispatcher is set.
+                        // Each open view filters the record again on its Dispatcher.
                         Parallel.ForEach<UserControl2>(Common.list_uc2, f =>
                                 {   
-                                   f.list_all_orderReport.Update(reportData);
+                                   SetReportFilter(f, reportData, priority);
                                 });
                         }
                         }
@@ -575,12 +575,8 @@ namespace Order
                             #endregion  //一老二老
                             if (compare)
                             {
-                                // As for order reports, each view is updated off the Dispatcher
-                                // and only when the category set changes.
-                                Parallel.ForEach<UserControl2>(Common.list_uc2, f =>
-                                    {
-                                        f.groupOrderReport.Update(reportData);
-                                    });
+                                // Group reports have no grid to filter them (as in insertReport);
+                                // the record is changed in place.
                             }
                         }
 
@@ -680,20 +676,19 @@ namespace Order
                 #region 丟訊息到UC2
                 if (useDispatcher)
                 {
-                    // A negative ExecType marks a host disconnect. Every open view goes offline,
-                    // whether the ReportID was new or known.
+                    // A negative ExecType marks a host disconnect. Every open view filters the
+                    // record out (SetFilter shows no report with a negative ExecType), whether the
+                    // ReportID was new or known.
                     if (reportData.ExecType < 0) // 主機斷線
                     {
                         // BeginInvoke queues the work and returns at once. The lambda captures
-                        // reportData and reportType, so the Add reads the record as it stands when
-                        // the work runs.
+                        // reportData and reportType, so the work reads the record as it stands
+                        // when it runs.
                         this.Dispatcher.BeginInvoke(priority, new ThreadStart(() =>
                             {
                                 Parallel.ForEach<UserControl2>(Common.list_uc2, f =>
                                 {
-                                    f.mode_trade.SetTraderOffline();
-                                    f.session.Connected = false;
-                                    f.session.SessionOnOfflineKillMe();
+                                    SetReportFilter(f, reportData, priority);
                                 });
                             }));
                     }
@@ -701,17 +696,22 @@ namespace Order
                     {
                         this.Dispatcher.BeginInvoke(priority, new ThreadStart(() =>
                         {
-                            // Parallel.ForEach runs inside the Dispatcher callback, so the views'
-                            // Add calls can run on pool threads and at the same time.
+                            // The new record goes to the front of the shared list here, on the UI
+                            // thread; each view then filters it in on its Dispatcher. Group
+                            // reports have no grid (as in insertReport).
+                            if (reportType == 0)
+                            {
+                                Common.list_all_report.Insert(0, reportData);
+                            }
+                            else if (reportType == 1)
+                            {
+                                Common.groupReportDatas.Insert(0, reportData);
+                            }
                             Parallel.ForEach<UserControl2>(Common.list_uc2, f =>
                             {
                                 if (reportType == 0)
                                 {
-                                    f.list_all_orderReport.Add(reportData);
-                                }
-                                else if (reportType == 1)
-                                {
-                                    f.groupOrderReport.Add(reportData);
+                                    SetReportFilter(f, reportData, priority);
                                 }
                             });
                         }));

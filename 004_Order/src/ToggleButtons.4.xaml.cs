@@ -1,4 +1,3 @@
-using Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using I4Framework;

@@ -9,7 +9,6 @@ namespace Order
     using System.Windows.Controls.Primitives;
     using System.Windows.Media.Animation;
     using System.Windows.Documents;
-    using Common;
     using TCTradeWrapperAPILib;
     using I4Framework;
     using Newtonsoft.Json;

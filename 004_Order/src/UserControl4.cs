@@ -1953,6 +1953,23 @@ namespace Order
         }
 
         /// <summary>
+        /// The quote API thread: creates and connects the shared quote API and hooks its events.
+        /// </summary>
+        private void br()
+        {
+            try
+            {
+                QuoteAPI = TCoreAPI.Quote.NewQuote();
+                QuoteAPI.OnQuoteData += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnQuoteDataEventHandler(this.QuoteAPI_OnQuoteData);
+                QuoteAPI.OnCommandMsg += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnCommandMsgEventHandler(this.QuoteAPI_OnCommandMsg);
+            }
+            catch (Exception exception)
+            {
+                Func.SystemLogger(LogError, this, new string[] { exception.Message + Environment.NewLine + exception.StackTrace });
+            }
+        }
+
+        /// <summary>
         /// DataType 6 carries Greeks and DataType 1 carries a quote. Other data types are ignored.
         /// </summary>
         private void QuoteAPI_OnQuoteData(int SecurityType, int DataType, object QuoteData)
@@ -3362,7 +3379,7 @@ namespace Order
         /// available quantity. Futures and options close the long and short sides as separate
         /// orders.
         /// </summary>
-        private void ClosePosition(PositionData pdata, int price_type = 0, int tick = 0)
+        internal void ClosePosition(PositionData pdata, int price_type = 0, int tick = 0)
         {
             try
             {
