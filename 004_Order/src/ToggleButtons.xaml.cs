@@ -303,6 +303,22 @@ namespace Order
                     {
                         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new ThreadStart(delegate
                         {
+                            try
+                            {
+                                TradeAPI = TCoreAPI.Trade.GetTradeAPI();
+                                TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                                TradeAPI.OnExecutionReport += TradeAPI_OnExecutionReport;
+                                TradeAPI.OnExecTCReport += TradeAPI_OnExecTCReport;
+                                TradeAPI.OnReportReset += TradeAPI_OnReportReset;
+                                TradeAPI.OnInstrumentInfoUpdate += TradeAPI_OnInstrumentInfoUpdate;
+                                TCoreAPI.Trade.Connect(TradeAPI);
+                            }
+                            catch (Exception ex)
+                            {
+                                Func.SystemLogger(I4Framework.Define.LogStatus.Exception, this,
+                                    "(" + Thread.CurrentThread.ManagedThreadId + ") " +
+                                    ex.Message + Environment.NewLine + ex.StackTrace);
+                            }
                         }));
                     }).Start();
                 }
