@@ -593,8 +593,11 @@ namespace Order
                         Common.m_dict_CombShortFrozen[pos.Account + pos.Symbol] = pos.CombShortFrozen;
 
                         // The position row is sent on only after every cache above has been
-                        // written.
+                        // written. The queried row also holds the account's current quantities
+                        // and prices, so it goes on as a real-time update too, which is what adds
+                        // a new row to Common.list_all_position.
                         SendMessageToUC4(pos, false);
+                        SendMessageToUC4(pos, true);
                     }
                     catch (Exception ee)
                     {
