@@ -97,6 +97,7 @@ namespace Order
             // into it and removes rows from it, so the visible rows are whatever that collection
             // holds.
             this.myDataGrid.ItemsSource = Common.positionDatas;
+            this.view = (ListCollectionView) CollectionViewSource.GetDefaultView(Common.positionDatas);
             Func.RegisterMessage(this, "OrderManager_EnableAnalysisAll", false);
             Func.RegisterMessage(this, "OrderManager_RefreshPositionData", false);
             Func.RegisterMessage(this, "OrderManager_RefreshPositionData_Now", false);
