@@ -113,6 +113,7 @@ namespace Order
             Func.RegisterMessage(this, "OrderManager_ShowQueryPositionFailMsgWindow", false);
             Func.RegisterMessage(this, "OrderManager_EnableTradeButtons", false);
             Func.RegisterMessage(this, "OrderManager_DisableTradeButtons", false);
+            Func.RegisterMessage(this, "Order.UserControl4.CloseFutureOptionPosition");
             // The quote API is static and shared. The worker thread is started only while it is
             // still null, so it is set up once per process and not once per control.
             if (QuoteAPI == null)
@@ -1941,6 +1942,22 @@ namespace Order
                 {
                     this.btn_allclose.IsEnabled = false;
                     this.btn_reload.IsEnabled = false;
+                }
+                else if (Group.ToString() == "Order.UserControl4.CloseFutureOptionPosition")
+                {
+                    // An order box without a trade API of its own hands its futures/options order
+                    // here, to be sent as CloseFutureOptionPosition sends its orders.
+                    TCTradeWrapperAPILib.NOPFutOpt order = (TCTradeWrapperAPILib.NOPFutOpt) MsgData;
+                    int result = ToggleButtons.TradeAPI.NewOrder2(9, order);
+                    Func.SystemLogger(LogInfo, this, new string[] { "[New Order] ●[Symbol]" + order.Symbol + " ●[BrokerID]" + order.BrokerID + " ●[Account]" + order.Account + " ●[OrderQty]" + order.OrderQty + " ret=" + result });
+                    if (result < 0)
+                    {
+                        DialogWindow window = new DialogWindow(6, true, "", "") {
+                            Owner = Prop.MainWindow
+                        };
+                        window.text1.Text = TCoreAPI.Util.GetNewOrderErrorMsg(result) + Environment.NewLine + "(" + TCoreAPI.Util.GetSymbolName(order.Symbol) + ")";
+                        window.ShowDialog();
+                    }
                 }
             }
             catch (Exception exception)
