@@ -410,7 +410,7 @@ namespace Order
                 {
                     foreach (var child in wrapPanel_Group.Children)
                     {
-                        if (((System.Windows.Controls.Primitives.ToggleButton)child).Tag.ToString() == acc.Account)
+                        if (((System.Windows.Controls.Primitives.ToggleButton)child).Tag.ToString() == acc.BrokerID + "-" + acc.Account)
                         {
                             exists = true;
                         }
@@ -420,7 +420,7 @@ namespace Order
                 {
                     foreach (var child in wrapPanel.Children)
                     {
-                        if (((System.Windows.Controls.Primitives.ToggleButton)child).Tag.ToString() == acc.Account)
+                        if (((System.Windows.Controls.Primitives.ToggleButton)child).Tag.ToString() == acc.BrokerID + "-" + acc.Account)
                         {
                             exists = true;
                         }
