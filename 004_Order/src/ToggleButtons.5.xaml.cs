@@ -760,14 +760,13 @@ namespace Order
             {
                 foreach (ToggleButton toggleButton in wrapPanel.Children)
                 {
-                    // Tag is matched with Contains on the whole comma-joined string, not on split
-                    // items, so a tag that is a substring of another selected account also checks
-                    // its button; a Tag of null throws and the catch below ends the whole change.
-                    toggleButton.IsChecked = broker_acc.Contains(toggleButton.Tag.ToString()) ? true : false;
+                    // Tag is matched against the comma-separated items; a Tag of null throws and
+                    // the catch below ends the whole change.
+                    toggleButton.IsChecked = broker_acc.Split(',').Contains(toggleButton.Tag.ToString()) ? true : false;
                 }
                 foreach (ToggleButton toggleButton in wrapPanel_Group.Children)
                 {
-                    toggleButton.IsChecked = broker_acc.Contains(toggleButton.Tag.ToString()) ? true : false;
+                    toggleButton.IsChecked = broker_acc.Split(',').Contains(toggleButton.Tag.ToString()) ? true : false;
                 }
                 // A non-empty group_id names the show list to reset; an empty one falls back to
                 // the static groupID, so every later lookup must use the same key chosen here.
