@@ -296,11 +296,11 @@ namespace Order
                                             try
                                             {
                                                 time_date = "-";
-                                                // TransactTime is packed as HHMMSS, for example
-                                                // 93005 gives "09:30:05". DateTime.Parse yields an
-                                                // unspecified kind, which ToLocalTime treats as UTC
-                                                // before converting to local time.
-                                                time_time = string.Format("{0:00}:{1:00}:{2:00}", (report.TransactTime / 10000) % 100, (report.TransactTime / 100) % 100, (report.TransactTime) % 100);
+                                                // The fill's TransactTime is packed as HHMMSS, for
+                                                // example 93005 gives "09:30:05". DateTime.Parse
+                                                // yields an unspecified kind, which ToLocalTime
+                                                // treats as UTC before converting to local time.
+                                                time_time = string.Format("{0:00}:{1:00}:{2:00}", (rfo.TransactTime / 10000) % 100, (rfo.TransactTime / 100) % 100, (rfo.TransactTime) % 100);
                                                 time_time = DateTime.Parse(time_time).ToLocalTime().ToString("HH:mm:ss");
                                             }
                                             catch (Exception)
@@ -314,7 +314,9 @@ namespace Order
                                         {
                                             try
                                             {
-                                                string date = time_date;
+                                                // The fill carries no date of its own, so the
+                                                // order's yyyyMMdd date is used.
+                                                string date = Convert.ToString(report.TransactDate);
                                                 if (date.Length >= 8)
                                                 {
                                                     date = date.Substring(0, 4) + "/" + date.Substring(4, 2) + "/" + date.Substring(6, 2);
