@@ -1592,7 +1592,7 @@ namespace Order
                                         }
                                         else if (settlementDiff != long.MinValue)
                                         {
-                                            settlementPriceChange = (change < 0L) ? string.Format("▼{0}", TCoreAPI.Util.ConvertToDisplay(symbol, Math.Abs(settlementDiff))) : ((change > 0L) ? string.Format("▲{0}", TCoreAPI.Util.ConvertToDisplay(symbol, settlementDiff)) : "");
+                                            settlementPriceChange = (settlementDiff < 0L) ? string.Format("▼{0}", TCoreAPI.Util.ConvertToDisplay(symbol, Math.Abs(settlementDiff))) : ((settlementDiff > 0L) ? string.Format("▲{0}", TCoreAPI.Util.ConvertToDisplay(symbol, settlementDiff)) : "");
                                         }
                                         data.SettlementPriceChange = settlementPriceChange;
                                         string settlementPriceChangePercent = "0.00%";
