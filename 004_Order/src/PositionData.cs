@@ -1621,7 +1621,8 @@ namespace Order
         }
 
         /// <summary>
-        /// Also updates NetPL = DayPL − Commission. That in turn sets NetPLPercent and ColorNetPL.
+        /// Also updates NetPL = DayPL − Commission ("-" while DayPL holds the "no value" marker).
+        /// That in turn sets NetPLPercent and ColorNetPL.
         /// DayPLPercent uses PositionCost: 300 on 15,000 gives "2.00%", and a zero cost gives "-".
         /// </summary>
         public decimal DayPL
@@ -1642,7 +1643,7 @@ namespace Order
 
                     decimal comm = 0;
                     decimal.TryParse(Commission, out comm);
-                    NetPL = (_DayPL - comm).ToString("N");
+                    NetPL = _DayPL == long.MinValue ? "-" : (_DayPL - comm).ToString("N");
 
                     decimal positionCost = 0;
                     decimal.TryParse(PositionCost, out positionCost);
@@ -2470,7 +2471,7 @@ namespace Order
         }
 
         /// <summary>
-        /// Commission feeds NetPL = DayPL − Commission.
+        /// Commission feeds NetPL = DayPL − Commission ("-" while DayPL has no value).
         /// </summary>
         public string Commission
         {
@@ -2489,7 +2490,7 @@ namespace Order
 
                     decimal comm = 0;
                     decimal.TryParse(Commission, out comm);
-                    NetPL = (DayPL - comm).ToString("N");
+                    NetPL = DayPL == long.MinValue ? "-" : (DayPL - comm).ToString("N");
                 }
             }
         }
