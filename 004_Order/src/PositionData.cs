@@ -637,8 +637,8 @@ namespace Order
         }
 
         /// <summary>
-        /// Same formula as CalcPositionCost, but using OpenPrice. The colour is chosen from the
-        /// sign of PositionCost, not of OpenCost, so CalcPositionCost must run first.
+        /// Same formula as CalcPositionCost, but using OpenPrice. The colour follows the sign of
+        /// the OpenCost just computed.
         /// </summary>
         public void CalcOpenCost()
         {
@@ -663,7 +663,7 @@ namespace Order
                         }
 
                         decimal dPositionCost = 0;
-                        decimal.TryParse(PositionCost, out dPositionCost);
+                        decimal.TryParse(OpenCost, out dPositionCost);
                         if (dPositionCost > 0)
                         {
                             ColorOpenCost = 1;
