@@ -463,7 +463,7 @@ namespace Order
                 if (isGroupAccount)
                 {
                     tBtn.Content = string.Format("{0} {1}", sAcountType, acc.Account);
-                    tBtn.Style = (System.Windows.Style)I4Framework.Func.GetResource("MyToggleButtonRedStyle");
+                    tBtn.Style = I4Framework.Func.GetResource("MyToggleButtonRedStyle") as System.Windows.Style;
                 }
                 else
                 {
@@ -485,7 +485,7 @@ namespace Order
                     }
 
                     tBtn.Content = string.Format("{0} {1} ({2})", sAcountType, account, acc.AccountName);
-                    tBtn.Style = (System.Windows.Style)I4Framework.Func.GetResource("MyToggleButtonStyle");
+                    tBtn.Style = I4Framework.Func.GetResource("MyToggleButtonStyle") as System.Windows.Style;
                 }
 
                 if (!isGroupAccount)
