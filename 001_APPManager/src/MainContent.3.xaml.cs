@@ -407,6 +407,7 @@ namespace APPManager
                                         {
                                             bool result = false;
                                             string xml = MsgString;
+                                            if (xml != "") result = bool.Parse(xml);
                                             if (result)
                                             {
                                                 DialogWindow dialog = new DialogWindow(MsgCode, false, "", "", MainWindowPostfix == "4");
@@ -770,6 +771,9 @@ namespace APPManager
                                             break;
                                     }
                                     break;
+                                case 2: //登入完成，系統就緒
+                                    AfterLoginReady();
+                                    break;
                             }
                             break;
                     }
@@ -1038,9 +1042,8 @@ namespace APPManager
 
                         if (Func.GetAppGlobalPermanentData("KillTCore", "1", false) == "0")
                         {
-                            // Calling the handler directly with message 9.2 is done only when
-                            // KillTCore is "0"; the shown handler has no case for token code 2, so
-                            // it only logs and starts a thread.
+                            // With KillTCore "0" the core was already running and ready, so the
+                            // handler is given its ready message (9.2) directly.
                             memberAPI_OnCommandMsg(9, 2, "");
                         }
 
@@ -1056,9 +1059,7 @@ namespace APPManager
                         {
                             loginMenuItem.Text = Func.GetResource("APPM.k801", "Log out").ToString() + " (" + Common.id + ")";
                         }
-                        // This test reads ContextMenu, but the loop uses ContextMenuStrip; only a
-                        // tray icon with both set gets the unlock item hidden.
-                        if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                        if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                         {
                             foreach (var item in m_notifyIcon.ContextMenuStrip.Items)
                             {

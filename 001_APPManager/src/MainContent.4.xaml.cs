@@ -244,7 +244,7 @@ namespace APPManager
 					loadingDialog.Show();
 					loadingDialog.Activate();
 					System.Diagnostics.Process mc_process = System.Diagnostics.Process.Start(startInfo);
-					mc_process.EnableRaisingEvents = true;
+					if (mc_process != null) mc_process.EnableRaisingEvents = true;
 					if (mc_process == null)
 					{
 						GrayWindow(false);
@@ -584,7 +584,7 @@ namespace APPManager
 					{
 						releaseType = "06";
 					};
-					APPManager.Download.DownloadingApp downloadingWindow = new APPManager.Download.DownloadingApp(appid, "", "", releaseType, "1", "", false, true);
+					APPManager.Download.DownloadingApp downloadingWindow = new APPManager.Download.DownloadingApp(appid, "", "", "", releaseType, "", false, true);
 					try
 					{
 						downloadingWindow.Owner = System.Windows.Application.Current.MainWindow;
@@ -851,7 +851,6 @@ namespace APPManager
 						{
 							if (stream == null)
 							{
-								stream.Close();
 							}
 							else
 							{

@@ -117,7 +117,6 @@ namespace APPManager {
                             using (HttpWebResponse httpres = (HttpWebResponse)req.GetResponse()) {
                                 using (Stream sm = httpres.GetResponseStream()) {
                                     if (sm == null) {
-                                        sm.Close();
                                     }
                                     else {
                                         Encoding encoding = System.Text.Encoding.GetEncoding("utf-8");
@@ -166,7 +165,7 @@ namespace APPManager {
                                 if (!File.Exists(fname2)) {
                                     continue;
                                 }
-                                Serializable.Property<string, string> prop = APPManager.Download.AppInfo.GetAppInfoMap(fname2, this, true);
+                                I4Framework.Serializable.Property<string, string> prop = APPManager.Download.AppInfo.GetAppInfoMap(fname2, this, true);
                                 if (prop == null) {
                                     continue;
                                 }

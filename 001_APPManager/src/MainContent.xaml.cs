@@ -9,11 +9,8 @@ using System.Windows.Media.Effects;
 using System.Xml;
 using System.Windows.Resources;
 using System.Threading;
-using Define = I4Framework.Define;
 using Prop = I4Framework.Prop;
-using Member = I4Framework.Member;
 using Serializable = I4Framework.Serializable;
-using I4Framework.InfoShows;
 using System.Linq;
 using System.Diagnostics;
 using TCMemberLoginAPILib;
@@ -242,6 +239,7 @@ namespace APPManager
         private void SystemEvents_SessionEnding(object sender, Microsoft.Win32.SessionEndingEventArgs e)
         {
             Func.SystemLogger(Define.LogStatus.INFO, this, "[SystemEvents_SessionEnding] start");
+            KillAndSaveAllRunningApps();
             switch (e.Reason)
             {
                 case Microsoft.Win32.SessionEndReasons.Logoff:
@@ -431,7 +429,7 @@ namespace APPManager
             {
                 if (border.Visibility == Visibility.Visible)
                 {
-                    if (m_notifyIcon.ContextMenu != null)
+                    if (m_notifyIcon.ContextMenuStrip != null)
                     {
                         foreach (object obj in m_notifyIcon.ContextMenuStrip.Items)
                         {

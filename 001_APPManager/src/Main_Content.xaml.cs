@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using I4Framework;
 using APPManager.Download;
-using Define = I4Framework.Define;
 using Func = I4Framework.Func;
 using Prop = I4Framework.Prop;
 
@@ -809,7 +808,7 @@ namespace APPManager
         }
 
 
-        public void ShowSystemTrayMessage(string title, string info, string url, string appid, string appver, bool newOnSale = false, int type = 0, int code = 0, string brokerName = "", string account = "", string msgDate = "", string msgTime = "", bool showPopMessage = true)
+        public void ShowSystemTrayMessage(string title, string info, string url = "", string appid = "", string appver = "", bool newOnSale = false, int type = 0, int code = 0, string brokerName = "", string account = "", string msgDate = "", string msgTime = "", bool showPopMessage = true)
         {
             try
             {
@@ -1141,6 +1140,7 @@ namespace APPManager
                     // The pending update count is broadcast on every call, so badges stay in step
                     // with hash_update_app.
                     Func.SendMessage(this, Define.MessageType.Normal, hash_update_app.Count, "RefreshUpdateCount");
+                    Func.SendMessage(this, Define.MessageType.Normal, (hash_update_app.Count + hash_update_system.Count).ToString(), "UpdateAppCountText");
                 }
                 catch (Exception ex)
                 {
