@@ -97,6 +97,7 @@ namespace Order
             // into it and removes rows from it, so the visible rows are whatever that collection
             // holds.
             this.myDataGrid.ItemsSource = Common.positionDatas;
+            this.view = (ListCollectionView) CollectionViewSource.GetDefaultView(Common.positionDatas);
             Func.RegisterMessage(this, "OrderManager_EnableAnalysisAll", false);
             Func.RegisterMessage(this, "OrderManager_RefreshPositionData", false);
             Func.RegisterMessage(this, "OrderManager_RefreshPositionData_Now", false);
@@ -112,6 +113,7 @@ namespace Order
             Func.RegisterMessage(this, "OrderManager_ShowQueryPositionFailMsgWindow", false);
             Func.RegisterMessage(this, "OrderManager_EnableTradeButtons", false);
             Func.RegisterMessage(this, "OrderManager_DisableTradeButtons", false);
+            Func.RegisterMessage(this, "Order.UserControl4.CloseFutureOptionPosition");
             // The quote API is static and shared. The worker thread is started only while it is
             // still null, so it is set up once per process and not once per control.
             if (QuoteAPI == null)
@@ -1590,7 +1592,7 @@ namespace Order
                                         }
                                         else if (settlementDiff != long.MinValue)
                                         {
-                                            settlementPriceChange = (change < 0L) ? string.Format("▼{0}", TCoreAPI.Util.ConvertToDisplay(symbol, Math.Abs(settlementDiff))) : ((change > 0L) ? string.Format("▲{0}", TCoreAPI.Util.ConvertToDisplay(symbol, settlementDiff)) : "");
+                                            settlementPriceChange = (settlementDiff < 0L) ? string.Format("▼{0}", TCoreAPI.Util.ConvertToDisplay(symbol, Math.Abs(settlementDiff))) : ((settlementDiff > 0L) ? string.Format("▲{0}", TCoreAPI.Util.ConvertToDisplay(symbol, settlementDiff)) : "");
                                         }
                                         data.SettlementPriceChange = settlementPriceChange;
                                         string settlementPriceChangePercent = "0.00%";
@@ -1941,6 +1943,22 @@ namespace Order
                     this.btn_allclose.IsEnabled = false;
                     this.btn_reload.IsEnabled = false;
                 }
+                else if (Group.ToString() == "Order.UserControl4.CloseFutureOptionPosition")
+                {
+                    // An order box without a trade API of its own hands its futures/options order
+                    // here, to be sent as CloseFutureOptionPosition sends its orders.
+                    TCTradeWrapperAPILib.NOPFutOpt order = (TCTradeWrapperAPILib.NOPFutOpt) MsgData;
+                    int result = ToggleButtons.TradeAPI.NewOrder2(9, order);
+                    Func.SystemLogger(LogInfo, this, new string[] { "[New Order] ●[Symbol]" + order.Symbol + " ●[BrokerID]" + order.BrokerID + " ●[Account]" + order.Account + " ●[OrderQty]" + order.OrderQty + " ret=" + result });
+                    if (result < 0)
+                    {
+                        DialogWindow window = new DialogWindow(6, true, "", "") {
+                            Owner = Prop.MainWindow
+                        };
+                        window.text1.Text = TCoreAPI.Util.GetNewOrderErrorMsg(result) + Environment.NewLine + "(" + TCoreAPI.Util.GetSymbolName(order.Symbol) + ")";
+                        window.ShowDialog();
+                    }
+                }
             }
             catch (Exception exception)
             {
@@ -1950,6 +1968,23 @@ namespace Order
 
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
+        }
+
+        /// <summary>
+        /// The quote API thread: creates and connects the shared quote API and hooks its events.
+        /// </summary>
+        private void br()
+        {
+            try
+            {
+                QuoteAPI = TCoreAPI.Quote.NewQuote();
+                QuoteAPI.OnQuoteData += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnQuoteDataEventHandler(this.QuoteAPI_OnQuoteData);
+                QuoteAPI.OnCommandMsg += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnCommandMsgEventHandler(this.QuoteAPI_OnCommandMsg);
+            }
+            catch (Exception exception)
+            {
+                Func.SystemLogger(LogError, this, new string[] { exception.Message + Environment.NewLine + exception.StackTrace });
+            }
         }
 
         /// <summary>
@@ -3362,7 +3397,7 @@ namespace Order
         /// available quantity. Futures and options close the long and short sides as separate
         /// orders.
         /// </summary>
-        private void ClosePosition(PositionData pdata, int price_type = 0, int tick = 0)
+        internal void ClosePosition(PositionData pdata, int price_type = 0, int tick = 0)
         {
             try
             {
