@@ -1,7 +1,9 @@
 // Stand-in for the trading core's trade COM library TCTradeWrapperAPILib (CTCTradeAPIEx).
 // The core is a server that trades with brokers and is not rebuilt: this stand-in keeps what it is
 // given (orders, and the accounts, positions, margins and reports put into it) and reports it back
-// through its events; it sends nothing to a broker and makes no fills of its own.
+// through its events; it sends nothing to a broker and makes no fills of its own. As the core is one
+// server for all its clients, what it holds is shared by every instance in the process, and each
+// order and account update is announced to every connected instance.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -75,11 +77,12 @@ namespace TCTradeWrapperAPILib
         /// <summary>Execution type of a cancelled order (one of the final states the callers group as done: 8, 9).</summary>
         public const int Cancelled = 8;
 
-        private readonly Dictionary<string, List<object>> accountData = new Dictionary<string, List<object>>();
-        private readonly Dictionary<string, object> reports = new Dictionary<string, object>();
-        private readonly List<string> orderReports = new List<string>();
-        private readonly Dictionary<string, string> orderTypeMatrix = new Dictionary<string, string>();
-        private int lastID;
+        private static readonly Dictionary<string, List<object>> accountData = new Dictionary<string, List<object>>();
+        private static readonly Dictionary<string, object> reports = new Dictionary<string, object>();
+        private static readonly List<string> orderReports = new List<string>();
+        private static readonly Dictionary<string, string> orderTypeMatrix = new Dictionary<string, string>();
+        private static readonly List<CTCTradeAPIExClass> connected = new List<CTCTradeAPIExClass>();
+        private static int lastID;
 
         /// <summary>The general requests sent (exercise, self-close, ...), as "Command|Data|Key".</summary>
         public readonly List<string> GeneralQueries = new List<string>();
@@ -111,10 +114,11 @@ namespace TCTradeWrapperAPILib
         {
             this.HostAddress = HostAddress;
             this.SystemName = SystemName;
-            int connected = string.IsNullOrEmpty(ServiceKey) ? 1 : 0;
-            if (OnCommandMsg != null) OnCommandMsg(2, connected, "");
-            if (connected == 1 && OnAccountUpdate != null) OnAccountUpdate(Accounts, "", Held(Accounts, "").Count);
-            return connected;
+            int linked = string.IsNullOrEmpty(ServiceKey) ? 1 : 0;
+            if (linked == 1 && !connected.Contains(this)) connected.Add(this);
+            if (OnCommandMsg != null) OnCommandMsg(2, linked, "");
+            if (linked == 1 && OnAccountUpdate != null) OnAccountUpdate(Accounts, "", Held(Accounts, "").Count);
+            return linked;
         }
 
         public void SetAccountSubscriptionLevel(int Level)
@@ -230,7 +234,10 @@ namespace TCTradeWrapperAPILib
             List<object> items = Held(DataType, AccMask);
             items.Add(Data);
             accountData[DataType + "|" + AccMask] = items;
-            if (OnAccountUpdate != null) OnAccountUpdate(DataType, AccMask, items.Count);
+            foreach (CTCTradeAPIExClass api in connected.ToArray())
+            {
+                if (api.OnAccountUpdate != null) api.OnAccountUpdate(DataType, AccMask, items.Count);
+            }
         }
 
         /// <summary>Puts a report (RPTExecutionReport or RptFilledOrder) in under its ReportID; an
@@ -242,7 +249,10 @@ namespace TCTradeWrapperAPILib
             reports[id] = Report;
             if (order == null) return;
             if (!orderReports.Contains(id)) orderReports.Add(id);
-            if (OnExecutionReport != null) OnExecutionReport(id);
+            foreach (CTCTradeAPIExClass api in connected.ToArray())
+            {
+                if (api.OnExecutionReport != null) api.OnExecutionReport(id);
+            }
         }
 
         public void SetOrderTypeMatrix(string BrokerID, int Column, string Matrix)
