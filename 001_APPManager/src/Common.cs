@@ -23,7 +23,7 @@ namespace APPManager
         public static int LoginMCPRO = 0;
         public static string id = "", pipi = "", master = "", TradeBrokerID = "";
         public static string pwd_md5 = "", pwd_md5_encrypt = "", pwd_rsa = "";
-        /// <summary>The pass code the shell gives the core; the maker's value is not in the tree.</summary>
+        /// <summary>The pass code the shell gives the core; none is set.</summary>
         public static string pass_code = "";
         public static string tac_server = "", tac_server_name = "";
         public static string tcore_path = "";

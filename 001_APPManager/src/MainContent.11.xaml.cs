@@ -26,7 +26,7 @@ namespace APPManager {
 			public System.Drawing.Rectangle rcNormalPosition;
 		}
 
-#if BJ_SOUND // bj's other half (sc, wav_path) is not in the tree, so this class is left out of the build.
+#if BJ_SOUND // bj needs sc and wav_path, which nothing defines, so it is built only with BJ_SOUND.
 		private sealed partial class bj {
 			public bj() {
 			}
