@@ -92,6 +92,19 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void CurrencyRatesAreCachedUntilTheCoreResetsThem()
+        {
+            QuoteStandIn.Api.SetCurrencyExchangeRate("USD/T1", "30");
+            Assert.Equal("30", Util.GetCurrencyExchangeRate("USD/T1"));
+
+            QuoteStandIn.Api.SetCurrencyExchangeRate("USD/T1", "31");
+            Assert.Equal("30", Util.GetCurrencyExchangeRate("USD/T1"));
+
+            QuoteStandIn.Api.RaiseCommandMsg(2, 4, "");
+            Assert.Equal("31", Util.GetCurrencyExchangeRate("USD/T1"));
+        }
+
+        [Fact]
         public void TradeConnectUsesTheSessionsSystemName()
         {
             CTCTradeAPIExClass api = new CTCTradeAPIExClass();

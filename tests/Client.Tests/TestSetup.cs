@@ -15,7 +15,8 @@ namespace Client.Tests
     internal static class TestSetup
     {
         /// <summary>
-        /// Settings, logs and data files go to a fresh folder, not the user's.
+        /// Settings, logs and data files go to a fresh folder, not the user's; the quote stand-in is
+        /// handed in before any test reaches the program's quote API.
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Init()
@@ -23,6 +24,7 @@ namespace Client.Tests
             string folder = Path.Combine(Path.GetTempPath(), "ClientTests-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(folder);
             Prop.AppUsersRootPath = folder;
+            QuoteStandIn.Api.ToString();
         }
     }
 }
