@@ -94,7 +94,7 @@ namespace Service
                     var useBroker = NewUseAccount == null ? "" : NewUseAccount.BrokerID;
                     // No underlying is passed (the exchange is none): the box takes an option's
                     // underlying from its first quote.
-                    NewOrderBox.MutilControl.ShowOrderBox(0, useAccount, useBroker, symbol, qty, trigType, "", accList, seil, price);
+                    NewOrderBox.MutilControl.ShowOrderBox(0, useAccount, useBroker, symbol, qty, trigType, "", accList, price == "0" ? 0 : 2, price);
                 }
                 else if (g == "OrderBox_QuoteMonitor")
                 {

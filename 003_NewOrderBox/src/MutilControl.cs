@@ -98,6 +98,14 @@ namespace NewOrderBox
         }
 
 
+        /// <summary>
+        /// Drops the entry of a window that has closed itself.
+        /// </summary>
+        public static void ForgetWin(OrderBoxWindow win)
+        {
+            windowlist.RemoveAll(p => p.Item1 == win);
+        }
+
         public static void RemoveWin(OrderBoxWindow win)
         {
             // Once the entry is dropped, the cascade continues from the last remaining window.

@@ -118,7 +118,7 @@ namespace NewOrderBox
             Thread th = new Thread(() =>
             {
                 Svc.GetQuoteApi(Func.GetSystemConfig("I4Framework", "DefaultQuoteSvcPort"), out QuoteAPI, "NewOrderBox");
-                Svc.GetTradeApi(Func.GetSystemConfig("I4Framework", "DefaultTradeSvcPort"), out TradeAPI, "NewOrderBox");
+                TradeAPI = Trade.GetTradeAPI();
                 memberAPI = Member.GetMemterAPI();
             });
             th.Start();
@@ -129,9 +129,12 @@ namespace NewOrderBox
                 QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
                 QuoteAPI.OnSetTopic += QuoteAPI_OnSetTopic;
             }
+            // The box's own trade API is hooked before it connects, so the account list it reports
+            // on connecting fills the box's accounts.
             if (TradeAPI != null)
             {
                 TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                Trade.Connect(TradeAPI);
             }
             if (memberAPI != null)
             {

@@ -611,6 +611,8 @@ namespace NewOrderBox
 
                 ChangeCoverSetting(symbol, m_side);
 
+                // The account's positions are asked for; the answer fills dict_position.
+                if (TradeAPI != null) TradeAPI.QueryAccountData((int)Define.ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_SYMBOL_POSITION, brokerid, account);
                 UpdatePositionQty(brokerid + "-" + account);
 
                 Connect();

@@ -65,7 +65,7 @@ namespace NewOrderBox
                 ob.UnSubProduct();
                 ob.UnSubAll();
             }
-            Dispatcher.BeginInvoke(new Action(() => MutilControl.RemoveWin(this)));
+            MutilControl.ForgetWin(this);
         }
     }
 }

@@ -115,12 +115,12 @@ namespace I4Framework
 
         public static void SetAppPermanentData(string key, string value)
         {
-            Set(AppPermanentData(), key, value, "I4Framework.AppPermanentData.xml");
+            Set(AppPermanentData(), key, value, Prop.AppUsersRootPath, "I4Framework.AppPermanentData.xml");
         }
 
         /// <summary>
-        /// A setting shared by the apps: the user's value, kept in I4Framework.PermanentData.xml under the
-        /// user folder, else the value in I4Framework.PermanentData.xml in the program folder (the file the
+        /// A setting shared by the apps: the user's value, kept in I4Framework.PermanentData.xml in the
+        /// user's folder shared by the apps, else the value in I4Framework.PermanentData.xml in the program folder (the file the
         /// updater merges new settings into), else the default.
         /// </summary>
         public static string GetAppGlobalPermanentData(string key, string defaultValue = "", bool encrypted = false)
@@ -130,7 +130,7 @@ namespace I4Framework
 
         public static void SetAppGlobalPermanentData(string key, string value, bool encrypted = false, object sender = null)
         {
-            Set(GlobalPermanentData(), key, value, "I4Framework.PermanentData.xml");
+            Set(GlobalPermanentData(), key, value, Prop.AppGlobalRootPath, "I4Framework.PermanentData.xml");
         }
 
         private static Dictionary<string, string> AppPermanentData()
@@ -148,7 +148,7 @@ namespace I4Framework
                 if (globalPermanentData == null)
                 {
                     globalPermanentData = LoadData(Prop.AppRootPath + "I4Framework.PermanentData.xml");
-                    foreach (KeyValuePair<string, string> pair in LoadData(Prop.AppUsersRootPath + "I4Framework.PermanentData.xml"))
+                    foreach (KeyValuePair<string, string> pair in LoadData(Prop.AppGlobalRootPath + "I4Framework.PermanentData.xml"))
                     {
                         globalPermanentData[pair.Key] = pair.Value;
                     }
@@ -166,16 +166,16 @@ namespace I4Framework
             }
         }
 
-        /// <summary>Sets the value and saves it to the file of the user's values under the user folder.</summary>
-        private static void Set(Dictionary<string, string> data, string key, string value, string fileName)
+        /// <summary>Sets the value and saves it to the file of the user's values in the folder.</summary>
+        private static void Set(Dictionary<string, string> data, string key, string value, string folder, string fileName)
         {
             lock (data)
             {
                 data[key] = value;
-                string file = Prop.AppUsersRootPath + fileName;
+                string file = folder + fileName;
                 Dictionary<string, string> saved = LoadData(file);
                 saved[key] = value;
-                Directory.CreateDirectory(Prop.AppUsersRootPath);
+                Directory.CreateDirectory(folder);
                 new XElement("root", saved.Select(p => new XElement("property", new XAttribute("key", p.Key), new XAttribute("value", p.Value ?? "")))).Save(file);
             }
         }

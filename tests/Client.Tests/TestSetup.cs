@@ -23,7 +23,7 @@ namespace Client.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "ClientTests-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(folder);
-            Prop.AppUsersRootPath = folder;
+            Prop.AppGlobalRootPath = Prop.AppUsersRootPath = folder;
             QuoteStandIn.Api.ToString();
         }
     }
