@@ -193,6 +193,11 @@ namespace APPManager
 						ShowSystemTrayMessage(list[0], list[1]);
 					}
 				}
+				else if (Group.ToString() == "LoadApp") // an app installed while waiting to run
+				{
+					GrayWindow(false);
+					ExecRunAsApp(MsgData.ToString());
+				}
 				else if (Group.ToString() == "TCWebSocket_ExecApp") //執行指定程式
 				{
 					string appId = MsgData.ToString();

@@ -558,7 +558,10 @@ namespace APPManager
 
                         while ((line = reader.ReadLine()) != null)
                         {
-                            ExecuteApp(line, "", "", "", "", true, "0", true, null, null, "","",true,true,"",false);
+                            // The app's id is its folder under AppFiles; a restored app goes through
+                            // the entitlement and run-key checks as a fresh start does.
+                            string appId = line.StartsWith(AppFilesPath, StringComparison.OrdinalIgnoreCase) ? line.Substring(AppFilesPath.Length).Split('\\', '/')[0] : "";
+                            ExecuteApp(line, appId, "", "", "", false, "0", false, null, null, "","",true,true,"",false);
                         }
                         reader.Close();
                     }

@@ -706,9 +706,12 @@ namespace APPManager
                 MainContent.TCore_ReConnect_count = 0;
                 memberAPIConnected = true;
                 SendBrokerListUrlDomain();
-                // The account pages connect their APIs once the core is up.
-                if (page3 == null) { page3 = new SystemManager.TradeAccount(); page3.TradeAccountAPIConnect(); }
-                if (page4 == null) { page4 = new SystemManager.QuoteAccountEX(); page4.QuoteAccountAPIConnect(); page4.QuoteAdvAPIConnect(); }
+                // The account pages (re)connect their APIs each time the core is up.
+                if (page3 == null) page3 = new SystemManager.TradeAccount();
+                page3.TradeAccountAPIConnect();
+                if (page4 == null) page4 = new SystemManager.QuoteAccountEX();
+                page4.QuoteAccountAPIConnect();
+                page4.QuoteAdvAPIConnect();
                 // A login window that already exists is reused and only has its buttons enabled;
                 // the window type is chosen only when one is first created.
                 if (loginWin != null)

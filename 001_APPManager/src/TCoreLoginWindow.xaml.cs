@@ -20,7 +20,6 @@ namespace APPManager
             Common.loginData.Id = Func.GetAppCommonProperty("MemberID", "").ToString();
             Common.loginData.LoginEnable = true;
             checkBox_rememberPwd.IsChecked = Func.GetAppCommonProperty("RememberPwd", "0").ToString() == "1";
-            LoadServers();
             comboBox_server.SelectionChanged += (s, e) =>
             {
                 if (comboBox_server.SelectedIndex >= 0)
@@ -29,6 +28,7 @@ namespace APPManager
                     Common.tac_server = serverIPs[comboBox_server.SelectedIndex];
                 }
             };
+            LoadServers();
             btn_server.Click += (s, e) =>
             {
                 new TCoreServerWindow { Owner = this }.ShowDialog();

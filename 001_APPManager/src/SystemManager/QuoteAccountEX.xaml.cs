@@ -104,7 +104,9 @@ namespace APPManager.SystemManager
                 {
                     string systemName = Func.GetAppGlobalPermanentData("TCSystemName", "JALRELOR") + (MainContent.SessionType == "SIM" ? "_SIM" : "");
                     if (MainContent.QuoteAccountAPI == null) MainContent.QuoteAccountAPI = new TCQuoteAccountAPILib.QuoteAccountAPI();
+                    MainContent.QuoteAccountAPI.OnQuoteStatus -= quoteAcc_OnQuoteStatus;
                     MainContent.QuoteAccountAPI.OnQuoteStatus += quoteAcc_OnQuoteStatus;
+                    MainContent.QuoteAccountAPI.OnCommandMsg -= quoteAcc_OnCommandMsg;
                     MainContent.QuoteAccountAPI.OnCommandMsg += quoteAcc_OnCommandMsg;
                     int ret = MainContent.QuoteAccountAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), systemName);
                     Func.SystemLogger(LogStatus.TRACE, this, new string[] { "QuoteAccountAPI.Connect " + systemName + " ret=" + ret });
@@ -127,7 +129,9 @@ namespace APPManager.SystemManager
                 {
                     string systemName = Func.GetAppGlobalPermanentData("TCSystemName", "JALRELOR") + (MainContent.SessionType == "SIM" ? "_SIM" : "");
                     if (MainContent.QuoteAdvAPI == null) MainContent.QuoteAdvAPI = new TCQuoteAdvAPILib.QuoteAdvAPI();
+                    MainContent.QuoteAdvAPI.OnCommandMsg -= quoteAdv_OnCommandMsg;
                     MainContent.QuoteAdvAPI.OnCommandMsg += quoteAdv_OnCommandMsg;
+                    MainContent.QuoteAdvAPI.OnGreeksListUpadte -= quoteAdv_OnGreeksListUpadte;
                     MainContent.QuoteAdvAPI.OnGreeksListUpadte += quoteAdv_OnGreeksListUpadte;
                     int ret = MainContent.QuoteAdvAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), systemName);
                     Func.SystemLogger(LogStatus.TRACE, this, new string[] { "QuoteAdvAPI.Connect " + systemName + " ret=" + ret });

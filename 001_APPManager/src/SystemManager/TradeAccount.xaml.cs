@@ -207,9 +207,13 @@ namespace APPManager.SystemManager
 				Setting.GetOrderSecurity();
 
 				if (MainContent.TradeAccountAPI == null) MainContent.TradeAccountAPI = new TradeAccountAPI();
+				MainContent.TradeAccountAPI.OnAccountUpdate -= TradeAccountAPI_OnAccountUpdate;
 				MainContent.TradeAccountAPI.OnAccountUpdate += TradeAccountAPI_OnAccountUpdate;
+				MainContent.TradeAccountAPI.OnGroupAccountUpdate -= TradeAccountAPI_OnGroupAccountUpdate;
 				MainContent.TradeAccountAPI.OnGroupAccountUpdate += TradeAccountAPI_OnGroupAccountUpdate;
+				MainContent.TradeAccountAPI.OnCommandMsg -= TradeAccountAPI_OnCommandMsg;
 				MainContent.TradeAccountAPI.OnCommandMsg += TradeAccountAPI_OnCommandMsg;
+				MainContent.TradeAccountAPI.OnTradeStatus -= TradeAccountAPI_OnTradeStatus;
 				MainContent.TradeAccountAPI.OnTradeStatus += TradeAccountAPI_OnTradeStatus;
 				Func.SystemLogger(LogStatus.INFO, this, new string[] { "[start_connect] TradeAccountAPI.Connect " + systemName + " ret=" + MainContent.TradeAccountAPI.Connect(host, systemName) });
 			}
