@@ -92,9 +92,6 @@ namespace TCQuoteWrapperAPILib
         private readonly Dictionary<string, KeyValuePair<int, object>> quotes = new Dictionary<string, KeyValuePair<int, object>>();
         private string lastKey;
 
-        /// <summary>The topics subscribed with TopicSub.</summary>
-        public readonly HashSet<string> Topics = new HashSet<string>();
-
         /// <summary>The price alerts added with AddAlgoCompute, by the key GetKey gave.</summary>
         public readonly Dictionary<string, string> Alerts = new Dictionary<string, string>();
 
@@ -191,9 +188,9 @@ namespace TCQuoteWrapperAPILib
             return Lookup(classifications, string.Join("|", Key1, Key2, Key3, Key4, Key5));
         }
 
+        /// <summary>Topics are published by other programs through the core; none run here.</summary>
         public void TopicSub(string Topic)
         {
-            Topics.Add(Topic);
         }
 
         /// <summary>The core hands a topic on to other programs; none run here, so it goes nowhere.</summary>

@@ -84,14 +84,9 @@ namespace TCTradeWrapperAPILib
         private static readonly List<CTCTradeAPIExClass> connected = new List<CTCTradeAPIExClass>();
         private static int lastID;
 
-        /// <summary>The general requests sent (exercise, self-close, ...), as "Command|Data|Key".</summary>
-        public readonly List<string> GeneralQueries = new List<string>();
-
         public string HostAddress { get; private set; }
 
         public string SystemName { get; private set; }
-
-        public int SubscriptionLevel { get; private set; }
 
         public event _ICTCTradeAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
 
@@ -121,9 +116,9 @@ namespace TCTradeWrapperAPILib
             return linked;
         }
 
+        /// <summary>The level of account data the core sends; this one sends what it holds.</summary>
         public void SetAccountSubscriptionLevel(int Level)
         {
-            SubscriptionLevel = Level;
         }
 
         /// <summary>Copies item Index of the data held for DataType and AccMask into Data; 1 when there is one.</summary>
@@ -222,9 +217,9 @@ namespace TCTradeWrapperAPILib
             return 1;
         }
 
+        /// <summary>General requests (exercise, self-close, ...) go to the broker, which is not here.</summary>
         public void GeneralQuery(int Type, string Command, string Data, int Flag, string Key)
         {
-            GeneralQueries.Add(Command + "|" + Data + "|" + Key);
         }
 
         /// <summary>Puts a record (ADIAccount, ADIPosition, ADIMargin, ...) in under its data type and
