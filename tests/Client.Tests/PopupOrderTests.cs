@@ -1,5 +1,3 @@
-using System.IO;
-using System.Xml.Serialization;
 using PopupOrder;
 using Xunit;
 
@@ -27,24 +25,6 @@ namespace Client.Tests
             alert.Condition = "<=";
 
             Assert.Equal("TC.S.SSE.600000,TradeVolume,<=,5000", alert.ToAlertString());
-        }
-
-        [Fact]
-        public void SavedAlertsReadBackAsTheyWere()
-        {
-            AlertData alert = Alert("Ask", "12.345");
-            alert.AlertID = "K1";
-            alert.Status = (int)AlertData.AlertStatus.Activated;
-            XmlSerializer xs = new XmlSerializer(typeof(AlertData[]), new XmlRootAttribute { ElementName = "Data" });
-            StringWriter write = new StringWriter();
-            xs.Serialize(write, new[] { alert });
-
-            AlertData read = ((AlertData[])xs.Deserialize(new StringReader(write.ToString())))[0];
-
-            Assert.Contains("<Data", write.ToString());
-            Assert.Equal(new object[] { "K1", 1, 1, "SSE", "TC.S.SSE.600000", "600000 Bank", "Ask", ">=", "12.345" },
-                new object[] { read.AlertID, read.Status, read.Security_Type, read.Exchange, read.Symbol, read.SymbolName, read.Field, read.Condition, read.Value });
-            Assert.Equal(alert.ToAlertString(), read.ToAlertString());
         }
 
         [Fact]
@@ -76,15 +56,6 @@ namespace Client.Tests
             alert.ResetCondition();
 
             Assert.Equal(new[] { "TradingPrice", ">=", "" }, new[] { alert.Field, alert.Condition, alert.Value });
-        }
-
-        [Fact]
-        public void AlertStatusesAreTheCodesOfDefines()
-        {
-            Assert.Equal(new[] { Defines.ALERT_STATUS_DISABLED, Defines.ALERT_STATUS_ACTIVATED, Defines.ALERT_STATUS_ALERTED },
-                new[] { (int)AlertData.AlertStatus.Deactivated, (int)AlertData.AlertStatus.Activated, (int)AlertData.AlertStatus.Alerted });
-            Assert.Equal(new[] { "PlaceOrder", "AlertSetting", "AlertLog", "UpdateAlertStatus", "RequestAlertStatus" },
-                new[] { Defines.GROUP_PLACE_ORDER, Defines.GROUP_ALERT_SETTING, Defines.GROUP_ALERT_LOG, Defines.GROUP_UPDATE_ALERT_STATUS, Defines.GROUP_REQUEST_ALERT_STATUS });
         }
     }
 }

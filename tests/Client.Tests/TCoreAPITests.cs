@@ -108,16 +108,22 @@ namespace Client.Tests
         public void TradeConnectUsesTheSessionsSystemName()
         {
             CTCTradeAPIExClass api = new CTCTradeAPIExClass();
-            Func.SetAppGlobalPermanentData("TCHostAddress", "localhost");
-            Func.SetAppGlobalPermanentData("TCSystemName", "CORE");
+            string sessionType = Func.GetAppGlobalPermanentData("SessionType", "");
+            string systemName = Func.GetAppGlobalPermanentData("TCSystemName", "JALRELOR");
             Func.SetAppGlobalPermanentData("SessionType", "SIM");
+            try
+            {
+                int ret = Trade.Connect(api, 0);
 
-            int ret = Trade.Connect(api, 0);
-
-            Assert.Equal(1, ret);
-            Assert.Equal("localhost", api.HostAddress);
-            Assert.Equal("CORE_SIM", api.SystemName);
-            Assert.Equal(0, Trade.Connect(null, 0));
+                Assert.Equal(1, ret);
+                Assert.Equal(Func.GetAppGlobalPermanentData("TCHostAddress", "."), api.HostAddress);
+                Assert.Equal(systemName + "_SIM", api.SystemName);
+                Assert.Equal(0, Trade.Connect(null, 0));
+            }
+            finally
+            {
+                Func.SetAppGlobalPermanentData("SessionType", sessionType);
+            }
         }
     }
 }
