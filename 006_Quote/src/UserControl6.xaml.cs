@@ -928,8 +928,8 @@ namespace Quote
             }
 
             // The column header decides the side: the bid-volume column sends Buy and the
-            // ask-volume column sends Sell, both at the row's price.
-            var strOrderShipWay = row_.Column.Header.ToString();
+            // ask-volume column sends Sell, both at the row's price; the headerless price column sends nothing.
+            var strOrderShipWay = Convert.ToString(row_.Column.Header);
 
 
 
