@@ -3133,7 +3133,7 @@ namespace Order
                         }
                         this.myDataGrid.FrozenColumnCount = this.frozenColumnIndex + 1;
                         Func.SetAppCommonProperty("OrderManager_PositionFrozenColumn", this.myDataGrid.FrozenColumnCount.ToString(), false, null);
-                        Func.SendMessage(this, MessageSend, this.myDataGrid.FrozenColumnCount, "OrderManager_PositionFrozenColumn");
+                        Func.SendMessage(this, MessageSend, this.myDataGrid.FrozenColumnCount, "OrderManager_PositionFreezeColumn");
                         break;
 
                     case 2:
