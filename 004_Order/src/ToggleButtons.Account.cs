@@ -87,6 +87,7 @@ namespace Order
                             break;
                         case 12:
                             list_doingQueryClosedPosition.Remove(AccMask);
+                            Common.closedPositionDatas.RemoveAll(d => d.BrokerID + "-" + d.Account == AccMask);
                             for (int i = 0; i < itemCount; i++)
                             {
                                 ADIClosedPosition closed = new ADIClosedPosition();
