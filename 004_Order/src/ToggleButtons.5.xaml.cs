@@ -332,7 +332,7 @@ namespace Order
                 {
                     case "TCoreAPI_OnSymbolLookupUpdate":
                         {
-                            foreach (ReportData data in Common.reportDatas.ToList())
+                            foreach (ReportData data in Common.list_all_report.ToList())
                             {
                                 if(data.ProductName == "")
                                 {
@@ -366,6 +366,7 @@ namespace Order
                                         try
                                         {
                                             Common.reportDatas.Clear();
+                                            Common.list_all_report.Clear();
                                             Common.dict_reportData.Clear();
                                         }
                                         catch (Exception ex)
@@ -422,6 +423,7 @@ namespace Order
                                         try
                                         {
                                             Common.reportDatas.Clear();
+                                            Common.list_all_report.Clear();
                                             Common.dict_reportData.Clear();
 
                                             Common.groupReportDatas.Clear();
