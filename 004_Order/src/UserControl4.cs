@@ -1834,6 +1834,10 @@ namespace Order
                     this.btn_reload.Content = Func.GetResource("PositionReport.k002", "Reload").ToString();
                     this.border_loading.Visibility = Visibility.Collapsed;
                 }
+                else if (Group.ToString() == "OrderManager_PositionFreezeColumn")
+                {
+                    this.myDataGrid.FrozenColumnCount = int.Parse(MsgData.ToString());
+                }
                 else if (Group.ToString() == "OrderManager_SetFilter")
                 {
                     string filter = MsgData.ToString();
