@@ -132,6 +132,8 @@ namespace NewOrderBox
             panel_account.Children.Add(this.textBox_accountname);
             panel_account.Children.Add(this.combobox_account);
             panel_account.Children.Add(this.acclockimage);
+            this.acclockimage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/NewOrderBox;component/src/Images/unlock.png"));
+            this.acclockimage.MouseLeftButtonDown += new MouseButtonEventHandler(acclockimage_MouseLeftButtonDown);
             this.textBox_accountname.IsReadOnly = true;
             this.textBox_accountname.SetBinding(TextBox.TextProperty, new Binding("AccountName") { Mode = BindingMode.OneWay });
             root.Children.Add(panel_account);
@@ -143,6 +145,8 @@ namespace NewOrderBox
             this.symbolockimage = new System.Windows.Controls.Image();
             panel_contract.Children.Add(this.textBox_contract);
             panel_contract.Children.Add(this.symbolockimage);
+            this.symbolockimage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/NewOrderBox;component/src/Images/unlock.png"));
+            this.symbolockimage.MouseLeftButtonDown += new MouseButtonEventHandler(symbolockimage_MouseLeftButtonDown);
             // The search results (DoSymbolLookup makes the list the box's DataContext) show symbol and
             // product; a pick puts the symbol in the box.
             FrameworkElementFactory lookupRow = new FrameworkElementFactory(typeof(StackPanel));

@@ -703,6 +703,29 @@ namespace NewOrderBox
             }
         }
 
+        /// <summary>
+        /// Locks or unlocks the box's account: while locked, new order values keep its account,
+        /// and a new order opens a new box when no open box is unlocked.
+        /// </summary>
+        private void acclockimage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            acclock = !acclock;
+            acclockimage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/NewOrderBox;component/src/Images/" + (acclock ? "lock.png" : "unlock.png")));
+            MutilControl.ChangeStateWin(this, acclock || symbollock);
+        }
+
+        /// <summary>
+        /// Locks or unlocks the box's symbol: while locked, the contract box is disabled, so new
+        /// order values are not put into this box.
+        /// </summary>
+        private void symbolockimage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            symbollock = !symbollock;
+            textBox_contract.IsEnabled = !symbollock;
+            symbolockimage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/NewOrderBox;component/src/Images/" + (symbollock ? "lock.png" : "unlock.png")));
+            MutilControl.ChangeStateWin(this, acclock || symbollock);
+        }
+
         private void textBox_contract_DropDownClosing(object sender, RoutedPropertyChangingEventArgs<bool> e)
         {
             if(textBox_contract.SelectedItem == null)
