@@ -149,10 +149,10 @@ namespace PopupOrder
                         {
                             TCQuoteWrapperAPILib.QuoteDataStock qdStock = (TCQuoteWrapperAPILib.QuoteDataStock)QuoteData;
                             var temp = qdStock.FilledTime.ToString();
-                            // FilledTime is read as a digit string whose last four characters are
-                            // minutes and seconds and the rest the hour. For example, 93005
-                            // becomes "9:30:05" and 143005 "14:30:05".
-                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, temp.Length - 4)), temp.Substring(temp.Length - 4, 2), temp.Substring(temp.Length - 2));
+                            // FilledTime is read as an HHMMSS digit string, padded with zeros
+                            // when the hour is short or missing. For example, 93005 becomes
+                            // "09:30:05", 143005 "14:30:05" and 4500 "00:45:00".
+                            time = temp.PadLeft(6, '0').Insert(4, ":").Insert(2, ":");
                             //convert UTC time to local time
                             DateTime utc = DateTime.SpecifyKind(DateTime.Parse(time), DateTimeKind.Utc);
                             DateTime local = utc.ToLocalTime();
@@ -163,7 +163,7 @@ namespace PopupOrder
                         {
                             TCQuoteWrapperAPILib.QuoteDataFuture qdFuture = (TCQuoteWrapperAPILib.QuoteDataFuture)QuoteData;
                             var temp = qdFuture.FilledTime.ToString();
-                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, temp.Length - 4)), temp.Substring(temp.Length - 4, 2), temp.Substring(temp.Length - 2));
+                            time = temp.PadLeft(6, '0').Insert(4, ":").Insert(2, ":");
                             //convert UTC time to local time
                             DateTime utc = DateTime.SpecifyKind(DateTime.Parse(time), DateTimeKind.Utc);
                             DateTime local = utc.ToLocalTime();
@@ -174,7 +174,7 @@ namespace PopupOrder
                         {
                             TCQuoteWrapperAPILib.QuoteDataOption qdOption = (TCQuoteWrapperAPILib.QuoteDataOption)QuoteData;
                             var temp = qdOption.FilledTime.ToString();
-                            time = String.Format("{0}:{1}:{2}", Int32.Parse(temp.Substring(0, temp.Length - 4)), temp.Substring(temp.Length - 4, 2), temp.Substring(temp.Length - 2));
+                            time = temp.PadLeft(6, '0').Insert(4, ":").Insert(2, ":");
                             //convert UTC time to local time
                             DateTime utc = DateTime.SpecifyKind(DateTime.Parse(time), DateTimeKind.Utc);
                             DateTime local = utc.ToLocalTime();
