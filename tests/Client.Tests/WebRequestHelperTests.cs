@@ -199,6 +199,25 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AnErrorReplyComesToTheResponseCallbackOfACallerWithNoFailureHandler()
+        {
+            using (Server server = new Server(context => Reply(context, 500, Encoding.UTF8.GetBytes("error"))))
+            {
+                HttpStatusCode status = 0;
+                ManualResetEvent done = new ManualResetEvent(false);
+                new WebRequestHelper(server.Url, "servlet", "secret").Servlet("{}", "AppInfoList", response =>
+                {
+                    status = response.StatusCode;
+                    response.Close();
+                    done.Set();
+                }, true);
+
+                Assert.True(done.WaitOne(10000));
+                Assert.Equal(HttpStatusCode.InternalServerError, status);
+            }
+        }
+
+        [Fact]
         public void ARequestNoServerTakesFailsAtOnce()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

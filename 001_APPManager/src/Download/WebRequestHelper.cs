@@ -100,14 +100,23 @@ namespace APPManager.Download
             }
         }
 
-        /// <summary>Posts the JSON and calls back with the reply, once it has come with a success status.</summary>
+        /// <summary>Posts the JSON and calls back with the reply. An error reply comes to the callback too, which
+        /// reads its status (AppInfo), unless the caller handles OnRequestFailedEvent.</summary>
         public void Servlet(string json, string servletName, ResponseDelegate callback, bool gzip)
         {
             Servlet(json, servletName, new AsyncCallback(result =>
             {
                 try
                 {
-                    HttpWebResponse response = (HttpWebResponse)((WebRequestState)result.AsyncState).request.EndGetResponse(result);
+                    HttpWebResponse response;
+                    try
+                    {
+                        response = (HttpWebResponse)((WebRequestState)result.AsyncState).request.EndGetResponse(result);
+                    }
+                    catch (WebException ex) when (ex.Response is HttpWebResponse && OnRequestFailedEvent == null)
+                    {
+                        response = (HttpWebResponse)ex.Response;
+                    }
                     Func.SendMessage(this, Define.MessageType.UpdateStatus, response.StatusCode, "WebResponseStatusCode");
                     callback(response);
                 }
