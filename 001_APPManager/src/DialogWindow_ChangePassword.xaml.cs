@@ -6,10 +6,11 @@ using System.Windows;
 namespace APPManager
 {
     /// <summary>
-    /// Changes a password through the core: type 0 a trade account's ("BrokerName:broker-account"),
-    /// type 1 the member's ("broker-account"). The request is the topic TRADE.CHANGE_PASSWORD
-    /// "account[,]old[,]new[,]type", shaped like TradePasswordWindow's check; the reply comes as the
-    /// message "ChangePwdResult" "account,,,code,message" (code 0: changed).
+    /// Changes a password: type 0 a trade account's ("BrokerName:broker-account"), type 1 the member's
+    /// ("broker-account"). The tree shows no request for the change (README, gaps), so OK shows the
+    /// failure the core's reply 2/8 "false" shows. A reply "ChangePwdResult" "account,,,code,message"
+    /// (code 0: changed) is taken. While open, the window is in dict_changePwd_win, so the main window
+    /// is not brought up over it.
     /// </summary>
     public partial class DialogWindow_ChangePassword : Window
     {
@@ -21,7 +22,12 @@ namespace APPManager
             InitializeComponent();
             m_type = type;
             btn_ok.Click += btn_ok_Click;
-            Closed += (s, e) => Func.UnRegisterMessage(this, "ChangePwdResult");
+            Loaded += (s, e) => MainContent.dict_changePwd_win[m_broker_account] = this;
+            Closed += (s, e) =>
+            {
+                Func.UnRegisterMessage(this, "ChangePwdResult");
+                MainContent.dict_changePwd_win.Remove(m_broker_account);
+            };
             Func.RegisterMessage(this, "ChangePwdResult", false);
         }
 
@@ -45,11 +51,10 @@ namespace APPManager
                     ShowMessage("The new passwords do not match");
                     return;
                 }
-                object param = "";
-                MainContent.memberAPI.TopicPublish("TRADE.CHANGE_PASSWORD", 0, Account + "[,]" + passwordBox_old.Password + "[,]" + passwordBox_new.Password + "[,]" + m_type, ref param);
-                Func.SystemLogger(LogStatus.INFO, this, "TopicPublish TRADE.CHANGE_PASSWORD " + Account);
-                // Disabled until the reply, as TradePasswordWindow does.
-                IsEnabled = false;
+                Func.SystemLogger(LogStatus.Warn, this, "[btn_ok_Click] no change-password request to send, type " + m_type + " " + Account);
+                DialogWindow dialog = new DialogWindow(-1, true, "", "", true);
+                dialog.Owner = this;
+                dialog.ShowDialog();
             }
             catch (Exception ex)
             {
@@ -68,7 +73,6 @@ namespace APPManager
                 string message = Func.GetResource("ChangePwdErrorMsg." + code, strs[4].Trim()).ToString();
                 ShowMessage(code == "0" ? message : message + " (" + code + ")");
                 if (code == "0") DialogResult = true;
-                else IsEnabled = true;
             }
             catch (Exception ex)
             {
