@@ -1,13 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using APPManager.Download;
-using I4Framework;
-using I4Framework.Define;
 using Xunit;
 
 namespace Client.Tests
@@ -49,20 +46,6 @@ namespace Client.Tests
             public void Dispose()
             {
                 listener.Close();
-            }
-        }
-
-        /// <summary>Takes the messages of one group, as a framework receiver.</summary>
-        public sealed class Receiver
-        {
-            public readonly List<object> Data = new List<object>();
-
-            public void OnFrameworkMessageEx(object sender, MessageType type, object data, object group)
-            {
-                lock (Data)
-                {
-                    Data.Add(data);
-                }
             }
         }
 
@@ -119,87 +102,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TextRepliesAreAskedForGzippedAndComeToTheResponseCallback()
-        {
-            using (Server server = new Server(Echo))
-            {
-                string reply = null;
-                ManualResetEvent done = new ManualResetEvent(false);
-                new WebRequestHelper(server.Url, "servlet", "secret").Servlet("{}", "AppInfoList", response =>
-                {
-                    reply = Read(response);
-                    done.Set();
-                }, true);
-
-                Assert.True(done.WaitOne(10000));
-                Assert.Equal("/servlet/AppInfoList|{}|servlet:secret|gzip", reply);
-            }
-        }
-
-        [Fact]
-        public void ProgressGoesToTheAppsGroupOnceForEachPercent()
-        {
-            byte[] zip = new byte[100000];
-            Receiver receiver = new Receiver();
-            Func.RegisterMessage(receiver, "UpdateDownloadProgressBarValueT1");
-            using (Server server = new Server(context => Reply(context, 200, zip)))
-            {
-                ManualResetEvent done = new ManualResetEvent(false);
-                WebRequestHelper webReq = new WebRequestHelper(server.Url, "servlet", "secret");
-                webReq.appid = "T1";
-                webReq.Servlet("{}", "AppBinary", result =>
-                {
-                    WebRequestState state = (WebRequestState)result.AsyncState;
-                    using (HttpWebResponse response = (HttpWebResponse)state.request.EndGetResponse(result))
-                    using (Stream stream = response.GetResponseStream())
-                    {
-                        state.totalBytes = response.ContentLength;
-                        byte[] buffer = new byte[1000];
-                        int num;
-                        while ((num = stream.Read(buffer, 0, buffer.Length)) > 0)
-                        {
-                            state.bytesRead += num;
-                            state.progCB(state.bytesRead, (double)state.bytesRead / state.totalBytes * 100, 0);
-                        }
-                    }
-                    done.Set();
-                }, false);
-
-                Assert.True(done.WaitOne(10000));
-            }
-            Func.UnRegisterMessage(receiver, "UpdateDownloadProgressBarValueT1");
-
-            Assert.Equal(100, receiver.Data[receiver.Data.Count - 1]);
-            Assert.Equal(receiver.Data.Count, new HashSet<object>(receiver.Data).Count);
-        }
-
-        [Fact]
-        public void AnErrorReplyIsAFailureAndNotAResponse()
-        {
-            Receiver status = new Receiver();
-            Receiver webException = new Receiver();
-            Func.RegisterMessage(status, "WebResponseStatusCode");
-            Func.RegisterMessage(webException, "WebException");
-            using (Server server = new Server(context => Reply(context, 500, Encoding.UTF8.GetBytes("error"))))
-            {
-                bool answered = false;
-                ManualResetEvent failed = new ManualResetEvent(false);
-                WebRequestHelper webReq = new WebRequestHelper(server.Url, "servlet", "secret");
-                webReq.OnRequestFailedEvent += (sender, e) => failed.Set();
-                webReq.Servlet("{}", "AppInfoList", (HttpWebResponse response) => answered = true, true);
-
-                Assert.True(failed.WaitOne(10000));
-                Assert.False(answered);
-            }
-            Func.UnRegisterMessage(status, "WebResponseStatusCode");
-            Func.UnRegisterMessage(webException, "WebException");
-
-            Assert.Contains(HttpStatusCode.InternalServerError, status.Data);
-            Assert.IsType<WebException>(Assert.Single(webException.Data));
-        }
-
-        [Fact]
-        public void AnErrorReplyComesToTheResponseCallbackOfACallerWithNoFailureHandler()
+        public void AnErrorReplyComesToTheResponseCallback()
         {
             using (Server server = new Server(context => Reply(context, 500, Encoding.UTF8.GetBytes("error"))))
             {

@@ -101,7 +101,7 @@ namespace APPManager.Download
         }
 
         /// <summary>Posts the JSON and calls back with the reply. An error reply comes to the callback too, which
-        /// reads its status (AppInfo), unless the caller handles OnRequestFailedEvent.</summary>
+        /// reads its status (AppInfo).</summary>
         public void Servlet(string json, string servletName, ResponseDelegate callback, bool gzip)
         {
             Servlet(json, servletName, new AsyncCallback(result =>
@@ -113,7 +113,7 @@ namespace APPManager.Download
                     {
                         response = (HttpWebResponse)((WebRequestState)result.AsyncState).request.EndGetResponse(result);
                     }
-                    catch (WebException ex) when (ex.Response is HttpWebResponse && OnRequestFailedEvent == null)
+                    catch (WebException ex) when (ex.Response is HttpWebResponse)
                     {
                         response = (HttpWebResponse)ex.Response;
                     }
