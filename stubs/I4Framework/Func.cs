@@ -303,6 +303,16 @@ namespace I4Framework
             }
         }
 
+        /// <summary>Whether a receiver is registered for the group; the host asks it before it takes another start's arguments.</summary>
+        internal static bool IsRegistered(string group)
+        {
+            lock (receivers)
+            {
+                List<object> list;
+                return receivers.TryGetValue(group, out list) && list.Count > 0;
+            }
+        }
+
         public static void UnRegisterMessage(object receiver, string group)
         {
             lock (receivers)

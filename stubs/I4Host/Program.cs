@@ -3,16 +3,23 @@
 // It loads the part assemblies, creates the main window (Prop.MainWindow) and the page (Prop.MainPage,
 // a type of the loaded assemblies), raises the start-up statuses on every static
 // I4EventInitialize(I4EventArgs) of the loaded assemblies, and runs. The other arguments become
-// Prop.CommandLineArguments. AppID, ServiceKey, AppManager and AppBinaryEncoding (default utf-8) are read
+// Prop.CommandLineArguments; `run <appId>[,<appId>...]` among them is handed to the page as one message
+// I4_APP_RUN per app once MainWindowReady has run. A later start of the same page in the same session hands
+// its arguments to the running one over a named pipe and exits, when that page takes I4_APP_RUN.
+// AppID, ServiceKey, AppManager and AppBinaryEncoding (default utf-8) are read
 // from the settings of the program's .config, where the app manager writes them for the apps it installs;
 // a copy of the host with another name may also give its Parts and Page there.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 using System.Xml.Linq;
 using I4Framework;
 using I4Framework.Define;
@@ -25,18 +32,22 @@ namespace I4Host
 
         private static string page;
 
+        /// <summary>Held by the start of the program that takes the later starts' arguments.</summary>
+        private static Mutex instance;
+
+        private static readonly ManualResetEvent ready = new ManualResetEvent(false);
+
         [STAThread]
         public static void Main(string[] args)
         {
             List<string> arguments = new List<string>();
             for (int i = 0; i < args.Length; i++)
             {
-                string ext = Path.GetExtension(args[i]).ToLowerInvariant();
                 if (args[i] == "--page" && i + 1 < args.Length)
                 {
                     page = args[++i];
                 }
-                else if ((ext == ".dll" || ext == ".exe") && File.Exists(args[i]))
+                else if ((args[i].EndsWith(".dll", StringComparison.OrdinalIgnoreCase) || args[i].EndsWith(".exe", StringComparison.OrdinalIgnoreCase)) && File.Exists(args[i]))
                 {
                     Load(args[i]);
                 }
@@ -48,6 +59,18 @@ namespace I4Host
             Prop.CommandLineArguments = arguments.ToArray();
             Func.SetAppProperty("AppBinaryEncoding", "utf-8");
             ReadSettings();
+            string name = "I4Host." + page + "." + Process.GetCurrentProcess().SessionId;
+            instance = new Mutex(false, @"Local\" + name);
+            bool first = Own();
+            if (!first && HandOver(name, Prop.CommandLineArguments))
+            {
+                return;
+            }
+            if (first || Own())
+            {
+                Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+                new Thread(() => Listen(name, dispatcher)) { IsBackground = true }.Start();
+            }
             Prop.AppCulture = Func.GetAppGlobalPermanentData("AppCulture", Prop.AppCulture);
 
             Application app = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
@@ -75,6 +98,8 @@ namespace I4Host
                 window.PageHost.Content = Prop.MainPage;
             }
             Raise(Status.MainWindowReady);
+            Run(Prop.CommandLineArguments, true);
+            ready.Set();
             window.Loaded += (s, e) => Raise(Status.MainLoaded);
             EventHandler activated = null;
             activated = (s, e) =>
@@ -131,6 +156,104 @@ namespace I4Host
                         page = page ?? value;
                         break;
                 }
+            }
+        }
+
+        /// <summary>Takes the mutex of the program; an owner that ended without letting it go leaves it to this start.</summary>
+        private static bool Own()
+        {
+            try
+            {
+                return instance.WaitOne(0);
+            }
+            catch (AbandonedMutexException)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Hands `run &lt;appId&gt;[,&lt;appId&gt;...] [argument...]` to the page as the message I4_APP_RUN with
+        /// {"run", appId, argument...}, one per app; the program's own start marks them "First".
+        /// </summary>
+        private static void Run(string[] arguments, bool own)
+        {
+            if (arguments.Length < 2 || arguments[0] != "run")
+            {
+                return;
+            }
+            foreach (string appId in arguments[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] list = own ? new[] { "run", appId, "First" } : new[] { "run", appId }.Concat(arguments.Skip(2)).ToArray();
+                Func.SendMessage(null, MessageType.Normal, list, "I4_APP_RUN");
+            }
+        }
+
+        /// <summary>Sends the arguments to the running start of the program; true when its page took them.</summary>
+        private static bool HandOver(string name, string[] arguments)
+        {
+            try
+            {
+                using (NamedPipeClientStream client = new NamedPipeClientStream(".", name, PipeDirection.InOut))
+                {
+                    client.Connect(10000);
+                    BinaryWriter writer = new BinaryWriter(client);
+                    writer.Write(arguments.Length);
+                    foreach (string argument in arguments)
+                    {
+                        writer.Write(argument);
+                    }
+                    writer.Flush();
+                    return client.ReadByte() == 1;
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is TimeoutException)
+            {
+                Func.SystemLogger(LogStatus.ERROR, "I4Host.Program", "[HandOver] " + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Takes the arguments of the later starts once MainWindowReady has run, hands them to the page when it
+        /// takes I4_APP_RUN, and then answers whether it did.
+        /// </summary>
+        private static void Listen(string name, Dispatcher dispatcher)
+        {
+            try
+            {
+                while (true)
+                {
+                    using (NamedPipeServerStream server = new NamedPipeServerStream(name, PipeDirection.InOut))
+                    {
+                        server.WaitForConnection();
+                        try
+                        {
+                            BinaryReader reader = new BinaryReader(server);
+                            string[] arguments = new string[reader.ReadInt32()];
+                            for (int i = 0; i < arguments.Length; i++)
+                            {
+                                arguments[i] = reader.ReadString();
+                            }
+                            ready.WaitOne();
+                            bool taken = Func.IsRegistered("I4_APP_RUN");
+                            if (taken)
+                            {
+                                dispatcher.Invoke(new Action(() => Run(arguments, false)));
+                            }
+                            server.WriteByte(taken ? (byte)1 : (byte)0);
+                            server.WaitForPipeDrain();
+                        }
+                        catch (IOException ex)
+                        {
+                            Func.SystemLogger(LogStatus.ERROR, "I4Host.Program", "[Listen] " + ex.Message);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.ERROR, "I4Host.Program", "[Listen] " + ex.Message);
             }
         }
 
