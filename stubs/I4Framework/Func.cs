@@ -20,9 +20,9 @@ namespace I4Framework
         private static readonly object fileLock = new object();
         private static readonly Dictionary<string, List<object>> receivers = new Dictionary<string, List<object>>();
         private static readonly Dictionary<string, object> appProperties = new Dictionary<string, object>();
-        private static readonly Dictionary<string, object> commonProperties = new Dictionary<string, object>();
         private static Dictionary<string, string> appPermanentData;
         private static Dictionary<string, string> globalPermanentData;
+        private static Dictionary<string, string> commonProperties;
 
         /// <summary>Writes "time level source text" to Logs\System.log under the app's user folder.</summary>
         public static void SystemLogger(LogStatus status, object sender, params string[] messages)
@@ -85,17 +85,20 @@ namespace I4Framework
             }
         }
 
+        /// <summary>A property shared by the apps, kept in I4Framework.AppCommonProperty.xml in the user's folder shared by the apps.</summary>
         public static object GetAppCommonProperty(string key, object defaultValue)
         {
-            return Get(commonProperties, key, defaultValue);
+            Dictionary<string, string> data = CommonProperties();
+            lock (data)
+            {
+                string value;
+                return data.TryGetValue(key, out value) ? value : defaultValue;
+            }
         }
 
         public static void SetAppCommonProperty(string key, object value, bool notify = false, object sender = null)
         {
-            lock (commonProperties)
-            {
-                commonProperties[key] = value;
-            }
+            Set(CommonProperties(), key, value?.ToString(), Prop.AppGlobalRootPath, "I4Framework.AppCommonProperty.xml");
         }
 
         private static object Get(Dictionary<string, object> properties, string key, object defaultValue)
@@ -138,6 +141,14 @@ namespace I4Framework
             lock (fileLock)
             {
                 return appPermanentData ?? (appPermanentData = LoadData(Prop.AppUsersRootPath + "I4Framework.AppPermanentData.xml"));
+            }
+        }
+
+        private static Dictionary<string, string> CommonProperties()
+        {
+            lock (fileLock)
+            {
+                return commonProperties ?? (commonProperties = LoadData(Prop.AppGlobalRootPath + "I4Framework.AppCommonProperty.xml"));
             }
         }
 
