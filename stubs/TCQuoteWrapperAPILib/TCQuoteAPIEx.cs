@@ -1,10 +1,20 @@
 // Stand-in for the trading core's quote COM library TCQuoteWrapperAPILib (TCQuoteAPIEx, IAlgoCompute).
 // The core is a server that trades with brokers and is not rebuilt: this stand-in keeps what it is
-// given (subscriptions, instrument data, symbols, classifications, quotes put into it) and raises its
-// events from that. It invents no market: quotes and instrument data come only from what a caller puts in.
+// given (subscriptions, alerts, instrument data, symbols, classifications, quotes put into it) and raises
+// its events from that. It invents no market: quotes and instrument data come only from what a caller
+// puts in, or from the optional input file StandInQuote.xml in the program folder, read when the first
+// instance connects. As the core is one server for all its clients, what it holds is shared by every
+// instance in the process and its updates are announced to every connected instance; subscriptions are
+// each instance's own. TCQuoteAPIExClass is COM-visible under the CLSID the callers create it by.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Xml.Linq;
 
 namespace TCQuoteWrapperAPILib
 {
@@ -80,22 +90,30 @@ namespace TCQuoteWrapperAPILib
     {
     }
 
-    [Guid("A9728003-7B76-47BF-9F13-5D4102534292"), ClassInterface(ClassInterfaceType.None)]
+    [ComVisible(true), Guid("A9728003-7B76-47BF-9F13-5D4102534292"), ClassInterface(ClassInterfaceType.None)]
     public class TCQuoteAPIExClass : TCQuoteAPIEx, IAlgoCompute
     {
-        private readonly Dictionary<string, Dictionary<string, string>> instrumentInfo = new Dictionary<string, Dictionary<string, string>>();
-        private readonly Dictionary<string, string> symbolNames = new Dictionary<string, string>();
-        private readonly Dictionary<string, string> expirationDates = new Dictionary<string, string>();
-        private readonly Dictionary<string, string> exchangeRates = new Dictionary<string, string>();
-        private readonly List<KeyValuePair<int, string>> lookupEntries = new List<KeyValuePair<int, string>>();
-        private readonly Dictionary<string, string> classifications = new Dictionary<string, string>();
-        private readonly Dictionary<string, KeyValuePair<int, object>> quotes = new Dictionary<string, KeyValuePair<int, object>>();
+        /// <summary>The optional input file in the program folder, read when the first instance connects.</summary>
+        public const string InputFile = "StandInQuote.xml";
+
+        private static readonly object core = new object();
+        private static readonly object load = new object();
+        private static bool loaded;
+        private static readonly List<TCQuoteAPIExClass> connected = new List<TCQuoteAPIExClass>();
+        private static readonly Dictionary<string, Dictionary<string, string>> instrumentInfo = new Dictionary<string, Dictionary<string, string>>();
+        private static readonly Dictionary<string, string> symbolNames = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> expirationDates = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> exchangeRates = new Dictionary<string, string>();
+        private static readonly List<KeyValuePair<int, string>> lookupEntries = new List<KeyValuePair<int, string>>();
+        private static readonly Dictionary<string, string> classifications = new Dictionary<string, string>();
+        private static readonly Dictionary<string, KeyValuePair<int, object>> quotes = new Dictionary<string, KeyValuePair<int, object>>();
+
+        /// <summary>The price alerts added with AddAlgoCompute, by the key GetKey gave: the rule and the instance that added it.</summary>
+        private static readonly Dictionary<string, KeyValuePair<string, TCQuoteAPIExClass>> alerts = new Dictionary<string, KeyValuePair<string, TCQuoteAPIExClass>>();
+
         private string lastKey;
 
-        /// <summary>The price alerts added with AddAlgoCompute, by the key GetKey gave.</summary>
-        public readonly Dictionary<string, string> Alerts = new Dictionary<string, string>();
-
-        /// <summary>The subscriptions made, as "DataType|Symbol".</summary>
+        /// <summary>This instance's subscriptions, as "DataType|Symbol".</summary>
         public readonly HashSet<string> Subscriptions = new HashSet<string>();
 
         public string HostAddress { get; private set; }
@@ -119,42 +137,56 @@ namespace TCQuoteWrapperAPILib
         /// <summary>
         /// Records the host and system and reports the quote link before it returns: up (OnCommandMsg
         /// 2/1, which the callers read as connected) and 1, or, for an app that presents a service key,
-        /// down (2/0) and 0, since the sign-in service grants no key.
+        /// down (2/0) and 0, since the sign-in service grants no key. The first link up reads the input
+        /// file before it is reported.
         /// </summary>
         public int Connect(string HostAddress, string SystemName, string ServiceKey, int ConnectType)
         {
             this.HostAddress = HostAddress;
             this.SystemName = SystemName;
-            int connected = string.IsNullOrEmpty(ServiceKey) ? 1 : 0;
-            RaiseCommandMsg(2, connected, "");
-            return connected;
+            int linked = string.IsNullOrEmpty(ServiceKey) ? 1 : 0;
+            if (linked == 1)
+            {
+                Load();
+                lock (core) if (!connected.Contains(this)) connected.Add(this);
+            }
+            RaiseCommandMsg(2, linked, "");
+            return linked;
         }
 
         /// <summary>Keeps the subscription, returns its key and sends the quote held for it, if any.</summary>
         public string SubQuote(int DataType, DataParameters Parameters)
         {
             string key = DataType + "|" + Parameters.Key;
-            Subscriptions.Add(key);
             KeyValuePair<int, object> quote;
-            if (quotes.TryGetValue(key, out quote) && OnQuoteData != null) OnQuoteData(quote.Key, DataType, quote.Value);
+            bool held;
+            lock (core)
+            {
+                Subscriptions.Add(key);
+                held = quotes.TryGetValue(key, out quote);
+            }
+            if (held && OnQuoteData != null) OnQuoteData(quote.Key, DataType, quote.Value);
             return key;
         }
 
         public string UnsubQuote(int DataType, DataParameters Parameters)
         {
             string key = DataType + "|" + Parameters.Key;
-            return Subscriptions.Remove(key) ? key : "";
+            lock (core) return Subscriptions.Remove(key) ? key : "";
         }
 
         /// <summary>The entries put in whose text holds the keyword, joined by '|'; type 0 or less matches every type.</summary>
         public string SymbolLookup(int LookupType, string Keyword)
         {
             List<string> found = new List<string>();
-            foreach (KeyValuePair<int, string> entry in lookupEntries)
+            lock (core)
             {
-                if ((LookupType <= 0 || entry.Key == LookupType) && entry.Value.IndexOf(Keyword ?? "", StringComparison.OrdinalIgnoreCase) >= 0)
+                foreach (KeyValuePair<int, string> entry in lookupEntries)
                 {
-                    found.Add(entry.Value);
+                    if ((LookupType <= 0 || entry.Key == LookupType) && entry.Value.IndexOf(Keyword ?? "", StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        found.Add(entry.Value);
+                    }
                 }
             }
             return string.Join("|", found);
@@ -164,7 +196,7 @@ namespace TCQuoteWrapperAPILib
         {
             Dictionary<string, string> properties;
             string value;
-            return Symbol != null && instrumentInfo.TryGetValue(Symbol, out properties) && properties.TryGetValue(PropertyName, out value) ? value : "";
+            lock (core) return Symbol != null && instrumentInfo.TryGetValue(Symbol, out properties) && properties.TryGetValue(PropertyName, out value) ? value : "";
         }
 
         public string GetExpirationDate(string Symbol)
@@ -198,32 +230,53 @@ namespace TCQuoteWrapperAPILib
         {
         }
 
-        /// <summary>A new alert key; the next alert added is kept under it.</summary>
+        /// <summary>A new alert key; the next alert this instance adds is kept under it.</summary>
         public string GetKey()
         {
             lastKey = Guid.NewGuid().ToString("N");
             return lastKey;
         }
 
-        /// <summary>Keeps the alert under the last key given; 1 means it was taken. No alert is ever
-        /// triggered here, since the core's alert engine is not rebuilt.</summary>
+        /// <summary>
+        /// Keeps the alert ("symbol,field,condition,value", condition "&gt;=" or "&lt;=") under the last
+        /// key given; 1 means it was taken. A real-time quote held for the symbol is checked against it
+        /// after this call returns, and every quote put in later (see Trigger).
+        /// </summary>
         public int AddAlgoCompute(string Alert)
         {
-            Alerts[lastKey ?? ""] = Alert;
+            string key = lastKey ?? "";
+            KeyValuePair<int, object> quote;
+            bool held;
+            lock (core)
+            {
+                alerts[key] = new KeyValuePair<string, TCQuoteAPIExClass>(Alert, this);
+                held = quotes.TryGetValue("1|" + Alert.Split(',')[0], out quote);
+            }
+            if (held) Trigger(quote.Key, quote.Value);
             return 1;
         }
 
         public void DelAlgoCompute(string Key)
         {
-            Alerts.Remove(Key);
+            lock (core) alerts.Remove(Key ?? "");
         }
 
-        /// <summary>Puts a quote in for a symbol and sends it through OnQuoteData when it is subscribed.</summary>
+        /// <summary>Puts a quote in for a symbol, sends it through OnQuoteData to each connected instance
+        /// that subscribed to it, and checks the alerts against it.</summary>
         public void PutQuoteData(int SecurityType, int DataType, string Symbol, object QuoteData)
         {
             string key = DataType + "|" + Symbol;
-            quotes[key] = new KeyValuePair<int, object>(SecurityType, QuoteData);
-            if (Subscriptions.Contains(key) && OnQuoteData != null) OnQuoteData(SecurityType, DataType, QuoteData);
+            TCQuoteAPIExClass[] subscribers;
+            lock (core)
+            {
+                quotes[key] = new KeyValuePair<int, object>(SecurityType, QuoteData);
+                subscribers = connected.Where(api => api.Subscriptions.Contains(key)).ToArray();
+            }
+            foreach (TCQuoteAPIExClass api in subscribers)
+            {
+                if (api.OnQuoteData != null) api.OnQuoteData(SecurityType, DataType, QuoteData);
+            }
+            Trigger(SecurityType, QuoteData);
         }
 
         /// <summary>Puts in the children ("id,name|...") of a classification path of up to five keys
@@ -232,33 +285,48 @@ namespace TCQuoteWrapperAPILib
         {
             string[] path = new string[5];
             for (int i = 0; i < 5; i++) path[i] = i < Keys.Length ? Keys[i] : "";
-            classifications[string.Join("|", path)] = Children;
-            if (OnSymbolClassificationsUpdate != null) OnSymbolClassificationsUpdate();
+            lock (core) classifications[string.Join("|", path)] = Children;
+            foreach (TCQuoteAPIExClass api in Connected())
+            {
+                if (api.OnSymbolClassificationsUpdate != null) api.OnSymbolClassificationsUpdate();
+            }
         }
 
         /// <summary>Puts one instrument property in and raises OnInstrumentInfoUpdate.</summary>
         public void SetInstrumentInfo(string Symbol, string PropertyName, string Value)
         {
-            if (!instrumentInfo.ContainsKey(Symbol))
+            lock (core)
             {
-                instrumentInfo[Symbol] = new Dictionary<string, string>();
+                if (!instrumentInfo.ContainsKey(Symbol))
+                {
+                    instrumentInfo[Symbol] = new Dictionary<string, string>();
+                }
+                instrumentInfo[Symbol][PropertyName] = Value;
             }
-            instrumentInfo[Symbol][PropertyName] = Value;
-            if (OnInstrumentInfoUpdate != null) OnInstrumentInfoUpdate();
+            foreach (TCQuoteAPIExClass api in Connected())
+            {
+                if (api.OnInstrumentInfoUpdate != null) api.OnInstrumentInfoUpdate();
+            }
         }
 
         /// <summary>Puts a symbol in: its name, expiration date and an entry "symbol,name" for SymbolLookup of the given type.</summary>
         public void AddSymbol(int LookupType, string Symbol, string Name, string ExpirationDate = "")
         {
-            symbolNames[Symbol] = Name;
-            expirationDates[Symbol] = ExpirationDate;
-            lookupEntries.Add(new KeyValuePair<int, string>(LookupType, Symbol + "," + Name));
-            if (OnSymbolLookupUpdate != null) OnSymbolLookupUpdate();
+            lock (core)
+            {
+                symbolNames[Symbol] = Name;
+                expirationDates[Symbol] = ExpirationDate;
+                lookupEntries.Add(new KeyValuePair<int, string>(LookupType, Symbol + "," + Name));
+            }
+            foreach (TCQuoteAPIExClass api in Connected())
+            {
+                if (api.OnSymbolLookupUpdate != null) api.OnSymbolLookupUpdate();
+            }
         }
 
         public void SetCurrencyExchangeRate(string Currency, string Rate)
         {
-            exchangeRates[Currency] = Rate;
+            lock (core) exchangeRates[Currency] = Rate;
         }
 
         /// <summary>Raises OnCommandMsg, as the core does to report its status.</summary>
@@ -267,10 +335,102 @@ namespace TCQuoteWrapperAPILib
             if (OnCommandMsg != null) OnCommandMsg(MsgType, MsgCode, MsgString);
         }
 
+        private static TCQuoteAPIExClass[] Connected()
+        {
+            lock (core) return connected.ToArray();
+        }
+
         private static string Lookup(Dictionary<string, string> table, string key)
         {
             string value;
-            return key != null && table.TryGetValue(key, out value) ? value : "";
+            lock (core) return key != null && table.TryGetValue(key, out value) ? value : "";
+        }
+
+        /// <summary>
+        /// Each alert kept for the quote's symbol that the quote meets fires once: it is taken out and
+        /// OnQuoteTrigger(key, rule, security type, quote) is raised to the instance that added it, on a
+        /// pool thread after the current call returns, as the core's alert engine reports. A field with no
+        /// value (0 or long.MinValue) meets nothing.
+        /// </summary>
+        private static void Trigger(int SecurityType, object QuoteData)
+        {
+            FieldInfo symbol = QuoteData.GetType().GetField("Symbol");
+            if (symbol == null) return;
+            List<KeyValuePair<string, KeyValuePair<string, TCQuoteAPIExClass>>> met = new List<KeyValuePair<string, KeyValuePair<string, TCQuoteAPIExClass>>>();
+            lock (core)
+            {
+                foreach (KeyValuePair<string, KeyValuePair<string, TCQuoteAPIExClass>> alert in alerts)
+                {
+                    string[] rule = alert.Value.Key.Split(',');
+                    FieldInfo field = rule.Length == 4 && rule[0] == (string)symbol.GetValue(QuoteData) ? QuoteData.GetType().GetField(rule[1]) : null;
+                    long value = field != null ? Convert.ToInt64(field.GetValue(QuoteData)) : 0, limit;
+                    if (value != 0 && value != long.MinValue && long.TryParse(rule[3], out limit) && (rule[2] == ">=" ? value >= limit : rule[2] == "<=" && value <= limit))
+                    {
+                        met.Add(alert);
+                    }
+                }
+                foreach (KeyValuePair<string, KeyValuePair<string, TCQuoteAPIExClass>> alert in met) alerts.Remove(alert.Key);
+            }
+            foreach (KeyValuePair<string, KeyValuePair<string, TCQuoteAPIExClass>> alert in met)
+            {
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    TCQuoteAPIExClass owner = alert.Value.Value;
+                    if (owner.OnQuoteTrigger != null) owner.OnQuoteTrigger(alert.Key, alert.Value.Key, SecurityType, QuoteData);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Reads the input file once, through the methods above. Its root holds, in any order:
+        /// &lt;Symbol Type Symbol Name ExpirationDate/&gt; (AddSymbol), &lt;Instrument Symbol Name Value/&gt;
+        /// (SetInstrumentInfo), &lt;Classification Key1..Key5 Children/&gt; (SetSymbolClassifications),
+        /// &lt;Rate Currency Rate/&gt; (SetCurrencyExchangeRate) and &lt;Quote SecurityType DataType .../&gt;
+        /// (PutQuoteData: a QuoteDataStock, QuoteDataFuture or QuoteDataOption for security type 1, 2 or 3,
+        /// data type 1 when not given, its other attributes setting the fields of the same name).
+        /// </summary>
+        private void Load()
+        {
+            lock (load)
+            {
+                if (loaded) return;
+                loaded = true;
+                string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, InputFile);
+                if (!File.Exists(file)) return;
+                foreach (XElement item in XDocument.Load(file).Root.Elements())
+                {
+                    switch (item.Name.LocalName)
+                    {
+                        case "Symbol":
+                            AddSymbol((int)item.Attribute("Type"), Text(item, "Symbol"), Text(item, "Name"), Text(item, "ExpirationDate"));
+                            break;
+                        case "Instrument":
+                            SetInstrumentInfo(Text(item, "Symbol"), Text(item, "Name"), Text(item, "Value"));
+                            break;
+                        case "Classification":
+                            SetSymbolClassifications(Text(item, "Children"), Text(item, "Key1"), Text(item, "Key2"), Text(item, "Key3"), Text(item, "Key4"), Text(item, "Key5"));
+                            break;
+                        case "Rate":
+                            SetCurrencyExchangeRate(Text(item, "Currency"), Text(item, "Rate"));
+                            break;
+                        case "Quote":
+                            int securityType = (int)item.Attribute("SecurityType");
+                            object quote = securityType == 1 ? new QuoteDataStock() : securityType == 2 ? (object)new QuoteDataFuture() : new QuoteDataOption();
+                            foreach (XAttribute attribute in item.Attributes())
+                            {
+                                FieldInfo field = quote.GetType().GetField(attribute.Name.LocalName);
+                                if (field != null) field.SetValue(quote, Convert.ChangeType(attribute.Value, field.FieldType, CultureInfo.InvariantCulture));
+                            }
+                            PutQuoteData(securityType, (int?)item.Attribute("DataType") ?? 1, Text(item, "Symbol"), quote);
+                            break;
+                    }
+                }
+            }
+        }
+
+        private static string Text(XElement item, string name)
+        {
+            return (string)item.Attribute(name) ?? "";
         }
     }
 }
