@@ -1,6 +1,7 @@
 // Stand-in for the trading core's member-login COM library TCMemberLoginAPILib (MemberLoginAPI).
 // The sign-in service is not rebuilt: it records the connection and the general-service values it is
-// given, signs nobody in and grants nothing (no app service keys, no entitlements).
+// given, signs nobody in and grants nothing (no app service keys, no entitlements). MemberLoginAPIClass
+// is COM-visible under the CLSID the callers create it by.
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
@@ -56,7 +57,7 @@ namespace TCMemberLoginAPILib
     {
     }
 
-    [Guid("C83933DE-0770-495C-921F-172E78DDA748"), ClassInterface(ClassInterfaceType.None)]
+    [ComVisible(true), Guid("C83933DE-0770-495C-921F-172E78DDA748"), ClassInterface(ClassInterfaceType.None)]
     public class MemberLoginAPIClass : MemberLoginAPI
     {
         /// <summary>

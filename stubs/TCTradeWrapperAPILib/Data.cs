@@ -1,10 +1,13 @@
 // Stand-in for the trading core's trade COM library TCTradeWrapperAPILib: the account, position,
 // margin, closed-position and report records, the order requests, and the constants the callers
 // name. Prices are scaled by 1e10 and long.MinValue means "no value", as the callers read them.
-// The order requests carry the CLSIDs the callers create them by.
+// The order requests carry the CLSIDs the callers create them by and are COM-visible under them.
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Xml.Linq;
 
 namespace TCTradeWrapperAPILib
 {
@@ -21,6 +24,9 @@ namespace TCTradeWrapperAPILib
         /// <summary>The members of a group account, as "BrokerID:Account".</summary>
         public List<string> SubAccounts = new List<string>();
         public Dictionary<string, string> ItemData = new Dictionary<string, string>();
+
+        /// <summary>Text fields start empty, as the COM object's do.</summary>
+        public ADIAccount() { Records.Blank(this); }
 
         public string GetStringItem(string Key) { return Records.Item(ItemData, Key); }
         public int GetSubAccountCount() { return SubAccounts.Count; }
@@ -101,7 +107,7 @@ namespace TCTradeWrapperAPILib
         public string GetReportID(int Index) { return ReportIDs[Index]; }
     }
 
-    [Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")]
+    [ComVisible(true), Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")]
     public class NOPStock
     {
         public string BrokerID, Account, Symbol, Exchange, Security, Price, StopPrice, TouchPrice, Strategy, ExtCommands, UserKey1, UserKey2, UserKey3;
@@ -111,7 +117,7 @@ namespace TCTradeWrapperAPILib
         public NOPStock() { Records.Blank(this); }
     }
 
-    [Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")]
+    [ComVisible(true), Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")]
     public class NOPFutOpt
     {
         public string BrokerID, Account, Symbol, Exchange, Security, Month, Price, StopPrice, TouchPrice, ChasePrice, Strategy, ExtCommands, GroupID, UserKey1, UserKey2, UserKey3;
@@ -146,6 +152,22 @@ namespace TCTradeWrapperAPILib
         {
             foreach (FieldInfo field in Record.GetType().GetFields())
                 if (field.FieldType == typeof(string)) field.SetValue(Record, "");
+        }
+
+        /// <summary>Sets the record's public fields and settable properties named by the element's
+        /// attributes; a list of text takes a comma-separated value. Other attributes are left alone.</summary>
+        public static void Fill(object Record, XElement Element)
+        {
+            foreach (XAttribute attribute in Element.Attributes())
+            {
+                FieldInfo field = Record.GetType().GetField(attribute.Name.LocalName);
+                PropertyInfo property = field == null ? Record.GetType().GetProperty(attribute.Name.LocalName) : null;
+                Type type = field != null ? field.FieldType : property != null && property.CanWrite ? property.PropertyType : null;
+                if (type == null) continue;
+                object value = type == typeof(List<string>) ? new List<string>(attribute.Value.Split(',')) : Convert.ChangeType(attribute.Value, type, CultureInfo.InvariantCulture);
+                if (field != null) field.SetValue(Record, value);
+                else property.SetValue(Record, value, null);
+            }
         }
 
         /// <summary>Copies the public fields and settable properties that From and To share by name and type.</summary>
