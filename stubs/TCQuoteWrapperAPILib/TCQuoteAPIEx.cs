@@ -13,7 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 
 namespace TCQuoteWrapperAPILib
@@ -349,8 +349,9 @@ namespace TCQuoteWrapperAPILib
         /// <summary>
         /// Each alert kept for the quote's symbol that the quote meets fires once: it is taken out and
         /// OnQuoteTrigger(key, rule, security type, quote) is raised to the instance that added it, on a
-        /// pool thread after the current call returns, as the core's alert engine reports. A field with no
-        /// value (0 or long.MinValue) meets nothing.
+        /// pool thread a moment after the current call returns (so after the caller has recorded the alert
+        /// it added), as the core's alert engine reports. A field with no value (0 or long.MinValue) meets
+        /// nothing.
         /// </summary>
         private static void Trigger(int SecurityType, object QuoteData)
         {
@@ -373,7 +374,7 @@ namespace TCQuoteWrapperAPILib
             }
             foreach (KeyValuePair<string, KeyValuePair<string, TCQuoteAPIExClass>> alert in met)
             {
-                ThreadPool.QueueUserWorkItem(state =>
+                Task.Delay(1000).ContinueWith(task =>
                 {
                     TCQuoteAPIExClass owner = alert.Value.Value;
                     if (owner.OnQuoteTrigger != null) owner.OnQuoteTrigger(alert.Key, alert.Value.Key, SecurityType, QuoteData);
