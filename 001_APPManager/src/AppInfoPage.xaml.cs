@@ -581,14 +581,18 @@ namespace APPManager
             text_status.Text = "";
             text_status.Visibility = Visibility.Visible;
 
-            // Returning here leaves all buttons disabled and the status text visible.
+            // Returning here re-enables the buttons and leaves the status text visible.
             if (MainContent.ProcessRunning(exeFileName, appId, appName, true) == true)
             {
+                btn_install.IsEnabled = true;
+                btn_execute.IsEnabled = true;
+                btn_delete.IsEnabled = true;
+                btn_update.IsEnabled = true;
                 return;
             }
 
             // If btn3 or btn4 is visible, a dialog is shown instead of updating, and the buttons
-            // stay disabled afterwards.
+            // are re-enabled afterwards.
             if (MainContent.self.btn3.Visibility == Visibility.Visible || (MenuBar.btn4 != null && MenuBar.btn4.Visibility == Visibility.Visible))
             {
                 DialogWindow win = new DialogWindow(8, true, "", "", true);
@@ -613,6 +617,10 @@ namespace APPManager
                         Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture).ToString();
                 }
                 win.ShowDialog();
+                btn_install.IsEnabled = true;
+                btn_execute.IsEnabled = true;
+                btn_delete.IsEnabled = true;
+                btn_update.IsEnabled = true;
                 return;
             }
 
