@@ -401,14 +401,12 @@ namespace APPManager
                                     }
                                     else
                                     {
-                                        // A process can be added once per matching id, so the same
-                                        // process may appear more than once in the kill list.
                                         foreach (var appid in list_appid)
                                         {
-                                            // Matching is a plain prefix test on the path, so an
-                                            // app id that is a prefix of another id also selects
-                                            // that other app's processes.
-                                            if (item.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + appid))
+                                            // Matching is a prefix test on the path up to the app
+                                            // id's own folder, so only that app's processes are
+                                            // selected.
+                                            if (item.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + appid + "\\"))
                                                 list_killprocess.Add(item.Process);
                                         }
                                     }
