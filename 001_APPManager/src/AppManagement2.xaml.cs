@@ -606,11 +606,13 @@ namespace APPManager
                         {
                             foreach (var id in list_appid)
                             {
-                                // This is a prefix match, so an id of "12" also matches a folder
-                                // named "123". A process can also be added once for every id that
-                                // matches it.
-                                if (process.MainModule.FileName.StartsWith(Prop.AppRootPath + "AppFiles\\" + id))
+                                // The id must match a whole folder name, and a process is added
+                                // at most once.
+                                if (process.MainModule.FileName.StartsWith(Prop.AppRootPath + "AppFiles\\" + id + "\\"))
+                                {
                                     list_runningApp.Add(process);
+                                    break;
+                                }
                             }
                         }
                     }
