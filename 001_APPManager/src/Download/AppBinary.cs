@@ -248,6 +248,13 @@ namespace APPManager.Download
 
                                                 proc_7z.WaitForExit();
 
+                                                if (proc_7z.ExitCode != 0)
+                                                {
+                                                    Func.SystemLogger(Define.LogStatus.Error, this, "解壓縮失敗 ExitCode=" + proc_7z.ExitCode);
+                                                    OnFailedEvent(this, null);
+                                                    return;
+                                                }
+
                                                 Func.SendMessage(this, Define.MessageType.UpdateUI, 100, "UpdateUnzipProgressBarValue" + appId);
                                                 Thread.Sleep(300);
                                             }
@@ -255,6 +262,7 @@ namespace APPManager.Download
                                             {
                                                 Func.SystemLogger(Define.LogStatus.Debug, this, "解壓縮失敗 7z.exe 不存在");
                                                 OnFailedEvent(this, null);
+                                                return;
                                             }
                                         }
                                         catch (Exception ex)
@@ -379,6 +387,7 @@ namespace APPManager.Download
                             {
                                 Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
                                 OnFailedEvent(this, new I4EventArgs(Define.Status.Error, ex.StackTrace));
+                                return;
                             }
                         }
                     }
