@@ -411,15 +411,16 @@ namespace APPManager.Download
                                             // "x" keeps the archive's folder structure, -o sets
                                             // the target folder, -y answers every overwrite
                                             // prompt, and -bsp1 sends progress to stdout. Stdout
-                                            // and stderr are redirected but never read, so very
-                                            // large output could fill the pipe and stall
-                                            // WaitForExit.
+                                            // and stderr are redirected and drained
+                                            // asynchronously while WaitForExit waits.
                                             proc.StartInfo.Arguments = "x \"" + tbInput + "\"" + " -o\"" + tbOutput + "\"" + " -y" + " -bsp1"; 
                                             proc.StartInfo.UseShellExecute = false;
                                             proc.StartInfo.RedirectStandardOutput = true;
                                             proc.StartInfo.RedirectStandardError = true;
                                             proc.StartInfo.CreateNoWindow = true;
                                             proc.Start();
+                                            proc.BeginOutputReadLine();
+                                            proc.BeginErrorReadLine();
                                             proc.WaitForExit();
 
                                             String appInfoFile = MainContent.AppFilesPath + appId + @"\AppInfo.xml";
@@ -534,6 +535,8 @@ namespace APPManager.Download
                                     proc.StartInfo.RedirectStandardError = true;
                                     proc.StartInfo.CreateNoWindow = true;
                                     proc.Start();
+                                    proc.BeginOutputReadLine();
+                                    proc.BeginErrorReadLine();
                                     proc.WaitForExit();
 
 
@@ -701,6 +704,8 @@ namespace APPManager.Download
                                     proc.StartInfo.RedirectStandardError = true;
                                     proc.StartInfo.CreateNoWindow = true;
                                     proc.Start();
+                                    proc.BeginOutputReadLine();
+                                    proc.BeginErrorReadLine();
                                     proc.WaitForExit();
 
                                     String appInfoFile = MainContent.AppFilesPath + appId + @"\AppInfo.xml";
@@ -911,6 +916,8 @@ namespace APPManager.Download
                             proc.StartInfo.RedirectStandardError = true;
                             proc.StartInfo.CreateNoWindow = true;
                             proc.Start();
+                            proc.BeginOutputReadLine();
+                            proc.BeginErrorReadLine();
                             proc.WaitForExit();
                         }
                     }
