@@ -147,6 +147,7 @@ namespace APPManager
         private void load_trade_account()
         {
             List<string> comborecordBrokergroup = new List<string>();
+            tvm2.Trees.Clear();
             foreach (string barkerid in ((IEnumerable)APPManager.SystemManager.TradeAccount.hash_trade_account.Keys).Cast<string>().ToList())
             {
                 foreach (string tradeaccountstr in ((List<string>)SystemManager.TradeAccount.hash_trade_account[barkerid]).ToList())
@@ -415,6 +416,7 @@ namespace APPManager
             }
             // On a rename, null key and value remove the whole old section, as in the Win32
             // profile API this call is named after, so no copy remains under the old name.
+            var savedProduct = group_name != "" ? Common.ReadValue(group_name, "Product", myIniFile, "") : "";
             if (group_name!=key)
                 Common.WritePrivateProfileString(group_name, null, null, myIniFile);
 
@@ -458,6 +460,8 @@ namespace APPManager
                     Product += trades1.Id + ",,;";
                 }
             }
+            if (tvm1.Trees.Count == 0)
+                Product = savedProduct;
             Common.WritePrivateProfileString(key, "Description", textbox_description.Text, myIniFile);
             Common.WritePrivateProfileString(key, "Account", Account, myIniFile);
             Common.WritePrivateProfileString(key, "Product", Product, myIniFile);
