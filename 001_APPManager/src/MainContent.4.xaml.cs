@@ -537,9 +537,13 @@ namespace APPManager
 								}
 							};
 							reader.Close();
+							LayoutSetting.self.LoadLayout(defaultLayout);
+							System.Windows.Application.Current.MainWindow.Hide();
+						}
+						else
+						{
+							ShowMainWindow(false, -1d, -1d);
 						};
-						LayoutSetting.self.LoadLayout(defaultLayout);
-						System.Windows.Application.Current.MainWindow.Hide();
 					}
 				}
 				else
