@@ -716,6 +716,15 @@ namespace APPManager
                                                                 }
                                                             }
                                                         }
+                                                        // A tab from an earlier call for the same controller entry is replaced.
+                                                        foreach (TabItem oldTab in page8.tabControl.Items.OfType<TabItem>().ToArray())
+                                                        {
+                                                            Hashtable oldHash = oldTab.Tag as Hashtable;
+                                                            if (oldHash != null && dirInfo.Name.Equals(oldHash["APPID"]) && name.Equals(oldHash["NAME"]) && component.Equals(oldHash["COMPONENT"]))
+                                                            {
+                                                                page8.tabControl.Items.Remove(oldTab);
+                                                            }
+                                                        }
                                                         // The tab is added even when the component fails to
                                                         // load, and in that case it has no content.
                                                         page8.tabControl.Items.Add(setting1);
