@@ -261,6 +261,8 @@ namespace APPManager
         {
             try
             {
+                ReadDefaultINI();
+
                 // Handlers are detached while the controls are filled from stored values.
                 // Otherwise each programmatic change would fire ConfirmChange and write a
                 // half-loaded value string back to the file.
