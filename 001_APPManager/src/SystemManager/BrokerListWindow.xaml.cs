@@ -13,6 +13,8 @@ namespace APPManager.SystemManager
     /// </summary>
     public partial class BrokerListWindow : Window
     {
+        private bool closing_by_button = false;
+
         public BrokerListWindow()
         {
             this.InitializeComponent();
@@ -40,6 +42,12 @@ namespace APPManager.SystemManager
             // again.
             this.Hide();
             e.Cancel = true;
+
+            if (!closing_by_button)
+            {
+                this.Dispatcher.BeginInvoke(new Action(() => btn_close_Click(null, null)));
+            }
+            closing_by_button = false;
         }
 
         public override void OnApplyTemplate()
@@ -80,6 +88,7 @@ namespace APPManager.SystemManager
                 brokerList.wrapPanel.Children.Clear();
 
                 // Close is cancelled by the Closing handler, so this only hides the window.
+                closing_by_button = true;
                 this.Close();
 
                 MainContent.win_broker = null;
