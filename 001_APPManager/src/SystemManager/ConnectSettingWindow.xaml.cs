@@ -74,15 +74,15 @@ namespace APPManager.SystemManager
                     comboBox_connection.Items.Add(citem);
 
                     // An explicit SelectBrokerID takes priority. The last-used broker from
-                    // dict_last_acc_broker is only consulted for items that don't match it. If
-                    // both name different items, the later item in sorted order wins.
+                    // dict_last_acc_broker is only consulted when SelectBrokerID matches no item.
+                    // If both name different items, SelectBrokerID wins.
                     if (data.SelectBrokerID != null && data.SelectBrokerID == name) {
                         comboBox_connection.SelectedItem = citem;
                     }
                     else {
                         string last_broker = "";
                         if (TradeAccount.dict_last_acc_broker.TryGetValue(data.InventorID, out last_broker) && last_broker != "") {
-                            if (last_broker == name) {
+                            if (last_broker == name && (data.SelectBrokerID == null || !sortList.Contains(data.SelectBrokerID))) {
                                 comboBox_connection.SelectedItem = citem;
                             }
                         }
