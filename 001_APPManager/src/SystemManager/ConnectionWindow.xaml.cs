@@ -265,8 +265,10 @@ namespace APPManager.SystemManager
                 Notify("Status");
                 // Every property whose getter reads Status must be notified here, or bound
                 // controls keep the old value. VisibilityChangePwd and VisibilityAutoSettlement
-                // also read Status but are not notified from this setter.
+                // also read Status and are notified from this setter.
                 Notify("StatusString");
+                Notify("VisibilityChangePwd");
+                Notify("VisibilityAutoSettlement");
                 Notify("ColorStatus");
                 Notify("VisibilityConnect");
                 Notify("VisibilityDisconnect");
