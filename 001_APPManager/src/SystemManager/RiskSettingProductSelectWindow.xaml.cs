@@ -820,10 +820,12 @@ namespace APPManager.SystemManager
                 // finds nothing, Enter does nothing.
                 if (e.Key == Key.Return)
                 {
-                    this.DoSymbolLookup(Text_Contract.Text);
+                    string strText = Text_Contract.Text;
+                    symbolList.Clear();
+                    this.DoSymbolLookup(strText);
 
                     //--修正輸入關鍵字模式以Enter鍵選取預設的第一筆商品
-                    if (symbolList.Count > 0)
+                    if (symbolList.Count > 0 && !strText.Contains(".HOT"))
                     {
                         select_key = symbolList[0].ID;
                         select_name = symbolList[0].Name;
