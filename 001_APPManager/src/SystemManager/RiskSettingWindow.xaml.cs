@@ -466,9 +466,8 @@ namespace APPManager.SystemManager
                 {
                     grid_buttons.Visibility = Visibility.Visible;
                 }
-                // Only dict_tradeAlertItem is checked here, so an account and symbol with
-                // order-security items but no trade-alert items still load from the common
-                // properties.
+                // Only dict_tradeAlertItem is checked here; stored order-security items for the
+                // account and symbol are loaded over the common properties further down.
                 if (TradeAccount.dict_tradeAlertItem.ContainsKey(select_broker_acc))
                 {
                     if (select_broker_acc == "ALL")
@@ -695,7 +694,8 @@ namespace APPManager.SystemManager
                             }
                         }
                     }
-                    if (Setting.dict_orderSecurityItem.ContainsKey(select_broker_acc))
+                }
+                    if (Setting.dict_orderSecurityItem.ContainsKey(select_broker_acc) && (select_broker_acc != "ALL" || select_symbol != ""))
                     {
                         foreach (TCTradeAdvAPILib.OrderSecurityItem ta in Setting.dict_orderSecurityItem[select_broker_acc])
                         {
@@ -722,7 +722,6 @@ namespace APPManager.SystemManager
                             }
                         }
                     }
-                }
 
                 // These six calls write the values just loaded back through ConfirmChange, one per
                 // value key. For a specific account this creates or updates that account's items
