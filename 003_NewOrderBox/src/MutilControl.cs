@@ -34,7 +34,7 @@ namespace NewOrderBox
         {
             bool canset = false;
             // Any entry whose flag is false keeps a new window from being opened.
-            windowlist.AsParallel().ForAll(win =>
+            windowlist.ForEach(win =>
                 {
                     if (win.Item2 == false)
                     {
@@ -42,9 +42,9 @@ namespace NewOrderBox
                     }
 
                     OrderBoxWindow window = win.Item1;
-                    // ForAll runs on worker threads, so the window is touched only through its own
-                    // dispatcher.
-                    window.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new ThreadStart(() =>
+                    // The window is touched only through its own dispatcher, and synchronously, so
+                    // the flag is settled before it is checked.
+                    window.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                     {
                         if (window.Content != null)
                         {
