@@ -576,6 +576,7 @@ namespace NewOrderBox
             {
                 if (e.Key == Key.Return)
                 {
+                    this.symbolList.Clear();
                     this.DoSymbolLookup(this.textBox_contract.Text);
                     // Enter commits the first lookup result. If the lookup found nothing, the
                     // current contract stays unchanged.
