@@ -116,13 +116,13 @@ namespace NewOrderBox
                         }
                         else if (dRange0 < dRange1)
                         {
-                            long _tmpsss = (long)(_Bid * 10000000000m);
+                            long _tmpsss = (long)(_Ask * 10000000000m);
                             _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
                             break;
                         }
                         else
                         {
-                            long _tmpsss = (long)(_Bid * 10000000000m);
+                            long _tmpsss = (long)(_Ask * 10000000000m);
                             _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
                             break;
                         }
