@@ -310,9 +310,9 @@ namespace NewOrderBox
                 else if (orderType == 1)
                 {
                     // The matrix string is parsed as "TYPE:TIF,TIF;TYPE:..." entries. An entry
-                    // without a colon would throw on parts[1]. Entries are written into
-                    // dict_orderTypeMatrix without clearing it, so types from an earlier symbol
-                    // stay in the map.
+                    // without a colon would throw on parts[1]. dict_orderTypeMatrix is cleared
+                    // first, so only the current symbol's types are in the map.
+                    this.dict_orderTypeMatrix.Clear();
                     foreach (string entry in this.TradeAPI.GetOrderTypeMatrix(this.orderData.BrokerID, this.orderData.Account, this.orderData.Symbol, 0).Split(new char[] { ';' }))
                     {
                         if (entry != "")
