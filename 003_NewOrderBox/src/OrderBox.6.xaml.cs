@@ -141,9 +141,9 @@ namespace NewOrderBox
 
                     // This check runs after the stop checks above, so it is reached only once the
                     // stop price has passed them. A buy limit may not be below its stop and a sell
-                    // limit may not be above it. Type 4 shows its own messages; types 6, 8 and 13
-                    // share the other pair.
-                    if (new int[] { 4, 6, 8, 13 }.Contains(OrderType))
+                    // limit may not be above it. Types 4 and 400 show their own messages; types 6,
+                    // 8 and 13 share the other pair.
+                    if (new int[] { 4, 6, 8, 13, 400 }.Contains(OrderType))
                     {
                         long tmp_price = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
                         long limit_price = Util.ConvertToTrade(orderData.Symbol, this.textBox_limitPrice.Text);
@@ -154,7 +154,7 @@ namespace NewOrderBox
                             {
                                 DialogWindow dlgWindow = new DialogWindow(false);
                                 dlgWindow.Owner = (Window)this.Parent;
-                                if (OrderType == 4)
+                                if (OrderType == 4 || OrderType == 400)
                                 {
                                     dlgWindow.txtBlock1.Text = Func.GetResource("NewOrderBox.k57").ToString().Replace("\\n", "\r\n");
                                 }
@@ -174,7 +174,7 @@ namespace NewOrderBox
                             {
                                 DialogWindow dlgWindow = new DialogWindow(false);
                                 dlgWindow.Owner = (Window)this.Parent;
-                                if (OrderType == 4)
+                                if (OrderType == 4 || OrderType == 400)
                                 {
                                     dlgWindow.txtBlock1.Text = Func.GetResource("NewOrderBox.k58").ToString().Replace("\\n", "\r\n");                                   
                                 }
