@@ -266,10 +266,9 @@ namespace NewOrderBox
                     // the exact name.
                     if (sections.Any(s => s.Contains(brokerid_and_account)))
                     {
-                        // The symbol key is also matched by substring. If a longer key contains
-                        // the symbol but no exact key exists, ReadValue looks up a key that is not
-                        // there.
-                        if (ReadKeys(brokerid_and_account, iceberg_path).Any(s => s.Contains(symbol)))
+                        // The symbol key must match exactly; otherwise the section's "ALL" key is
+                        // used.
+                        if (ReadKeys(brokerid_and_account, iceberg_path).Any(s => s == symbol))
                         {
                             iceberggetvalue = ReadValue(brokerid_and_account, symbol, iceberg_path);
                         }
@@ -278,7 +277,7 @@ namespace NewOrderBox
                             iceberggetvalue = ReadValue(brokerid_and_account, "ALL", iceberg_path);
                         }
                     }
-                    else if (ReadKeys("ALL", iceberg_path).Any(s => s.Contains(symbol)))
+                    else if (ReadKeys("ALL", iceberg_path).Any(s => s == symbol))
                     {
                         iceberggetvalue = ReadValue("ALL", symbol, iceberg_path);
                     }
@@ -287,7 +286,7 @@ namespace NewOrderBox
                         iceberggetvalue = ReadValue("ALL", "ALL", iceberg_path);
                     }
                 }
-                else if (ReadKeys("ALL", iceberg_path).Any(s => s.Contains(symbol)))
+                else if (ReadKeys("ALL", iceberg_path).Any(s => s == symbol))
                 {
                     iceberggetvalue = ReadValue("ALL", symbol, iceberg_path);
                 }
@@ -329,7 +328,7 @@ namespace NewOrderBox
 
                     if (sections.Any(s => s.Contains(brokerid_and_account)))
                     {
-                        if (ReadKeys(brokerid_and_account, sliced_path).Any(s => s.Contains(symbol)))
+                        if (ReadKeys(brokerid_and_account, sliced_path).Any(s => s == symbol))
                         {
                             slicedgetvalue = ReadValue(brokerid_and_account, symbol, sliced_path);
                         }
@@ -338,7 +337,7 @@ namespace NewOrderBox
                             slicedgetvalue = ReadValue(brokerid_and_account, "ALL", sliced_path);
                         }
                     }
-                    else if (ReadKeys("ALL", sliced_path).Any(s => s.Contains(symbol)))
+                    else if (ReadKeys("ALL", sliced_path).Any(s => s == symbol))
                     {
                         slicedgetvalue = ReadValue("ALL", symbol, sliced_path);
                     }
@@ -347,7 +346,7 @@ namespace NewOrderBox
                         slicedgetvalue = ReadValue("ALL", "ALL", sliced_path);
                     }
                 }
-                else if (ReadKeys("ALL", sliced_path).Any(s => s.Contains(symbol)))
+                else if (ReadKeys("ALL", sliced_path).Any(s => s == symbol))
                 {
                         slicedgetvalue = ReadValue("ALL", symbol, sliced_path);
                 }
