@@ -460,6 +460,11 @@ namespace Order
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, Application.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+
+                DialogWindow dialog = new DialogWindow(3, true, "", "");
+                dialog.Owner = Application.Current.MainWindow;
+                dialog.ShowDialog();
+                throw;
             }
         }
 
