@@ -17,9 +17,10 @@ namespace Order
         private PositionData data;
         /// <summary>
         /// This is static and shared by every ExerciseWindow. Only a constructor that finds it null
-        /// creates it and attaches handlers.
+        /// creates it; every window attaches its own handlers.
         /// </summary>
         public static TCQuoteWrapperAPILib.TCQuoteAPIEx QuoteAPI;
+        private static readonly List<ExerciseWindow> openWindows = new List<ExerciseWindow>();
         private string sub_symbol = "";
 
         public ExerciseWindow(PositionData pd)
@@ -45,7 +46,16 @@ namespace Order
                 this.Style = I4Framework.Func.GetResource("BlackWindow", null) as Style;
             }
 
-            if (QuoteAPI == null)
+            lock (openWindows)
+            {
+                openWindows.Add(this);
+            }
+            if (QuoteAPI != null)
+            {
+                QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+                QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            }
+            else
             {
                 // Creation runs on a separate thread, so QuoteAPI can still be null while the
                 // first selections happen. In that case no subscription is made.
@@ -62,8 +72,14 @@ namespace Order
         {
             try
             {
+                lock (openWindows)
+                {
+                    openWindows.Remove(this);
+                }
                 if (QuoteAPI != null)
                 {
+                    QuoteAPI.OnQuoteData -= QuoteAPI_OnQuoteData;
+                    QuoteAPI.OnCommandMsg -= QuoteAPI_OnCommandMsg;
                     // This releases the current subscription so the shared quote API does not keep
                     // streaming for a closed window.
                     if (sub_symbol != "")
@@ -112,7 +128,10 @@ namespace Order
                                         // so the subscription is dropped once it arrives.
                                         pd.OptionStyle = quote.OptionStyle;
                                         TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, quote.Symbol);
-                                        UpdatePositionCanExerciseStatus(pd);
+                                        if (!item.Content.ToString().StartsWith("-"))
+                                        {
+                                            UpdatePositionCanExerciseStatus(pd);
+                                        }
                                     }
                                 }
                             }
@@ -126,8 +145,16 @@ namespace Order
                     else
                     {
                         // Quotes for any symbol other than the current one are unsubscribed as
-                        // soon as they are seen.
-                        TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, quote.Symbol);
+                        // soon as they are seen, unless another open window uses that symbol.
+                        bool inUse;
+                        lock (openWindows)
+                        {
+                            inUse = openWindows.Any(w => w.sub_symbol == quote.Symbol);
+                        }
+                        if (!inUse)
+                        {
+                            TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, quote.Symbol);
+                        }
                     }
 
 
