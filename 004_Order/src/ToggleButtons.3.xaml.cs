@@ -121,14 +121,13 @@ namespace Order
                         //New rule: IF LAST>=2234.25 THEN SELL 2 FITX@MARKET
                         //New rule: IF LAST<=2234.25 THEN SELL 2 FITX@MARKET
                        string[]touches_p= TouchCondition.Split(' ');
-                       if (touches_p.Length > 0)
+                       if (touches_p.Length > 1)
                        {
-                           // The price is taken from the end of the condition whichever rule form
-                           // is used. "IF LAST>=2234.25 THEN SELL 2 FITX@MARKET" gives the word
-                           // "FITX@MARKET" in its last place, so the conversion depends on how
-                           // ConvertToTrade handles that input. A null TouchCondition throws here
+                           // The price is taken from the second word, after its last '=', which
+                           // covers every rule form above. A null TouchCondition throws here
                            // and drops the whole report.
-                           StopPrice = TCoreAPI.Util.ConvertToTrade(report.Symbol,touches_p[touches_p.Length - 1]);
+                           string touch_p = touches_p[1];
+                           StopPrice = TCoreAPI.Util.ConvertToTrade(report.Symbol, touch_p.Substring(touch_p.LastIndexOf('=') + 1));
                        }
                     }
                 }
