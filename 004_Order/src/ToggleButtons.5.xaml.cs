@@ -115,8 +115,8 @@ namespace Order
             try
             {
                 wrapPanel_Group.Children.Clear();
-                // This runs right after the clear, so only the single panel's count can make the
-                // box visible; buttons added below do not change it.
+                // This runs right after the clear; AddBtn sets the box again after each button it
+                // adds below.
                 if (wrapPanel.Children.Count == 0 && wrapPanel_Group.Children.Count == 0)
                 {
                     checkBox_all.Visibility = Visibility.Collapsed;
@@ -591,16 +591,16 @@ namespace Order
                             string group_id = "";
                             if (MsgData != null)
                             {
-                                // "group,accounts" is split on the first comma only through
-                                // indexes 0 and 1, so any further accounts after a second comma
-                                // are dropped. Without a comma the whole text is taken as the
+                                // "group,accounts" is split on the first comma: the first item is
+                                // the group and the rest stay joined as the comma-separated
+                                // account list. Without a comma the whole text is taken as the
                                 // account and group_id stays empty, which makes ChangeAccount use
                                 // the static groupID.
                                 if (MsgData.ToString().IndexOf(",") >= 0)
                                 {
                                     string[] split = MsgData.ToString().Split(',');
                                     group_id = split[0];
-                                    broker_acc = split[1];
+                                    broker_acc = string.Join(",", split.Skip(1));
                                 }
                                 else
                                 {
