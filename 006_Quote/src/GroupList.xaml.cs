@@ -798,7 +798,7 @@ namespace Quote
                             Func.SystemLogger(Define.LogStatus.FAIL, this, ex.Message + Environment.NewLine + ex.StackTrace);
                         }
                     }else{
-                        GetDefaultDetail(this.m_classID);
+                        GetDefaultDetail(this.m_classification);
                     }
                 }));
             }
@@ -991,6 +991,7 @@ namespace Quote
             // the end.
             treeView.SelectedItemChanged -= new System.Windows.RoutedPropertyChangedEventHandler<object>(this.treeView_SelectedItemChanged);
             comboBox.SelectionChanged -= new System.Windows.Controls.SelectionChangedEventHandler(this.comboBox_SelectionChanged);
+            try {
             string result = MsgData as string;
             // The codes need at least three parts, and four under "OPT". A shorter search result
             // throws IndexOutOfRangeException when the matching node is reached. For example,
@@ -1140,6 +1141,14 @@ namespace Quote
                 treeView.SelectedItemChanged += new System.Windows.RoutedPropertyChangedEventHandler<object>(this.treeView_SelectedItemChanged);
             }
             comboBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.comboBox_SelectionChanged);
+            } finally {
+                // Also runs when a short search result throws above; the -= first keeps a handler
+                // that was already attached again from being attached twice.
+                treeView.SelectedItemChanged -= new System.Windows.RoutedPropertyChangedEventHandler<object>(this.treeView_SelectedItemChanged);
+                treeView.SelectedItemChanged += new System.Windows.RoutedPropertyChangedEventHandler<object>(this.treeView_SelectedItemChanged);
+                comboBox.SelectionChanged -= new System.Windows.Controls.SelectionChangedEventHandler(this.comboBox_SelectionChanged);
+                comboBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.comboBox_SelectionChanged);
+            }
         }
 
         /// <summary>
