@@ -179,6 +179,10 @@ namespace Quote
                 // The chosen ID is looked up again with mode -1. The first result line and the ID
                 // form the message, e.g. "A" and "B" give "A|B".
                 strList = TCoreAPI.Quote.SymbolLookup(QuoteAPI, -1, id);
+                if (strList == null || strList.Count == 0)
+                {
+                    return;
+                }
             
             Func.SystemLogger(Define.LogStatus.DEBUG, this, "[SymbolLookupWindow2.DropDownClosing] SymbolLookup Symbol=" + id + " Result=" + string.Join(",", strList));
             
