@@ -66,7 +66,10 @@ namespace Quote
         /// </summary>
         private void item_Click(object sender, RoutedEventArgs e)
         {
-            list_log.Clear();
+            lock (list_log)
+            {
+                list_log.Clear();
+            }
             myListBox.Items.Clear();
         }
 
@@ -199,14 +202,17 @@ namespace Quote
                                + "　" + Func.GetResource("Log.k11", "") + Func.GetResource("Log.k09", "") + "：" + (report.AvgPrice < 0 ? "-" : TCoreAPI.Util.ConvertToDisplay(report.Symbol, report.AvgPrice));
                 // Deduplication compares the whole formatted line. Two reports that differ only in
                 // fields not shown in the text are treated as the same and shown once.
-                if (list_log.Contains(ReportLog))
+                lock (list_log)
                 {
-                    return;
+                    if (list_log.Contains(ReportLog))
+                    {
+                        return;
+                    }
+                    // The line is recorded here even if it is never inserted below because
+                    // UserControl5.self is null. An identical later report is then skipped until the
+                    // log is cleared.
+                    list_log.Add(ReportLog);
                 }
-                // The line is recorded here even if it is never inserted below because
-                // UserControl5.self is null. An identical later report is then skipped until the
-                // log is cleared.
-                list_log.Add(ReportLog);
 
                 // This code runs on the worker thread started for each report, so ListBox changes
                 // must be marshalled to the UI dispatcher. Inserting at index 0 keeps the newest
@@ -274,13 +280,16 @@ namespace Quote
                                        + "（" + filledOrder.Account + "）：" + filledOrder.Security + "." + filledOrder.Month + "　" + side + "　" + position
                                        + "　" + Func.GetResource("Log.k11", "") + Func.GetResource("Log.k08", "") + "：" + filledOrder.MatchedQty
                                        + "　" + Func.GetResource("Log.k11", "") + Func.GetResource("Log.k09", "") + "：" + (filledOrder.MatchedPrice < 0 ? "-" : TCoreAPI.Util.ConvertToDisplay(filledOrder.Symbol, filledOrder.MatchedPrice));
-                        if (list_log.Contains(ReportLog))
+                        lock (list_log)
                         {
-                            // Continuing rather than returning means a duplicate fill does not
-                            // stop later fills in the same report from being logged.
-                            continue;
+                            if (list_log.Contains(ReportLog))
+                            {
+                                // Continuing rather than returning means a duplicate fill does not
+                                // stop later fills in the same report from being logged.
+                                continue;
+                            }
+                            list_log.Add(ReportLog);
                         }
-                        list_log.Add(ReportLog);
                         Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle,
                             new ThreadStart(delegate
                             {
