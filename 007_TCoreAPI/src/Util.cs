@@ -328,6 +328,10 @@ namespace TCoreAPI
                                 DateTime a = DateTime.ParseExact(tempArr[0], "HH:mm", CultureInfo.InvariantCulture);
                                 DateTime b = DateTime.ParseExact(tempArr[1], "HH:mm", CultureInfo.InvariantCulture);
                                 TimeSpan ts = b - a;
+                                if (ts < TimeSpan.Zero)
+                                {
+                                    ts = ts.Add(TimeSpan.FromDays(1));
+                                }
                                 tradableTimeTotalSeconds += ts.TotalHours;
                             }
                         }

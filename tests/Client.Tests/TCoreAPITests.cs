@@ -30,6 +30,15 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void NightSessionPastMidnightCountsItsHours()
+        {
+            string symbol = Instrument("TC.F.T1.NIGHT", "0.25");
+            QuoteStandIn.Api.SetInstrumentInfo(symbol, "3", "08:45~13:45;15:00~05:00");
+
+            Assert.Equal(19, Util.GetInstrumentInfo(symbol).TotalTradableHour);
+        }
+
+        [Fact]
         public void PlainPricesConvertBothWays()
         {
             string symbol = Instrument("TC.F.T1.PLAIN", "0.25");
