@@ -1136,7 +1136,9 @@ namespace UpdateAppManager {
                             }
                         }
                     } else {
-                        versionInfo = FileVersionInfo.GetVersionInfo(I4Framework.Prop.AppRootPath + "AppManager.exe");
+                        if (File.Exists(I4Framework.Prop.AppRootPath + "AppManager.exe")) {
+                            versionInfo = FileVersionInfo.GetVersionInfo(I4Framework.Prop.AppRootPath + "AppManager.exe");
+                        }
                         if (File.Exists(I4Framework.Prop.AppRootPath + "AlgoStars.exe")) {
                             versionInfo = FileVersionInfo.GetVersionInfo(I4Framework.Prop.AppRootPath + "AlgoStars.exe");
                         }
@@ -1267,7 +1269,7 @@ namespace UpdateAppManager {
                 SevenZipCompressor compressor = new SevenZipCompressor();
                 compressor.CompressionLevel = CompressionLevel.Fast;
                 DirectoryInfo dirInfo = new DirectoryInfo(rootDir + directory);
-                if (dirInfo.GetFiles().Length != 0) {
+                if (dirInfo.GetFiles("*", SearchOption.AllDirectories).Length != 0) {
                     if (searchPattern != "") {
                         compressor.IncludeEmptyDirectories = false;
                         compressor.CompressDirectory(rootDir + directory, outFileName, searchPattern, true);
