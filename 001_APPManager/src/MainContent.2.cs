@@ -40,11 +40,11 @@ namespace APPManager
                         {
                             try
                             {
-                                // Matching is by path prefix, so any executable under a folder
-                                // whose name starts with appId is caught. ExecutablePath is null
+                                // Matching is by path prefix up to the appId folder itself, so
+                                // only that app's executables are caught. ExecutablePath is null
                                 // for processes whose path WMI cannot read; StartsWith then throws
                                 // and the empty catch skips that process.
-                                if (process.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + appId))
+                                if (process.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + appId + "\\"))
                                 {
                                     exist_process_list.Add(process.Process);
                                 }

@@ -297,10 +297,9 @@ namespace APPManager
                                                     CommandLine = (string)mo["CommandLine"],
                                                 };
                                     // Only the first process whose path lies under
-                                    // AppFiles\<AppID> is used. Note that it is a prefix match, so
-                                    // an id that is a prefix of another id also matches that other
-                                    // app. A process with a null path throws inside the try; that
-                                    // error is logged and the loop moves on.
+                                    // AppFiles\<AppID>\ is used. A process with a null path
+                                    // throws inside the try; that error is logged and the loop
+                                    // moves on.
                                     foreach (var item in query)
                                     {
                                         try
@@ -308,7 +307,7 @@ namespace APPManager
                                             string path = item.Path;
                                             string app_root_path = Prop.AppRootPath;
 
-                                            if (path.StartsWith(app_root_path + "AppFiles\\" + AppID))
+                                            if (path.StartsWith(app_root_path + "AppFiles\\" + AppID + "\\"))
                                             {
                                                 int ProcessId = item.Process.Id;
                                                 MyProcess2 myPro = new MyProcess2();

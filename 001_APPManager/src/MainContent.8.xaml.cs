@@ -507,10 +507,10 @@ namespace APPManager
                 //keep alive app 的 root path
                 List<string> appid_rootpath_list = new List<string>();
                 // Folders of keep-alive app IDs are collected so the Apps pass can spare their
-                // processes. The match is a path prefix test against AppFiles\<id>.
+                // processes. The match is a path prefix test against AppFiles\<id>\.
                 foreach (var item in list_keepAliveAppID)
                 {
-                    appid_rootpath_list.Add(I4Framework.Prop.AppRootPath + "AppFiles\\" + item);
+                    appid_rootpath_list.Add(I4Framework.Prop.AppRootPath + "AppFiles\\" + item + "\\");
                 }
                 using (var searcher = new ManagementObjectSearcher("SELECT ProcessId, ExecutablePath, CommandLine FROM Win32_Process"))
                 using (var results = searcher.Get())
