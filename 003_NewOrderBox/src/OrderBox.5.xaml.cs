@@ -637,7 +637,7 @@ namespace NewOrderBox
                     }
                     // For stop-limit and touch-limit types, a buy limit must not be below the
                     // trigger, and a sell limit must not be above it.
-                    if (((OrderType == 4) || (OrderType == 6)) || ((OrderType == 8) || (OrderType == 13)))
+                    if (((OrderType == 4) || (OrderType == 6)) || ((OrderType == 8) || (OrderType == 13)) || (OrderType == 400))
                     {
                         long stopPrice = Util.ConvertToTrade(this.orderData.Symbol, this.textBox_stopPrice.Text);
                         long limitPrice = Util.ConvertToTrade(this.orderData.Symbol, this.textBox_limitPrice.Text);
@@ -647,7 +647,7 @@ namespace NewOrderBox
                             {
                                 warning = new DialogWindow(false);
                                 warning.Owner = (Window)this.Parent;
-                                if (OrderType == 4)
+                                if ((OrderType == 4) || (OrderType == 400))
                                 {
                                     warning.txtBlock1.Text = Func.GetResource("NewOrderBox.k57", "").ToString().Replace("\\n", "\r\n");
                                 }
@@ -665,7 +665,7 @@ namespace NewOrderBox
                         {
                             warning = new DialogWindow(false);
                             warning.Owner = (Window)this.Parent;
-                            if (OrderType == 4)
+                            if ((OrderType == 4) || (OrderType == 400))
                             {
                                 warning.txtBlock1.Text = Func.GetResource("NewOrderBox.k58", "").ToString().Replace("\\n", "\r\n");
                             }
