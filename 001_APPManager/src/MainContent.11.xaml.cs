@@ -209,8 +209,9 @@ namespace APPManager {
 								wINDOWPLACEMENT.rcNormalPosition.X = this.loading.launch.app.x;
 								wINDOWPLACEMENT.rcNormalPosition.Y = this.loading.launch.app.y;
 								// System.Drawing.Rectangle stores X, Y, Width and Height, while
-								// the native RECT reads left, top, right and bottom. With x=100
-								// and width=800, the native right edge is read as 800, not 900.
+								// the native RECT reads left, top, right and bottom. The layout's
+								// width and height hold the right and bottom edges, as
+								// GetAppWindowPlacement saves them, so they go in unchanged.
 								wINDOWPLACEMENT.rcNormalPosition.Width = this.loading.launch.app.width;
 								wINDOWPLACEMENT.rcNormalPosition.Height = this.loading.launch.app.height;
 								bool flag = MainContent.SetWindowPlacement(this.hwnd, ref wINDOWPLACEMENT);
