@@ -81,7 +81,7 @@ namespace APPManager
             // QuoteAPI_OnSymbolClassificationsUpdate does before filling the product tree again.
             if (QuoteAPI == null)
             {
-                var thread = new Thread(new ThreadStart(ez));
+                var thread = new Thread(new ThreadStart(ConnectQuoteAPI));
                 thread.Start();
             }
             Reload();
@@ -337,7 +337,7 @@ namespace APPManager
         /// Gets and connects the quote API of the product tree, hooks this window's handlers and
         /// asks for the portfolio classifications; a reply already there marks them ready at once.
         /// </summary>
-        private void ez()
+        private void ConnectQuoteAPI()
         {
             try
             {

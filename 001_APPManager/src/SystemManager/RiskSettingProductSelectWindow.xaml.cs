@@ -217,7 +217,7 @@ namespace APPManager.SystemManager
                 {
                     // Without a quote API the tree cannot be built yet. Setup runs on a worker
                     // thread so Loaded returns at once.
-                    new System.Threading.Thread(hh).Start();
+                    new System.Threading.Thread(ConnectQuoteAPI).Start();
                 }
                 else
                 {
@@ -277,7 +277,7 @@ namespace APPManager.SystemManager
         /// Gets and connects the quote API, hooks this window's handlers and asks for the root
         /// classifications; a reply already there builds the tree at once.
         /// </summary>
-        void hh()
+        void ConnectQuoteAPI()
         {
             try
             {
