@@ -26,9 +26,9 @@ namespace APPManager {
 			public System.Drawing.Rectangle rcNormalPosition;
 		}
 
-#if BJ_SOUND // bj needs sc and wav_path, which nothing defines, so it is built only with BJ_SOUND.
-		private sealed partial class bj {
-			public bj() {
+#if SOUND_PLAYBACK // SoundPlayback needs sc and wav_path, which nothing defines, so it is built only with SOUND_PLAYBACK.
+		private sealed partial class SoundPlayback {
+			public SoundPlayback() {
 			}
 			/// <summary>
 			/// Any failure to open or play the file is logged, and no error is shown.
