@@ -387,7 +387,7 @@ namespace APPManager
                 {
                     dw.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     dw.ShowInTaskbar = true;
-                    dw.Title = (Func.GetResource("App.LoginWindowTitle", ((object)Func.GetResource("App.Name", "")).ToString())).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture);
+                    dw.Title = (Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name", "").ToString())).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture);
                     dw.Topmost = true;
                 }
                 dw.ShowDialog();
@@ -408,7 +408,7 @@ namespace APPManager
                 {
                     dw.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     dw.ShowInTaskbar = true;
-                    dw.Title = (Func.GetResource("App.LoginWindowTitle", ((object)Func.GetResource("App.Name", "")).ToString())).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture);
+                    dw.Title = (Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name", "").ToString())).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture);
                     dw.Topmost = true;
                 }
                 dw.ShowDialog();

@@ -518,7 +518,7 @@ namespace APPManager.SystemManager
 
                 ShowRemoteDesktopItem();
 
-                //如果是 MC2000i 則顯示是否啟用多版登入 Dialog Flow Step 5 ~ 6
+                //如果是 MC2000i 則顯示是否啟用多版登入的 Dialog
                 if (Common.version_type == Common.VersionType.MCTrader && Common.install_teamviewer_enable_mcgo && MainContent.MainWindowPostfix == "4")
                 {
                     Common.install_teamviewer_enable_mcgo = false;
