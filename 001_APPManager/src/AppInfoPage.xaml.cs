@@ -773,7 +773,7 @@ namespace APPManager
                         {
                             if (_item.appId == this.appId)
                             {
-                                _item.image_arrow.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + "Images/arrow.png", ImageFormat.Png, true) as System.Windows.Media.ImageSource;
+                                _item.image_arrow.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + "Images/arrow.png", ImageFormat.Png, true);
                                 _item.image_beta.Visibility = Visibility.Collapsed;
                             }
                         }
@@ -785,7 +785,7 @@ namespace APPManager
                         {
                             if (_item.appId == this.appId)
                             {
-                                _item.image_arrow.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + "Images/arrow.png", ImageFormat.Png, true) as System.Windows.Media.ImageSource;
+                                _item.image_arrow.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + "Images/arrow.png", ImageFormat.Png, true);
                                 _item.image_beta.Visibility = Visibility.Collapsed;
                             }
                         }

@@ -262,7 +262,7 @@ namespace APPManager
                 System.Windows.Point point = System.Windows.Input.Mouse.GetPosition(null);
                 // The cursor is rebuilt from my_cursor on every feedback event. UseDefaultCursors
                 // must be false, otherwise WPF puts the system drag cursor back.
-                System.Windows.Input.Mouse.SetCursor(CursorHelper.CreateCursor((UIElement)my_cursor, 0, 0, 96, 96));
+                System.Windows.Input.Mouse.SetCursor(CursorHelper.CreateCursor(my_cursor, 0, 0, 96, 96));
                 if (obj.dragDropEffect == DragDropEffects.Copy)
                 {
                     my_cursor.Visibility = Visibility.Visible;

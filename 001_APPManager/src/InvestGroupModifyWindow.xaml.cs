@@ -148,7 +148,7 @@ namespace APPManager
         {
             List<string> comborecordBrokergroup = new List<string>();
             tvm2.Trees.Clear();
-            foreach (string barkerid in ((IEnumerable)APPManager.SystemManager.TradeAccount.hash_trade_account.Keys).Cast<string>().ToList())
+            foreach (string barkerid in APPManager.SystemManager.TradeAccount.hash_trade_account.Keys.Cast<string>().ToList())
             {
                 foreach (string tradeaccountstr in ((List<string>)SystemManager.TradeAccount.hash_trade_account[barkerid]).ToList())
                 {

@@ -61,7 +61,7 @@ namespace APPManager
                             string appid = jobj["appid"].ToString();
                             string appname = jobj["appname"].ToString();
                             if (dict_appName.ContainsKey(appid))
-                                appname = dict_appName[appid] as string;
+                                appname = dict_appName[appid];
                             string target_audience = jobj["target_audience"].ToString();
                             string force_update = jobj["force_update"].ToString();
                             string category = jobj["category"].ToString();
@@ -343,7 +343,7 @@ namespace APPManager
                                     Encoding txt_encoding = Encoding.GetEncoding(data_info.ContainsKey("ZIPENCODE") ? data_info["ZIPENCODE"] : Func.GetAppProperty("AppBinaryEncoding", "UTF8").ToString());
                                     string name = (data_info["APPNAME"].ToString());
                                     if (dict_appName.ContainsKey(appid))
-                                        name = dict_appName[appid] as string;
+                                        name = dict_appName[appid];
                                     if (ProcessRunning(exe, appid, name, true, true))
                                         continue;
                                     try
@@ -453,7 +453,7 @@ namespace APPManager
                             string appid = dict["ID"];
                             string appname = dict["NAME"];
                             if (dict_appName.ContainsKey(appid))
-                                appname = dict_appName[appid] as string;
+                                appname = dict_appName[appid];
                             string appversion = dict["VER"];
                             string category = dict["CATE"];
                             string time = dict["TIME"];
@@ -627,7 +627,7 @@ namespace APPManager
 
                                             foreach (AppListItemSmall item2 in list_appListItemSmall)
                                             {
-                                                AppListItemSmall appListItem = item2 as AppListItemSmall;
+                                                AppListItemSmall appListItem = item2;
                                                 if (appListItem.appId == dict["ID"])
                                                 {
                                                     itemExist = true;
@@ -757,7 +757,7 @@ namespace APPManager
                                                 }
                                                 if (!appIsInstalled & !isFirstLoad && ShowApps == "1" && Func.GetAppCommonProperty("NewAppAlertMessage", "1").ToString() == "1")
                                                 {
-                                                    ShowSystemTrayMessage(Func.GetResource("App.Name", "APP Manager").ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false), Func.GetResource("APPM.k916", null).ToString() + " - " + dict["NAME"] as string, "", dict["ID"], dict["VER"], true, 0, 0, "", "", "", "", true);
+                                                    ShowSystemTrayMessage(Func.GetResource("App.Name", "APP Manager").ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false), Func.GetResource("APPM.k916", null).ToString() + " - " + dict["NAME"], "", dict["ID"], dict["VER"], true, 0, 0, "", "", "", "", true);
                                                 }
                                             }
                                             else if (NewAppManager == "2" || MainWindowPostfix == "4")
@@ -785,7 +785,7 @@ namespace APPManager
                                                 }
                                                 else if (!isFirstLoad && ShowApps == "1" && Func.GetAppCommonProperty("NewAppAlertMessage", "1").ToString() == "1")
                                                 {
-                                                    ShowSystemTrayMessage(Func.GetResource("App.Name", "APP Manager").ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false), Func.GetResource("APPM.k916", null).ToString() + " - " + dict["NAME"] as string, "", dict["ID"], dict["VER"], true, 0, 0, "", "", "", "", true);
+                                                    ShowSystemTrayMessage(Func.GetResource("App.Name", "APP Manager").ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false), Func.GetResource("APPM.k916", null).ToString() + " - " + dict["NAME"], "", dict["ID"], dict["VER"], true, 0, 0, "", "", "", "", true);
                                                 }
                                             }
 
@@ -833,7 +833,7 @@ namespace APPManager
                                                     }
                                                     if (!isFirstLoad && ShowApps == "1" && Func.GetAppCommonProperty("NewAppAlertMessage", "1").ToString() == "1")
                                                     {
-                                                        ShowSystemTrayMessage(Func.GetResource("App.Name", "APP Manager").ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false), Func.GetResource("APPM.k916", null).ToString() + " - " + dict["NAME"] as string, "", dict["ID"], dict["VER"], true, 0, 0, "", "", "", "", true);
+                                                        ShowSystemTrayMessage(Func.GetResource("App.Name", "APP Manager").ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false), Func.GetResource("APPM.k916", null).ToString() + " - " + dict["NAME"], "", dict["ID"], dict["VER"], true, 0, 0, "", "", "", "", true);
                                                     }
                                                     if (s == "06" || s == "08")
                                                     {

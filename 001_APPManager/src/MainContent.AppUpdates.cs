@@ -103,7 +103,7 @@ namespace APPManager {
                             #region API_GetAppJSON
                             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(json_url);
                             if (MainContent.m_proxy != null) {
-                                req.Proxy = (System.Net.IWebProxy)MainContent.m_proxy;
+                                req.Proxy = MainContent.m_proxy;
                             }
                             req.Method = "GET";
                             req.KeepAlive = false;

@@ -613,7 +613,7 @@ namespace APPManager
                             needReadApp = 0;
                         }
 
-                        string TCSystemName = (string)Func.GetAppGlobalPermanentData("TCSystemName", "");
+                        string TCSystemName = Func.GetAppGlobalPermanentData("TCSystemName", "");
                         // The argument layout is: "<system name>
                         // <appId>,<serviceKey>,<culture>,<login_id>,<needReadApp> <uid> <layout>".
                         // The system name is Prop.AppID when DebugMode.txt exists in the app root.
@@ -643,7 +643,7 @@ namespace APPManager
                     {
                         // With EnableWebSocket off, the file is simply shell-started. The loading
                         // UI is torn down right away, because there is no process to track.
-                        if ((string) Func.GetAppGlobalPermanentData("EnableWebSocket", "0") == "1")
+                        if (Func.GetAppGlobalPermanentData("EnableWebSocket", "0") == "1")
                         {
                             if (url == "1")
                             {
@@ -702,7 +702,7 @@ namespace APPManager
                                         Func.SystemLogger(LogStatus.LOG, this, "algo-key response length = " + json.Length);
 
                                         var obj = JsonConvert.DeserializeObject(
-                                                (string)json);
+                                                json);
                                         if (obj!=null)
                                         {
                                             var jsonObj = obj as Newtonsoft.Json.Linq.JObject;
@@ -829,7 +829,7 @@ namespace APPManager
                                         // code can then track.
                                         if (CEFInitResult)
                                         {
-                                            string TCSystemName = (string)Func.GetAppGlobalPermanentData("TCSystemName", "");
+                                            string TCSystemName = Func.GetAppGlobalPermanentData("TCSystemName", "");
                                             psinfo.Arguments = (File.Exists(Prop.AppRootPath + "DebugMode.txt") ? Prop.AppID : TCSystemName) + " " + url_str + " " + login_id + " " + Common.pwd_md5_encrypt;
                                             psinfo.UseShellExecute = false;
                                             psinfo.WindowStyle = ProcessWindowStyle.Hidden;

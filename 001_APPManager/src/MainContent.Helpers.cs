@@ -533,7 +533,7 @@ namespace APPManager
         {
 			if (sysTrayTimer == null)
 			{
-				sysTrayTimer = new System.Threading.Timer((TimerCallback)SystemTrayBlink, null, dueTime, periodTime);
+				sysTrayTimer = new System.Threading.Timer(SystemTrayBlink, null, dueTime, periodTime);
 			}
 			else
 			{

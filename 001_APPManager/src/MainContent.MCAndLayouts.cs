@@ -25,7 +25,7 @@ namespace APPManager
 					{
 						noServiceDialog.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
 						noServiceDialog.ShowInTaskbar = true;
-						noServiceDialog.Title = ((System.Object)I4Framework.Func.GetResource("App.LoginWindowTitle", ((System.Object)I4Framework.Func.GetResource("App.Name", "")).ToString())).ToString() + I4Framework.Func.GetAppGlobalPermanentData("Postfix." + I4Framework.Prop.AppCulture, "", false).ToString();
+						noServiceDialog.Title = I4Framework.Func.GetResource("App.LoginWindowTitle", I4Framework.Func.GetResource("App.Name", "").ToString()).ToString() + I4Framework.Func.GetAppGlobalPermanentData("Postfix." + I4Framework.Prop.AppCulture, "", false).ToString();
 					}
 					noServiceDialog.ShowDialog();
 					return;
@@ -455,7 +455,7 @@ namespace APPManager
 			{
 				if (ShowApps == "1")
 				{
-					string defaultLayout = ((System.Object)I4Framework.Func.GetAppCommonProperty("DefaultLayout", "")).ToString();
+					string defaultLayout = I4Framework.Func.GetAppCommonProperty("DefaultLayout", "").ToString();
 					if (defaultLayout != "")
 					{
 						if (System.IO.File.Exists(I4Framework.Prop.AppRootPath + "AppLayout_" + defaultLayout + ".txt"))
@@ -584,7 +584,7 @@ namespace APPManager
 					{
 						releaseType = "06";
 					}
-					else if (UpdateBeta == "1" && ((System.Object)I4Framework.Func.GetAppCommonProperty("OnlyRelease", "1")).ToString() == "0")
+					else if (UpdateBeta == "1" && I4Framework.Func.GetAppCommonProperty("OnlyRelease", "1").ToString() == "0")
 					{
 						releaseType = "06";
 					};
@@ -871,7 +871,7 @@ namespace APPManager
 									System.Collections.Generic.Dictionary<string, string> data = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(body);
 									foreach (string val in data.Keys)
 									{
-										string tCategory = ((System.Object)I4Framework.Func.GetResource("AppCategory.k" + val, "")).ToString();
+										string tCategory = I4Framework.Func.GetResource("AppCategory.k" + val, "").ToString();
 										if (tCategory != "")
 										{
 											hash_cate_des[val + I4Framework.Prop.AppCulture] = tCategory;

@@ -128,7 +128,7 @@ namespace APPManager.Download
                 }
 
                 WebRequestState wrs = (WebRequestState)result.AsyncState;
-                WebRequest req = (WebRequest)wrs.request;
+                WebRequest req = wrs.request;
 
                 string statusDescription = "";
                 string val = "";
@@ -535,14 +535,14 @@ namespace APPManager.Download
                 if (ar > 1f)
                 {
                     width = size;
-                    height = (int)((float)size / ar);
+                    height = (int)(size / ar);
                     x = 0;
                     y = (size - height) / 2;
                 }
                 else
                 {
                     // Height is longer than width
-                    width = (int)((float)size * ar);
+                    width = (int)(size * ar);
                     height = size;
                     y = 0;
                     x = (size - width) / 2;
@@ -570,7 +570,7 @@ namespace APPManager.Download
                 Icon res = MakeIcon(tImg, 96, true);
 
                 // 建立檔案 另存圖片
-                FileStream fs = (FileStream)File.Create(iconfile);
+                FileStream fs = File.Create(iconfile);
                 res.Save(fs);
                 fs.Close();
 

@@ -40,7 +40,7 @@ namespace APPManager.Download
 
                 var request = (HttpWebRequest)WebRequest.Create(MainContent.ServerURL + "AppManagerInfoMulti");
                 if (MainContent.m_proxy != null)
-                    request.Proxy = (IWebProxy)MainContent.m_proxy;
+                    request.Proxy = MainContent.m_proxy;
 
                 CredentialCache credentialCache = new CredentialCache();
                 credentialCache.Add(new Uri(MainContent.ServerURL), "Basic", new NetworkCredential("servlet", "PASSWORD_PLACEHOLDER"));

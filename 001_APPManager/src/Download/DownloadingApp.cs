@@ -460,7 +460,7 @@ namespace APPManager.Download
                                     {
                                         window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                         window.ShowInTaskbar = true;
-                                        window.Title = ((String)Func.GetResource("App.LoginWindowTitle", ((String)Func.GetResource("App.Name", "")).ToString())).ToString() + ((String)Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false)).ToString(); 
+                                        window.Title = ((String)Func.GetResource("App.LoginWindowTitle", ((String)Func.GetResource("App.Name", "")).ToString())).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false).ToString(); 
                                     }
                                     window.ShowDialog();
 
@@ -565,7 +565,7 @@ namespace APPManager.Download
                             {
                                 window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                 window.ShowInTaskbar = true;
-                                window.Title = ((String)Func.GetResource("App.LoginWindowTitle", ((String)Func.GetResource("App.Name", "")).ToString())).ToString() + ((String)Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false)).ToString(); 
+                                window.Title = ((String)Func.GetResource("App.LoginWindowTitle", ((String)Func.GetResource("App.Name", "")).ToString())).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false).ToString(); 
                             }
                             window.ShowDialog();
 
@@ -737,7 +737,7 @@ namespace APPManager.Download
                     {
                         window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         window.ShowInTaskbar = true;
-                        window.Title = ((String)Func.GetResource("App.LoginWindowTitle", ((String)Func.GetResource("App.Name", "")).ToString())).ToString() + ((String)Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false)).ToString(); 
+                        window.Title = ((String)Func.GetResource("App.LoginWindowTitle", ((String)Func.GetResource("App.Name", "")).ToString())).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false).ToString(); 
                     }
                     window.ShowDialog();
                 }));
@@ -966,7 +966,7 @@ namespace APPManager.Download
                     if (failedmsg == "")
                         failedmsg = sbody.Message;
 
-                    MainContent.self.ShowSystemTrayMessage(((String)Func.GetResource("App.Name", "APP Manager")).ToString() + ((String)Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false)), failedmsg);
+                    MainContent.self.ShowSystemTrayMessage(((String)Func.GetResource("App.Name", "APP Manager")).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false), failedmsg);
                 }
 
                 MainContent.GrayWindow(false);

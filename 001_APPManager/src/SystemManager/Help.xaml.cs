@@ -304,7 +304,7 @@ namespace APPManager.SystemManager
             {
                 MCRegisterInfo joinWin = new MCRegisterInfo();
                 if (null != MainContent.helpWin)
-                { joinWin.Owner = MainContent.helpWin as Window; }
+                { joinWin.Owner = MainContent.helpWin; }
                 else
                 { joinWin.Owner = Application.Current.MainWindow; }
                 joinWin.Show();

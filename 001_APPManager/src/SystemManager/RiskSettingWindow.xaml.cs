@@ -81,7 +81,7 @@ namespace APPManager.SystemManager
                 if (MainContent.MainWindowPostfix == "4" && MainContent.AppExtendedResources != "Dark")
                 {
                     border_right.Background = Brushes.White;
-                    border_right.BorderBrush = (SolidColorBrush)(new BrushConverter().ConvertFromString("#888888") as SolidColorBrush);
+                    border_right.BorderBrush = new BrushConverter().ConvertFromString("#888888") as SolidColorBrush;
                     border_right.CornerRadius = new CornerRadius(3);
 
                     btn_add.Style = (Style)I4Framework.Func.GetResource("BlueButtonSquare", null);
