@@ -905,8 +905,7 @@ namespace APPManager
                     // Download progress arrives on a 0–100 scale and is halved, so the download
                     // fills the first half of the overall progress (80 becomes 40). Only a value
                     // of exactly zero hides the status text.
-                    Double tmpValue = Double.Parse(MsgData.ToString()) / 2;
-                    this.UpdateDownloadProgressBarValue(tmpValue);
+                    this.UpdateDownloadProgressBarValue(Double.Parse(MsgData.ToString()) / 2);
                 }
                 if (Group.ToString() == "UpdateUnzipProgressBarValue" + appId)
                 {

@@ -192,17 +192,17 @@ namespace APPManager
         {
             if (symbolClassisifationsReady)
             {
-                string tmp1 = "";
+                string topLevelReply = "";
                 // tvm1.Trees is bound to treeView2, so it is rebuilt on the window's dispatcher;
                 // ContextIdle lets pending layout and input run first. Clearing first keeps
                 // repeated calls from duplicating nodes.
                 Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, (ThreadStart)(() =>
                 {tvm1.Trees.Clear();
-                    tmp1 = QuoteAPI.GetSymbolClassifications(param1, "", "", "", "");
-                    if (tmp1 != "")
+                    topLevelReply = QuoteAPI.GetSymbolClassifications(param1, "", "", "", "");
+                    if (topLevelReply != "")
                     {
 
-                        var L2 = tmp1.Split('|');
+                        var L2 = topLevelReply.Split('|');
                         for (int i = 0; i < L2.Length; i++)
                         {
                             Treenotes treenotes = new Treenotes() { Name = L2[i].Split(',')[1], Id = L2[i].Split(',')[0] };

@@ -888,11 +888,11 @@ namespace APPManager
                         {
                             if (type != 0 || code != 0)
                             {
-                                var tempSystemAlert = Func.GetAppCommonProperty("SystemAlertMessage", "1").ToString();
-                                if (tempSystemAlert == "1")
+                                var systemAlertMessage = Func.GetAppCommonProperty("SystemAlertMessage", "1").ToString();
+                                if (systemAlertMessage == "1")
                                 {
                                     
-                                }else if (tempSystemAlert == "2")
+                                }else if (systemAlertMessage == "2")
                                 {
                                     if (code != 2000 && code >= 0)
                                     {

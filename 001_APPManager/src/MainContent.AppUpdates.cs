@@ -79,7 +79,7 @@ namespace APPManager {
                             } else if (Prop.AppCulture.ToLower() == "zh-chs") {
                                 LANG = "zh_cn";
                             }
-                            string tempregion = "";
+                            string regionValue = "";
                             // A comma list becomes repeated query values. For example, "1,3,5"
                             // gives "1&r=3&r=5", which fills "[REGION]" so the URL carries
                             // r=1&r=3&r=5 when the template holds "r=[REGION]". A single region,
@@ -87,17 +87,17 @@ namespace APPManager {
                             string[] regions = MainContent.AppRegions.Split(',');
                             if (regions.Length > 1) {
                                 foreach (string region in regions) {
-                                    if (tempregion == "") {
-                                        tempregion += region;
+                                    if (regionValue == "") {
+                                        regionValue += region;
                                     } else {
-                                        tempregion = tempregion + "&r=" + region;
+                                        regionValue = regionValue + "&r=" + region;
                                     }
                                 }
                             } else {
-                                tempregion = MainContent.AppRegions;
+                                regionValue = MainContent.AppRegions;
                             }
                             
-                            json_url = json_url.Replace("[REGION]", tempregion).Replace("[LANG]", LANG);
+                            json_url = json_url.Replace("[REGION]", regionValue).Replace("[LANG]", LANG);
                             #endregion
 
                             #region API_GetAppJSON

@@ -162,17 +162,17 @@ namespace APPManager
 
                 if (AppList.self != null && AppCategoryOrder != "")
                 {
-                    string[] array1 = AppCategoryOrder.Split(',');
-                    for (int i = 0; i < array1.Length; i++)
+                    string[] categories = AppCategoryOrder.Split(',');
+                    for (int i = 0; i < categories.Length; i++)
                     {
                         AppListCategoryItem appListCategoryItem1 = new AppListCategoryItem();
                         AppListCategoryItem appListCategoryItem2 = new AppListCategoryItem();
-                        if (int.Parse(array1[i]) > 0)
+                        if (int.Parse(categories[i]) > 0)
                         {
-                            appListCategoryItem1.cate = array1[i];
-                            appListCategoryItem2.cate = array1[i];
-                            appListCategoryItem1.text.Text = array1[i];
-                            appListCategoryItem2.text.Text = array1[i];
+                            appListCategoryItem1.cate = categories[i];
+                            appListCategoryItem2.cate = categories[i];
+                            appListCategoryItem1.text.Text = categories[i];
+                            appListCategoryItem2.text.Text = categories[i];
                             appListCategoryItem1.Visibility = Visibility.Collapsed;
                             appListCategoryItem2.Visibility = Visibility.Collapsed;
                             AppList.self.stackPanel1.Children.Add(appListCategoryItem1);

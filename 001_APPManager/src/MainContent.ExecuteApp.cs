@@ -95,11 +95,11 @@ namespace APPManager
                 // continue.
                 if (NewAppManager == "1" || NewAppManager == "2" || MainWindowPostfix == "4")
                 {
-                    foreach (AppListItemSmall tmp in AppManagement.self.stackPanel.Children)
+                    foreach (AppListItemSmall listItem in AppManagement.self.stackPanel.Children)
                     {
-                        if (tmp != null && tmp.appId == appId)
+                        if (listItem != null && listItem.appId == appId)
                         {
-                            if (!tmp.isUpdateing && tmp.btn_cancel.Visibility != Visibility.Visible && !update_queue.Contains(appId))
+                            if (!listItem.isUpdateing && listItem.btn_cancel.Visibility != Visibility.Visible && !update_queue.Contains(appId))
                             {
                                 break;
                             }
@@ -210,10 +210,10 @@ namespace APPManager
                                 // 16-byte hash always encodes to 24 Base64 characters ending in
                                 // "==", so a stored RUNKEY of any other length can never match.
                                 var byteArray = Encoding.UTF8.GetBytes(appId + serviceKey);
-                                string tmpAppRunKey = Convert.ToBase64String(MD5.Create().ComputeHash(byteArray));
+                                string expectedRunKey = Convert.ToBase64String(MD5.Create().ComputeHash(byteArray));
                                 // The comparison is exact and case-sensitive, because Base64
                                 // output is case-sensitive.
-                                if (runKey != tmpAppRunKey)
+                                if (runKey != expectedRunKey)
                                 {
                                     DialogWindow dwin1 = new DialogWindow(10, true, appName, "");
                                     try
@@ -347,11 +347,11 @@ namespace APPManager
                             if (NewAppManager == "1" || NewAppManager == "2" || MainWindowPostfix == "4")
                             {
                                 GrayWindow(false);
-                                foreach (AppListItemSmall tmp in list_appListItemSmall)
+                                foreach (AppListItemSmall listItem in list_appListItemSmall)
                                 {
-                                    if (tmp.appId == appId)
+                                    if (listItem.appId == appId)
                                     {
-                                        tmp.DoUpdate(true, false, false, true);
+                                        listItem.DoUpdate(true, false, false, true);
                                         break;
                                     }
                                 }
@@ -360,11 +360,11 @@ namespace APPManager
                             {
                                 foreach (var obj in AppList.self.stackPanel1.Children)
                                 {
-                                    var tmp = obj as AppListItem;
+                                    var listItem = obj as AppListItem;
 
-                                    if (tmp != null && tmp.appId == appId)
+                                    if (listItem != null && listItem.appId == appId)
                                     {
-                                        tmp.DoUpdate(true, false);
+                                        listItem.DoUpdate(true, false);
                                         break;
                                     }
                                 }

@@ -103,16 +103,12 @@ namespace APPManager
 						System.IO.Directory.CreateDirectory(destination_dir);
 					}
 
-					string tempDirectory = destination_dir;
-
-					string temp_zipFileName = zipFilePath;
-
 					string extractorPath = Prop.AppRootPath + "7z\\7z.exe";
 					if (File.Exists(extractorPath))
 					{
 						Process process7z = new Process();
 						process7z.StartInfo.FileName = extractorPath; // the real exe.
-						process7z.StartInfo.Arguments = "x \"" + temp_zipFileName + "\" -o\"" + tempDirectory + "\" -y -bsp1"; // 代表解壓縮至zipInfo.TempDirectory
+						process7z.StartInfo.Arguments = "x \"" + zipFilePath + "\" -o\"" + destination_dir + "\" -y -bsp1"; // 代表解壓縮至destination_dir
 						process7z.StartInfo.UseShellExecute = false;
 						process7z.StartInfo.RedirectStandardOutput = true;
 						process7z.StartInfo.RedirectStandardError = true;

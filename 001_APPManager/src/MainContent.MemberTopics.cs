@@ -336,12 +336,12 @@ namespace APPManager
                                                     w8 = arr[6];
                                                 }
 
-                                                int temp_w = right - x;
-                                                int temp_h = bottom - y;
+                                                int width = right - x;
+                                                int height = bottom - y;
                                                 // If the window is narrower or shorter than 300 px,
                                                 // right and bottom become -1 so the size is not
                                                 // restored. Only the position and showCmd are kept.
-                                                if (temp_w < 300 || temp_h < 300)
+                                                if (width < 300 || height < 300)
                                                 {
                                                     right = -1;
                                                     bottom = -1;

@@ -93,17 +93,17 @@ namespace APPManager
                     }
                     else
                     {
-                        bool b0 = false;
-                        foreach (var i0 in menu_apps.Items.Cast<Object>().ToArray())
+                        bool isInserted = false;
+                        foreach (var menuEntry in menu_apps.Items.Cast<Object>().ToArray())
                         {
-                            MenuItem item = i0 as MenuItem;
+                            MenuItem item = menuEntry as MenuItem;
 
                             if (item == null || item.Tag == null)
                             {
                                 //菜单顺序有错，加在前面
-                                int ix = menu_apps.Items.IndexOf(i0);
+                                int ix = menu_apps.Items.IndexOf(menuEntry);
                                 menu_apps.Items.Insert(ix, appItem);
-                                b0 = true;
+                                isInserted = true;
                                 break;
                             }
                             else
@@ -122,7 +122,7 @@ namespace APPManager
                                 {
                                     int ix = menu_apps.Items.IndexOf(item);
                                     menu_apps.Items.Insert(ix, appItem);
-                                    b0 = true;
+                                    isInserted = true;
                                     break;
                                 }
                                 else
@@ -133,14 +133,14 @@ namespace APPManager
                                     {
                                         int ix = menu_apps.Items.IndexOf(item);
                                         menu_apps.Items.Insert(ix, appItem);
-                                        b0 = true;
+                                        isInserted = true;
                                         break;
                                     }
                                 }
                             }
                         }
                         // No earlier slot was found, so the item belongs at the end.
-                        if (!b0)
+                        if (!isInserted)
                         {
                             menu_apps.Items.Add(appItem);
                         }

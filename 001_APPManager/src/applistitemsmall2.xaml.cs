@@ -159,25 +159,25 @@ namespace APPManager
                 try
                 {
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, "[AppListItemSmall2] GetAppInfoMap 1 " + appId);
-                    Property<string, string> tmpAppInfo = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appid + "\\AppInfo.xml", this);
-                    if (tmpAppInfo != null)
+                    Property<string, string> appInfoMap = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appid + "\\AppInfo.xml", this);
+                    if (appInfoMap != null)
                     {
                         // APPVER, APPDIR and APPEXE are read without a key check. A missing key
                         // throws into the empty catch, which leaves the item half set up: no
                         // version text, no exe path, and the image not clickable.
-                        appVersion = tmpAppInfo["APPVER"];
+                        appVersion = appInfoMap["APPVER"];
                         this.text_version.Text = "V" + appVersion;
 
-                        if (tmpAppInfo.ContainsKey("TIMESTAMP"))
+                        if (appInfoMap.ContainsKey("TIMESTAMP"))
                         {
-                            appTimeStamp = tmpAppInfo["TIMESTAMP"];
+                            appTimeStamp = appInfoMap["TIMESTAMP"];
                         }
                         else {
                             appTimeStamp = "";
                         }
 
-                        ExeFileName = MainContent.AppFilesPath + appid + "\\" + tmpAppInfo["APPDIR"] + "\\" + tmpAppInfo["APPEXE"];
-                        appWorkingPath = MainContent.AppFilesPath + appid + "\\" + tmpAppInfo["APPDIR"] + "\\";
+                        ExeFileName = MainContent.AppFilesPath + appid + "\\" + appInfoMap["APPDIR"] + "\\" + appInfoMap["APPEXE"];
+                        appWorkingPath = MainContent.AppFilesPath + appid + "\\" + appInfoMap["APPDIR"] + "\\";
                         IconFileName = MainContent.AppFilesPath + appid + "\\AppImg.ico";
                         // Only installed items get the Copy effect. Items that are not installed
                         // keep dragDropEffect at its default.
@@ -189,7 +189,7 @@ namespace APPManager
                         image.IsHitTestVisible = true;
 
                         //If this APP is System-App
-                        if(tmpAppInfo.ContainsKey("TSR") && tmpAppInfo["TSR"] == "1")
+                        if(appInfoMap.ContainsKey("TSR") && appInfoMap["TSR"] == "1")
                         {
                             TSR = true;
                             btn_delete.IsEnabled = false;
@@ -441,8 +441,8 @@ namespace APPManager
 
                 string[] splitArray = new string[] { "\r\n" };
                 string[] updateArray = msg.Split(splitArray, StringSplitOptions.None);
-                string tmpleft = "";
-                string tmpright = "";
+                string versionHeader = "";
+                string updateNotes = "";
                 multiLine = false;
                 foreach (string i in updateArray)
                 {
@@ -456,22 +456,22 @@ namespace APPManager
                     // of older versions are dropped.
                     if (i.Trim().ToLower().StartsWith("version:") || i.Trim().ToLower().StartsWith("version："))
                     {
-                        if (tmpleft != "") { break; }
+                        if (versionHeader != "") { break; }
 
-                        // tmpleft records only that a version header was seen. Its text never
-                        // reaches the UI, since only tmpright is displayed.
-                        tmpleft = i.ToLower().Trim().Replace("version:", "").Replace("version：", "").Replace("update:", Func.GetResource("APPM.k2213", "Update: ").ToString().Trim()).Replace("update：", Func.GetResource("APPM.k2213", "Update: ").ToString().Trim());
+                        // versionHeader records only that a version header was seen. Its text never
+                        // reaches the UI, since only updateNotes is displayed.
+                        versionHeader = i.ToLower().Trim().Replace("version:", "").Replace("version：", "").Replace("update:", Func.GetResource("APPM.k2213", "Update: ").ToString().Trim()).Replace("update：", Func.GetResource("APPM.k2213", "Update: ").ToString().Trim());
                         continue;
                     }
                     else
                     {
-                        if (tmpright != "")
+                        if (updateNotes != "")
                         {
-                            tmpright += Environment.NewLine;
+                            updateNotes += Environment.NewLine;
                             // multiLine becomes true only when at least two note lines are joined.
                             multiLine = true;
                         }
-                        tmpright += i.Trim();
+                        updateNotes += i.Trim();
 
                         // This compares by string value, so a note line equal to the last line
                         // ends parsing at its first occurrence, even before the real end.
@@ -481,7 +481,7 @@ namespace APPManager
                     }
                 }
 
-                text_updateInfo.Text = tmpright;
+                text_updateInfo.Text = updateNotes;
             }
             catch (System.Exception ex)
             {
@@ -504,9 +504,9 @@ namespace APPManager
                     // Custom menu entries tagged with this appId and still without an icon get a
                     // 16x16 copy of this image and the app name, both at top level and one level
                     // down. Entries that already have an icon are left alone.
-                    foreach (string tmpKey in MainContent.dict_custom_menu.Keys.ToList())
+                    foreach (string menuKey in MainContent.dict_custom_menu.Keys.ToList())
                     {
-                        foreach (System.Windows.Controls.MenuItem mi in MainContent.dict_custom_menu[tmpKey])
+                        foreach (System.Windows.Controls.MenuItem mi in MainContent.dict_custom_menu[menuKey])
                         {
                             if (mi.Tag != null && mi.Tag.ToString() == appId && mi.Icon == null)
                             {
@@ -636,9 +636,9 @@ namespace APPManager
                         this.image.Source = Func.ImageFromBuffer(appImg.ImageMemStream.GetBuffer());
                         DownloadInfoIndicator.Visibility = Visibility.Hidden;
 
-                        foreach (string tmpKey in MainContent.dict_custom_menu.Keys.ToList())
+                        foreach (string menuKey in MainContent.dict_custom_menu.Keys.ToList())
                         {
-                            foreach (System.Windows.Controls.MenuItem mi in MainContent.dict_custom_menu[tmpKey])
+                            foreach (System.Windows.Controls.MenuItem mi in MainContent.dict_custom_menu[menuKey])
                             {
                                 if (mi.Tag != null && mi.Tag.ToString() == appId && mi.Icon == null)
                                 {
@@ -807,16 +807,16 @@ namespace APPManager
                     {
                         //取得安裝後的資訊
                         Func.SystemLogger(Define.LogStatus.DEBUG, this, "[AppListItemSmall2] GetAppInfoMap 2 " + appId);
-                        Property<string, string> tmpAppInfo = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appId + "\\AppInfo.xml", this);
+                        Property<string, string> appInfoMap = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appId + "\\AppInfo.xml", this);
                         // A null AppInfo map means the install left no readable info. The app is
                         // queued for re-download unless the cancel button is still showing.
-                        if (tmpAppInfo != null)
+                        if (appInfoMap != null)
                         {
                             //TSR
                             //If this APP is System-App
-                            if (tmpAppInfo.ContainsKey("TSR"))
+                            if (appInfoMap.ContainsKey("TSR"))
                             {
-                                if (tmpAppInfo["TSR"] == "1"){
+                                if (appInfoMap["TSR"] == "1"){
                                     
                                     TSR = true;
                                     btn_delete.IsEnabled = false;
@@ -857,11 +857,11 @@ namespace APPManager
                             {
                                 AppListItemBig item = null;
 
-                                foreach (AppListItemBig tmpAIB in MainContent.list_appListItemBig)
+                                foreach (AppListItemBig bigItem in MainContent.list_appListItemBig)
                                 {
-                                    if (tmpAIB.appId == appId)
+                                    if (bigItem.appId == appId)
                                     {
-                                        item = tmpAIB;
+                                        item = bigItem;
                                         item.appName = appName;
                                         item.image.ToolTip = appName;
                                         item.appNewVersion = appNewVersion;
@@ -942,9 +942,9 @@ namespace APPManager
                                             // in favor of the coming-soon button. An APPEXE ending
                                             // in ".url" relabels execute as "Go".
                                             string comingSoon = "";
-                                            if (tmpAppInfo.ContainsKey("COMINGSOON"))
+                                            if (appInfoMap.ContainsKey("COMINGSOON"))
                                             {
-                                                comingSoon = tmpAppInfo["COMINGSOON"];
+                                                comingSoon = appInfoMap["COMINGSOON"];
                                             }
 
                                             if (comingSoon == "1")
@@ -958,7 +958,7 @@ namespace APPManager
                                                 item.btn_comingSoon.Visibility = Visibility.Collapsed;
 
                                                 //URL file 的情況
-                                                if (tmpAppInfo.ContainsKey("APPEXE") && tmpAppInfo["APPEXE"].ToLower().EndsWith(".url"))
+                                                if (appInfoMap.ContainsKey("APPEXE") && appInfoMap["APPEXE"].ToLower().EndsWith(".url"))
                                                 {
                                                     item.btn_execute.Content = I4Framework.Func.GetResource("APPM.k2005", "Go").ToString();
                                                 }
@@ -1162,17 +1162,17 @@ namespace APPManager
         /// <summary>Switches the item to the app installed since it was made: version, program, icon, buttons.</summary>
         public void AfterInstalled()
         {
-            Property<string, string> tmpAppInfo = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appId + "\\AppInfo.xml", this);
-            if (tmpAppInfo == null)
+            Property<string, string> appInfoMap = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appId + "\\AppInfo.xml", this);
+            if (appInfoMap == null)
                 return;
-            appVersion = tmpAppInfo["APPVER"];
+            appVersion = appInfoMap["APPVER"];
             text_version.Text = "V" + appVersion;
-            appTimeStamp = tmpAppInfo.ContainsKey("TIMESTAMP") ? tmpAppInfo["TIMESTAMP"] : "";
-            ExeFileName = MainContent.AppFilesPath + appId + "\\" + tmpAppInfo["APPDIR"] + "\\" + tmpAppInfo["APPEXE"];
-            appWorkingPath = MainContent.AppFilesPath + appId + "\\" + tmpAppInfo["APPDIR"] + "\\";
+            appTimeStamp = appInfoMap.ContainsKey("TIMESTAMP") ? appInfoMap["TIMESTAMP"] : "";
+            ExeFileName = MainContent.AppFilesPath + appId + "\\" + appInfoMap["APPDIR"] + "\\" + appInfoMap["APPEXE"];
+            appWorkingPath = MainContent.AppFilesPath + appId + "\\" + appInfoMap["APPDIR"] + "\\";
             IconFileName = MainContent.AppFilesPath + appId + "\\AppImg.ico";
             dragDropEffect = DragDropEffects.Copy;
-            TSR = tmpAppInfo.ContainsKey("TSR") && tmpAppInfo["TSR"] == "1";
+            TSR = appInfoMap.ContainsKey("TSR") && appInfoMap["TSR"] == "1";
             btn_delete.IsEnabled = !TSR;
             image.Cursor = System.Windows.Input.Cursors.Hand;
             image.IsHitTestVisible = true;

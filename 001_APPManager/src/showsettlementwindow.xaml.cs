@@ -127,12 +127,12 @@ namespace APPManager
 
                 if (type == 1)
                 {
-                    string[] temp_message = msg.Split('@');
+                    string[] messageParts = msg.Split('@');
 
-                    this.broker_acc = temp_message[0];
-                    str_date = temp_message[1].Trim();
-                    string check_path = temp_message[2];//txt path
-                    string encoding = temp_message[3];
+                    this.broker_acc = messageParts[0];
+                    str_date = messageParts[1].Trim();
+                    string check_path = messageParts[2];//txt path
+                    string encoding = messageParts[3];
 
                     if (System.IO.File.Exists(check_path))
                     {

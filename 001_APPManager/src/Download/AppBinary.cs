@@ -156,9 +156,9 @@ namespace APPManager.Download
                         {
                             wrs.streamResponse = streamResponse;
 
-                            string temp = Path.GetTempFileName();
+                            string tempFile = Path.GetTempFileName();
 
-                            FileStream fs = File.Create(temp);
+                            FileStream fs = File.Create(tempFile);
 
 
                             try
@@ -223,7 +223,7 @@ namespace APPManager.Download
                                         {
                                             string output_dir = app_temp_dir;
 
-                                            string app_zip_path = temp;
+                                            string app_zip_path = tempFile;
 
                                             string path_7z = Prop.AppRootPath + @"7z\7z.exe";
                                             if (File.Exists(path_7z))
@@ -283,7 +283,7 @@ namespace APPManager.Download
                                             {
                                                 File.Delete(MainContent.AppFilesPath + appId + ".bak.zip");
                                             }
-                                            File.Copy(temp, MainContent.AppFilesPath + appId + ".bak.zip", true);
+                                            File.Copy(tempFile, MainContent.AppFilesPath + appId + ".bak.zip", true);
                                         }
                                         catch (Exception ex)
                                         {
@@ -342,7 +342,7 @@ namespace APPManager.Download
                                         }
                                     }
 
-                                    File.Copy(temp, copydir + appId + "_" + appVersion + ".zip", true);
+                                    File.Copy(tempFile, copydir + appId + "_" + appVersion + ".zip", true);
 
                                     MainContent.self.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                   (ThreadStart)delegate()

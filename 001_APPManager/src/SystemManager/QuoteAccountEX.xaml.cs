@@ -277,7 +277,7 @@ namespace APPManager.SystemManager
                 try
                 {
                     // An empty string still splits into one element, so the category is always
-                    // added; that lone entry has no comma, so tempList[1] throws and the loop
+                    // added; that lone entry has no comma, so fields[1] throws and the loop
                     // stops after the category.
                     string[] list = GreeksList.Split(';');
                     if (list.Length > 0)
@@ -292,9 +292,9 @@ namespace APPManager.SystemManager
 
                         for (int i = 0; i < list.Length; i++)
                         {
-                            string[] tempList = list[i].Split(',');
-                            string greeksid = tempList[0];
-                            string brokername = tempList[1];
+                            string[] fields = list[i].Split(',');
+                            string greeksid = fields[0];
+                            string brokername = fields[1];
 
                             if (i == 0)//預設項目
                             {

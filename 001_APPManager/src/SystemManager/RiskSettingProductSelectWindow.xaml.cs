@@ -358,40 +358,40 @@ namespace APPManager.SystemManager
                         // hidden and the tree re-enabled.
                         if (return_values != "")
                         {
-                            string[] ss = return_values.Split('|');
-                            for (int i = 0; i < ss.Length; i++)
+                            string[] pairs = return_values.Split('|');
+                            for (int i = 0; i < pairs.Length; i++)
                             {
                                 // Each pair needs a comma; a pair without one throws at index 1
                                 // and leaves the indicator visible, since the catch does not reset
                                 // it.
-                                string s0 = ss[i].Split(',')[0];
-                                string s1 = ss[i].Split(',')[1];
+                                string childId = pairs[i].Split(',')[0];
+                                string childName = pairs[i].Split(',')[1];
 
                                 //---檢查父層
                                 string request_string = "";
                                 if (m_treeViewItem != null)
                                 {
                                     // The Tag accumulates the comma-joined path from the root. For
-                                    // example, parent Tag "FUT,TC" plus s0 "X" gives "FUT,TC,X".
+                                    // example, parent Tag "FUT,TC" plus childId "X" gives "FUT,TC,X".
                                     // GetChildItem splits this path back into params.
-                                    request_string = m_treeViewItem.Tag.ToString() + "," + s0;
+                                    request_string = m_treeViewItem.Tag.ToString() + "," + childId;
                                 }
-                                else { request_string = s0; }
+                                else { request_string = childId; }
 
                                 if (param1 == "")
                                 {
                                     #region TreeView Function
 
                                     TreeViewItem new_item = new TreeViewItem();
-                                    new_item.Header = s1;
+                                    new_item.Header = childName;
                                     new_item.Tag = request_string;
                                     // An empty-Tag placeholder child gives the node an expander
                                     // arrow. GetChildItem treats a first child with an empty Tag
                                     // as "not loaded yet".
-                                    TreeViewItem tmp_item = new TreeViewItem();
-                                    tmp_item.Tag = "";
-                                    tmp_item.Header = "";
-                                    new_item.Items.Add(tmp_item);
+                                    TreeViewItem placeholderItem = new TreeViewItem();
+                                    placeholderItem.Tag = "";
+                                    placeholderItem.Header = "";
+                                    new_item.Items.Add(placeholderItem);
                                     treeView.Items.Add(new_item);
                                     #endregion
                                 }
@@ -416,7 +416,7 @@ namespace APPManager.SystemManager
                                             {
                                                 bshowallvalue = true;
                                             }
-                                            request_string = s0;
+                                            request_string = childId;
                                         }
                                     }
                                     else if (request_string.ToUpper().Contains("FUT"))
@@ -429,17 +429,17 @@ namespace APPManager.SystemManager
                                             {
                                                 bshowallvalue = true;
                                             }
-                                            request_string = s0;
+                                            request_string = childId;
                                         }
                                     }
                                     else if (request_string.ToUpper().Contains("STK"))
                                     {
                                         // Stock entries are leaves only when the code holds
                                         // "TC.S."; otherwise they stay expandable.
-                                        if (s0.ToUpper().Contains("TC.S."))
+                                        if (childId.ToUpper().Contains("TC.S."))
                                         {
                                             bfounditem = false;
-                                            request_string = s0;
+                                            request_string = childId;
                                         }
                                         else { bfounditem = true; }
                                     }
@@ -477,7 +477,7 @@ namespace APPManager.SystemManager
                                             // The "ALL" Tag is the first row's code with its last
                                             // dot segment removed. For example, "A.B.C" gives
                                             // "A.B". A code with no dot gives "".
-                                            string[] strs = s0.Split('.');
+                                            string[] strs = childId.Split('.');
                                             for (int k = 0; k < strs.Length - 1; k++)
                                             {
                                                 if (return_string != "") { return_string += "."; }
@@ -488,15 +488,15 @@ namespace APPManager.SystemManager
                                         }
                                     }
                                     TreeViewItem item = new TreeViewItem();
-                                    item.Header = s1;
+                                    item.Header = childName;
                                     item.Tag = request_string;
                                     item.MouseDoubleClick += item_MouseDoubleClick;
                                     if (bfounditem)
                                     {
-                                        TreeViewItem tmp_item = new TreeViewItem();
-                                        tmp_item.Tag = "";
-                                        tmp_item.Header = "";
-                                        item.Items.Add(tmp_item);
+                                        TreeViewItem placeholderItem = new TreeViewItem();
+                                        placeholderItem.Tag = "";
+                                        placeholderItem.Header = "";
+                                        item.Items.Add(placeholderItem);
                                     }
                                     // Assumes m_treeViewItem is set. Non-root results are only
                                     // requested after a node is selected or expanded.

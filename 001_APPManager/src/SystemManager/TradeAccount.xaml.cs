@@ -96,13 +96,13 @@ namespace APPManager.SystemManager
 						string group = s[0];
 						if (MainContent.TradeAccountAPI != null) group = MainContent.TradeAccountAPI.GetBrokerGroup(s[0]);
 
-						string temp = group;
+						string alertAccount = group;
 						for (int i = 1; i < s.Length; i++)
 						{
-							temp += "-" + s[i];
+							alertAccount += "-" + s[i];
 						}
 
-						list_tradeAlertAccount.Add(temp);
+						list_tradeAlertAccount.Add(alertAccount);
 					}
 				}
 			}
@@ -503,13 +503,13 @@ namespace APPManager.SystemManager
 									string group = s[0];
 									if (MainContent.TradeAccountAPI != null) group = MainContent.TradeAccountAPI.GetBrokerGroup(s[0]);
 
-									string temp = group;
+									string alertAccount = group;
 									for (int i = 1; i < s.Length; i++)
 									{
-										temp += "-" + s[i];
+										alertAccount += "-" + s[i];
 									}
 
-									list_tradeAlertAccount.Add(temp);
+									list_tradeAlertAccount.Add(alertAccount);
 								}
 							}
 						}
@@ -575,8 +575,7 @@ namespace APPManager.SystemManager
 											{
 												if (!dict_tradeAlertSymbolList.ContainsKey(item.Account))
 												{
-													List<string> temp = new List<string>();
-													dict_tradeAlertSymbolList[item.Account] = temp;
+													dict_tradeAlertSymbolList[item.Account] = new List<string>();
 												}
 												if (!dict_tradeAlertSymbolList[item.Account].Contains(item.Symbol))
 												{
@@ -587,8 +586,7 @@ namespace APPManager.SystemManager
 											{
 												if (!dict_tradeAlertSymbolList.ContainsKey("ALL"))
 												{
-													List<string> temp = new List<string>();
-													dict_tradeAlertSymbolList["ALL"] = temp;
+													dict_tradeAlertSymbolList["ALL"] = new List<string>();
 												}
 												if (!dict_tradeAlertSymbolList["ALL"].Contains(item.Symbol))
 												{
