@@ -407,15 +407,15 @@ namespace APPManager
                                             // through every branch and is appended at the end.
                                             if (oriIndex < 0 && newIndex >= 0)
                                             {
-                                                int i2 = stackPanel.Children.IndexOf(aui);
-                                                stackPanel.Children.Insert(i2, appListItemSmall2);
+                                                int index = stackPanel.Children.IndexOf(aui);
+                                                stackPanel.Children.Insert(index, appListItemSmall2);
                                                 isInsert = true;
                                                 break;
                                             }
                                             else if (newIndex >= 0 && oriIndex >= 0 && newIndex < oriIndex)
                                             {
-                                                int i2 = stackPanel.Children.IndexOf(aui);
-                                                stackPanel.Children.Insert(i2, appListItemSmall2);
+                                                int index = stackPanel.Children.IndexOf(aui);
+                                                stackPanel.Children.Insert(index, appListItemSmall2);
                                                 isInsert = true;
                                                 break;
                                             }

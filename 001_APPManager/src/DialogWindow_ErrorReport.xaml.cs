@@ -1019,13 +1019,13 @@ namespace APPManager
                 stream2.Write(formitembytes, 0, formitembytes.Length);
 
                 // Buffer is the smaller of 4096 and the file length, so a zero-length file gives a
-                // zero-size array, Read returns 0 at once and only the header and trailer are
+                // zero-size buffer, Read returns 0 at once and only the header and trailer are
                 // sent.
-                byte[] array = new byte[Math.Min(4096,(int)fileStream1.Length)];
-                int num;
-                while ((num = fileStream1.Read(array, 0, array.Length)) != 0)
+                byte[] buffer = new byte[Math.Min(4096,(int)fileStream1.Length)];
+                int bytesRead;
+                while ((bytesRead = fileStream1.Read(buffer, 0, buffer.Length)) != 0)
                 {
-                    stream2.Write(array, 0, num);
+                    stream2.Write(buffer, 0, bytesRead);
                 }
 
                 stream2.Write(trailer, 0, trailer.Length);

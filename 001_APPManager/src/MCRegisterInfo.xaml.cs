@@ -102,14 +102,14 @@ namespace APPManager
                         // Each entry is "type|name|code|expire|number". For example, "mc9|A|B|C|D"
                         // gives type "mc9" and number "D". Entries with fewer than five fields are
                         // skipped, and extra fields are ignored.
-                        string[] array = item.ToString().Split('|');
-                        if (array.Length >= 5)
+                        string[] entryFields = item.ToString().Split('|');
+                        if (entryFields.Length >= 5)
                         {
-                            type = array[0];
-                            name = array[1];
-                            code = array[2];
-                            expire = array[3];
-                            number = array[4];
+                            type = entryFields[0];
+                            name = entryFields[1];
+                            code = entryFields[2];
+                            expire = entryFields[3];
+                            number = entryFields[4];
 
                             // The first entry whose type fits fills all four boxes and returns, so
                             // later entries of the same type are never shown.

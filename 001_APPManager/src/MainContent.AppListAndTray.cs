@@ -301,30 +301,30 @@ namespace APPManager
                             {
                                 // Children is copied into a list first, because RemoveItem changes
                                 // the collection that would otherwise be enumerated.
-                                var list1 = new List<AppListItemSmall>();
-                                foreach (var e1 in AppManagement.self.stackPanel.Children)
+                                var smallItems = new List<AppListItemSmall>();
+                                foreach (var childElement in AppManagement.self.stackPanel.Children)
                                 {
                                     // A non-matching child turns into null here and would throw on
                                     // the appId check. The outer catch would then log it and stop
                                     // the pass.
-                                    list1.Add(e1 as AppListItemSmall);
+                                    smallItems.Add(childElement as AppListItemSmall);
                                 }
-                                foreach (var im2 in list1)
+                                foreach (var listItem in smallItems)
                                 {
-                                    if (im2.appId == item.appId && im2.btn_cancel.Visibility != Visibility.Visible)
+                                    if (listItem.appId == item.appId && listItem.btn_cancel.Visibility != Visibility.Visible)
                                     {
-                                        AppManagement.self.RemoveItem(im2);
+                                        AppManagement.self.RemoveItem(listItem);
                                         break;
                                     }
                                 }
-                                var list2 = new List<AppListItemSmall2>();
-                                foreach (var e1 in AppManagement2.self.stackPanel.Children)
+                                var small2Items = new List<AppListItemSmall2>();
+                                foreach (var childElement in AppManagement2.self.stackPanel.Children)
                                 {
-                                    list2.Add(e1 as AppListItemSmall2);
+                                    small2Items.Add(childElement as AppListItemSmall2);
                                 }
-                                foreach (var im2 in list2)
+                                foreach (var listItem in small2Items)
                                 {
-                                    if (im2.appId == item.appId && im2.btn_cancel.Visibility != Visibility.Visible)
+                                    if (listItem.appId == item.appId && listItem.btn_cancel.Visibility != Visibility.Visible)
                                     {
                                         AppManagement2.self.RemoveItem(item.appId);
                                         self.RemoveAppMenuItem(item.appId);
@@ -522,29 +522,29 @@ namespace APPManager
                                         this,
                                         Prop.AppDictionariesAPath + "Images/favorite.png",
                                         System.Drawing.Imaging.ImageFormat.Png);
-                                    var list1 = new List<AppListItemSmall>();
-                                    foreach (var e1 in AppManagement.self.stackPanel.Children)
+                                    var smallItems = new List<AppListItemSmall>();
+                                    foreach (var childElement in AppManagement.self.stackPanel.Children)
                                     {
-                                        list1.Add(e1 as AppListItemSmall);
+                                        smallItems.Add(childElement as AppListItemSmall);
                                     }
-                                    foreach (var im2 in list1)
+                                    foreach (var listItem in smallItems)
                                     {
-                                        if (im2.appId == im1.appId && im2.btn_cancel.Visibility != Visibility.Visible)
+                                        if (listItem.appId == im1.appId && listItem.btn_cancel.Visibility != Visibility.Visible)
                                         {
-                                            AppManagement.self.RemoveItem(im2);
+                                            AppManagement.self.RemoveItem(listItem);
                                             break;
                                         }
                                     }
                                     if (MainWindowPostfix == "4")
                                     {
-                                        var list2 = new List<AppListItemSmall2>();
-                                        foreach (var e1 in AppManagement2.self.stackPanel.Children)
+                                        var small2Items = new List<AppListItemSmall2>();
+                                        foreach (var childElement in AppManagement2.self.stackPanel.Children)
                                         {
-                                            list2.Add(e1 as AppListItemSmall2);
+                                            small2Items.Add(childElement as AppListItemSmall2);
                                         }
-                                        foreach (var im2 in list2)
+                                        foreach (var listItem in small2Items)
                                         {
-                                            if (im2.appId == im1.appId && im2.btn_cancel.Visibility != Visibility.Visible)
+                                            if (listItem.appId == im1.appId && listItem.btn_cancel.Visibility != Visibility.Visible)
                                             {
                                                 AppManagement2.self.RemoveItem(im1.appId);
                                                 self.RemoveAppMenuItem(im1.appId);

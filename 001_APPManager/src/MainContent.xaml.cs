@@ -121,13 +121,13 @@ namespace APPManager
                     if (file.Extension.ToLower() == ".zip")
                     {
                         // Everything before the first ".zip" is the name, split on "_" into id and
-                        // version; a name with no "_" (e.g. "abc.zip") makes array[1] throw, and
+                        // version; a name with no "_" (e.g. "abc.zip") makes nameParts[1] throw, and
                         // the catch below then stops the whole loop, so later zip files in the
                         // folder stay unpacked.
                         string name = file.Name.Substring(0, file.Name.IndexOf(".zip"));
-                        string[] array = name.Split(new string[] { "_" }, StringSplitOptions.None);
-                        string id = array[0];
-                        string version = array[1];
+                        string[] nameParts = name.Split(new string[] { "_" }, StringSplitOptions.None);
+                        string id = nameParts[0];
+                        string version = nameParts[1];
                         // A package is only unpacked over an existing controller folder with the
                         // same id; a zip whose id has no folder yet is left in place untouched and
                         // is looked at again on the next run.

@@ -165,15 +165,15 @@ namespace APPManager.Download
                             {
 
                                 int totalBytes = 0;
-                                int num = 0;
+                                int bytesRead = 0;
                                 byte[] Buffer = new byte[8192];
 
-                                while ((num = streamResponse.Read(Buffer, 0, Buffer.Length)) > 0)
+                                while ((bytesRead = streamResponse.Read(Buffer, 0, Buffer.Length)) > 0)
                                 {
                                     // Compute how much of the file has been downloaded so far
-                                    fs.Write(Buffer, 0, num);
+                                    fs.Write(Buffer, 0, bytesRead);
 
-                                    totalBytes += num;
+                                    totalBytes += bytesRead;
                                     wrs.bytesRead = totalBytes;
                                     double pctComplete = ((double)wrs.bytesRead / (double)wrs.totalBytes) * 100;
 

@@ -1876,7 +1876,7 @@ namespace APPManager.SystemManager
 					TradeAccount.dict_tradeAlertItem[broker_acc] = list;
 				}
 
-				TradeAlertItem item2 = null;
+				TradeAlertItem alertItem = null;
 				foreach (TradeAlertItem item in TradeAccount.dict_tradeAlertItem[broker_acc])
 				{
 					// Items already marked with Action 3 are skipped, so deleted entries left in
@@ -1903,10 +1903,10 @@ namespace APPManager.SystemManager
 									// The first valid match for the symbol is kept. Later ones
 									// with the same Symbol and SymbolType are deleted as
 									// duplicates.
-									if (item2 != null && item2.Symbol == item.Symbol && item2.SymbolType == item.SymbolType)
+									if (alertItem != null && alertItem.Symbol == item.Symbol && alertItem.SymbolType == item.SymbolType)
 										DeleteTradeAlertItem(item);
 									else
-										item2 = item;
+										alertItem = item;
 								}
 							}
 							break;
@@ -1920,10 +1920,10 @@ namespace APPManager.SystemManager
 								}
 								else
 								{
-									if (item2 != null && item2.Symbol == item.Symbol && item2.SymbolType == item.SymbolType)
+									if (alertItem != null && alertItem.Symbol == item.Symbol && alertItem.SymbolType == item.SymbolType)
 										DeleteTradeAlertItem(item);
 									else
-										item2 = item;
+										alertItem = item;
 								}
 							}
 							break;
@@ -1937,10 +1937,10 @@ namespace APPManager.SystemManager
 								}
 								else
 								{
-									if (item2 != null && item2.Symbol == item.Symbol && item2.SymbolType == item.SymbolType)
+									if (alertItem != null && alertItem.Symbol == item.Symbol && alertItem.SymbolType == item.SymbolType)
 										DeleteTradeAlertItem(item);
 									else
-										item2 = item;
+										alertItem = item;
 								}
 							}
 							break;
@@ -1954,10 +1954,10 @@ namespace APPManager.SystemManager
 									}
 									else
 									{
-										if (item2 != null && item2.Symbol == item.Symbol && item2.SymbolType == item.SymbolType)
+										if (alertItem != null && alertItem.Symbol == item.Symbol && alertItem.SymbolType == item.SymbolType)
 											DeleteTradeAlertItem(item);
 										else
-											item2 = item;
+											alertItem = item;
 									}
 								}
 							}
@@ -1969,36 +1969,36 @@ namespace APPManager.SystemManager
 
 				// When no match is found, a new item is created and added. Otherwise a change is
 				// sent only if the value or the enable flag differs.
-				if (item2 == null)
+				if (alertItem == null)
 				{
-					item2 = NewTradeAlertItem(broker_acc, symbol);
+					alertItem = NewTradeAlertItem(broker_acc, symbol);
 					switch (valueType)
 					{
 						case "TradeAlert_Interval":
-							item2.Interval = value1;
-							item2.ConditionType = (int)Define.TRADE_ALERT.GUI_Interval;
+							alertItem.Interval = value1;
+							alertItem.ConditionType = (int)Define.TRADE_ALERT.GUI_Interval;
 							break;
 						case "TradeAlert_Frequency":
-							item2.Frequency = value2;
-							item2.ConditionType = (int)Define.TRADE_ALERT.GUI_Interval;
+							alertItem.Frequency = value2;
+							alertItem.ConditionType = (int)Define.TRADE_ALERT.GUI_Interval;
 							break;
 						case "TradeAlert_TradesAlert":
-							item2.Trades = value1;
-							item2.ConditionType = (int)Define.TRADE_ALERT.GUI_Normal;
+							alertItem.Trades = value1;
+							alertItem.ConditionType = (int)Define.TRADE_ALERT.GUI_Normal;
 							break;
 						case "TradeAlert_TradesBlock":
-							item2.Trades = value1;
-							item2.ConditionType = (int)Define.TRADE_ALERT.GUI_Interval;
+							alertItem.Trades = value1;
+							alertItem.ConditionType = (int)Define.TRADE_ALERT.GUI_Interval;
 							break;
 						default:
 							break;
 					}
 					// Status carries the enable flag: 1 for on, 0 for off.
-					item2.Status = enable;
-					item2.UserKey = valueType;
+					alertItem.Status = enable;
+					alertItem.UserKey = valueType;
 
-					TradeAccount.dict_tradeAlertItem[broker_acc].Add(item2);
-					AddTradeAlertItem(item2);
+					TradeAccount.dict_tradeAlertItem[broker_acc].Add(alertItem);
+					AddTradeAlertItem(alertItem);
 				}
 				else
 				{
@@ -2007,36 +2007,36 @@ namespace APPManager.SystemManager
 					{
 						case "TradeAlert_Interval":
 							{
-								if (item2.Interval != value1)
+								if (alertItem.Interval != value1)
 								{
-									item2.Interval = value1;
+									alertItem.Interval = value1;
 									isChanged = true;
 								}
 							}
 							break;
 						case "TradeAlert_Frequency":
 							{
-								if (item2.Frequency != value2)
+								if (alertItem.Frequency != value2)
 								{
-									item2.Frequency = value2;
+									alertItem.Frequency = value2;
 									isChanged = true;
 								}
 							}
 							break;
 						case "TradeAlert_TradesAlert":
 							{
-								if (item2.Trades != value1)
+								if (alertItem.Trades != value1)
 								{
-									item2.Trades = value1;
+									alertItem.Trades = value1;
 									isChanged = true;
 								}
 							}
 							break;
 						case "TradeAlert_TradesBlock":
 							{
-								if (item2.Trades != value1)
+								if (alertItem.Trades != value1)
 								{
-									item2.Trades = value1;
+									alertItem.Trades = value1;
 									isChanged = true;
 								}
 							}
@@ -2044,12 +2044,12 @@ namespace APPManager.SystemManager
 						default:
 							break;
 					}
-					if (item2.Status != enable)
+					if (alertItem.Status != enable)
 					{
-						item2.Status = enable;
+						alertItem.Status = enable;
 						isChanged = true;
 					}
-					if (isChanged) UpdateTradeAlertItem(item2);
+					if (isChanged) UpdateTradeAlertItem(alertItem);
 				}
 			}
 			catch (Exception exp)
@@ -2068,7 +2068,7 @@ namespace APPManager.SystemManager
 					Setting.dict_orderSecurityItem[broker_acc] = list;
 				}
 
-				TCTradeAdvAPILib.OrderSecurityItem item2 = null;
+				TCTradeAdvAPILib.OrderSecurityItem securityItem = null;
 				foreach (TCTradeAdvAPILib.OrderSecurityItem item in Setting.dict_orderSecurityItem[broker_acc])
 				{
 					if (item.Action == 3) continue;
@@ -2089,10 +2089,10 @@ namespace APPManager.SystemManager
 								}
 								else
 								{
-									if (item2 != null && item2.Symbol == item.Symbol)
+									if (securityItem != null && securityItem.Symbol == item.Symbol)
 										DeleteOrderSecurity(item);
 									else
-										item2 = item;
+										securityItem = item;
 								}
 							}
 							break;
@@ -2106,10 +2106,10 @@ namespace APPManager.SystemManager
 								}
 								else
 								{
-									if (item2 != null && item2.Symbol == item.Symbol)
+									if (securityItem != null && securityItem.Symbol == item.Symbol)
 										DeleteOrderSecurity(item);
 									else
-										item2 = item;
+										securityItem = item;
 								}
 							}
 							break;
@@ -2118,26 +2118,26 @@ namespace APPManager.SystemManager
 					}
 				}
 
-				if (item2 == null)
+				if (securityItem == null)
 				{
-					item2 = Setting.NewOrderSecurityItem(broker_acc, symbol);
+					securityItem = Setting.NewOrderSecurityItem(broker_acc, symbol);
 					switch (valueType)
 					{
 						case "TradeAlert_OpenLimit":
-							item2.OpenLimit = value1;
+							securityItem.OpenLimit = value1;
 							break;
 						case "TradeAlert_OcDelayTime":
-							item2.OcDelayTime = value1;
+							securityItem.OcDelayTime = value1;
 							break;
 						default:
 							break;
 					}
 
-					item2.Status = enable;
-					item2.UserKey = valueType;
+					securityItem.Status = enable;
+					securityItem.UserKey = valueType;
 
-					Setting.dict_orderSecurityItem[broker_acc].Add(item2);
-					TradeAccount.self.AddOrderSecurity(item2);
+					Setting.dict_orderSecurityItem[broker_acc].Add(securityItem);
+					TradeAccount.self.AddOrderSecurity(securityItem);
 				}
 				else
 				{
@@ -2146,18 +2146,18 @@ namespace APPManager.SystemManager
 					{
 						case "TradeAlert_OpenLimit":
 							{
-								if (item2.OpenLimit != value1)
+								if (securityItem.OpenLimit != value1)
 								{
-									item2.OpenLimit = value1;
+									securityItem.OpenLimit = value1;
 									isChanged = true;
 								}
 							}
 							break;
 						case "TradeAlert_OcDelayTime":
 							{
-								if (item2.OcDelayTime != value1)
+								if (securityItem.OcDelayTime != value1)
 								{
-									item2.OcDelayTime = value1;
+									securityItem.OcDelayTime = value1;
 									isChanged = true;
 								}
 							}
@@ -2166,12 +2166,12 @@ namespace APPManager.SystemManager
 							break;
 					}
 
-					if (item2.Status != enable)
+					if (securityItem.Status != enable)
 					{
-						item2.Status = enable;
+						securityItem.Status = enable;
 						isChanged = true;
 					}
-					if (isChanged) TradeAccount.self.UpdateOrderSecurity(item2);
+					if (isChanged) TradeAccount.self.UpdateOrderSecurity(securityItem);
 				}
 			}
 			catch (Exception exp)
