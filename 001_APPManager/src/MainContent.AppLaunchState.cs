@@ -198,26 +198,26 @@ namespace APPManager {
 								});
 							} else {
 								//Use SetWindowPlacement
-								MainContent.WINDOWPLACEMENT wINDOWPLACEMENT = default(MainContent.WINDOWPLACEMENT);
+								MainContent.WINDOWPLACEMENT placement = default(MainContent.WINDOWPLACEMENT);
 								// SetWindowPlacement fails unless length holds the marshalled size
 								// of the struct, so it is set before any other field.
-								wINDOWPLACEMENT.length = Marshal.SizeOf(typeof(MainContent.WINDOWPLACEMENT));
+								placement.length = Marshal.SizeOf(typeof(MainContent.WINDOWPLACEMENT));
 								// The saved status is passed through as the ShowWindow command, so
 								// a maximized or minimized state is restored along with the normal
 								// bounds.
-								wINDOWPLACEMENT.showCmd = this.loading.launch.app.status;
-								wINDOWPLACEMENT.rcNormalPosition.X = this.loading.launch.app.x;
-								wINDOWPLACEMENT.rcNormalPosition.Y = this.loading.launch.app.y;
+								placement.showCmd = this.loading.launch.app.status;
+								placement.rcNormalPosition.X = this.loading.launch.app.x;
+								placement.rcNormalPosition.Y = this.loading.launch.app.y;
 								// System.Drawing.Rectangle stores X, Y, Width and Height, while
 								// the native RECT reads left, top, right and bottom. The layout's
 								// width and height hold the right and bottom edges, as
 								// GetAppWindowPlacement saves them, so they go in unchanged.
-								wINDOWPLACEMENT.rcNormalPosition.Width = this.loading.launch.app.width;
-								wINDOWPLACEMENT.rcNormalPosition.Height = this.loading.launch.app.height;
-								bool flag = MainContent.SetWindowPlacement(this.hwnd, ref wINDOWPLACEMENT);
+								placement.rcNormalPosition.Width = this.loading.launch.app.width;
+								placement.rcNormalPosition.Height = this.loading.launch.app.height;
+								bool placed = MainContent.SetWindowPlacement(this.hwnd, ref placement);
 								Func.SystemLogger(Define.LogStatus.LOG_INFO, this.loading.launch.owner, new string[]
 								{
-									"............ret = " + flag + " ProcessID=" + this.eprocess.Id
+									"............ret = " + placed + " ProcessID=" + this.eprocess.Id
 								});
 							}
 						}
