@@ -558,7 +558,7 @@ namespace APPManager
                 DeleteComplete();
                 if (MainContent.MainWindowPostfix == "4")
                 {
-                    MainContent.self.ShowPage(1, 1, "", "");
+                    MainContent.self.ShowPage(Define.TabPage.GOAPPSTORE, 1, "", "");
                 }
                 else
                 {

@@ -86,7 +86,7 @@ namespace APPManager
             }
             else
             {
-                MainContent.self.ShowPage(1);
+                MainContent.self.ShowPage(Define.TabPage.GOAPPSTORE);
             }
         }
 

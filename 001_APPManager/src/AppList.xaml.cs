@@ -442,7 +442,7 @@ namespace APPManager
                     {
                         if (wdc.DialogResult.Value)
                         {
-                            DialogWindow wd = new DialogWindow(6, false);
+                            DialogWindow wd = new DialogWindow(Define.POPUP_TYPE.STOP_EXISTING_PROCESS, false);
                             try {
                                 wd.Owner = Application.Current.MainWindow;
                                 if (MainContent.MainWindowPostfix == "4")

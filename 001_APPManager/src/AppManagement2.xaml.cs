@@ -638,7 +638,7 @@ namespace APPManager
                     {
                         if (win1.DialogResult.Value)
                         {
-                            DialogWindow win2 = new DialogWindow(6, false);
+                            DialogWindow win2 = new DialogWindow(Define.POPUP_TYPE.STOP_EXISTING_PROCESS, false);
                             try
                             {
                                 win2.Owner = Application.Current.MainWindow;

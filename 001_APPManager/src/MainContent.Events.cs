@@ -157,7 +157,7 @@ namespace APPManager
                 else if (MainWindowPostfix != "4")
                 {
                     //I4F框架的SDK版本在應用程式遊覽，Page1改為AppList
-                    ShowPage(1);
+                    ShowPage(Define.TabPage.GOAPPSTORE);
                 }
 
                 if (AppList.self != null && AppCategoryOrder != "")
@@ -324,7 +324,7 @@ namespace APPManager
         {
             if (Context.Content == AppInfoPage2.self)
             {
-                ShowPage(1);
+                ShowPage(Define.TabPage.GOAPPSTORE);
                 return;
             }
 

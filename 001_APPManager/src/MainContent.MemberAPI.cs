@@ -246,7 +246,7 @@ namespace APPManager
                         {
                             if (MainWindowPostfix != "4")
                             {
-                                ShowPage(1, 1, "", "");
+                                ShowPage(Define.TabPage.GOAPPSTORE, 1, "", "");
                             }
                         }
                         else

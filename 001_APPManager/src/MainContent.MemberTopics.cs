@@ -454,7 +454,7 @@ namespace APPManager
                                     {
                                         appStoreWin.Context.Content = page1_3;
                                     }
-                                    ShowPage(1, 1, "", "");
+                                    ShowPage(Define.TabPage.GOAPPSTORE, 1, "", "");
                                 }
                                 else
                                 {

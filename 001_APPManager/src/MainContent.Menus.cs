@@ -186,7 +186,7 @@ namespace APPManager
                     else
                     {
                         //switch to app store and navigate to this app 
-                        ShowPage(1, 1, "", "");
+                        ShowPage(Define.TabPage.GOAPPSTORE, 1, "", "");
 
                         // Only these version types jump straight to the app's info page. Other
                         // types just show the store page.
@@ -523,7 +523,7 @@ namespace APPManager
                                     btn11.Visibility = Visibility.Hidden;
                                     if (Context.Content == page8)
                                     {
-                                        ShowPage(1, 1, "", "");
+                                        ShowPage(Define.TabPage.GOAPPSTORE, 1, "", "");
                                     }
                                 }
                             }

@@ -107,7 +107,7 @@ namespace APPManager
                     if (MainContent.ShowApps == "1")
                     {
                         Application.Current.MainWindow.WindowState = WindowState.Normal;
-                        MainContent.self.ShowPage(1, 1);
+                        MainContent.self.ShowPage(Define.TabPage.GOAPPSTORE, 1);
                         if (MainContent.MainWindowPostfix != "4")
                         {
                             Application.Current.MainWindow.Show();

@@ -644,7 +644,7 @@ namespace APPManager.SystemManager
                                 // next test.
                                 if (ta.UserKey == "TradeAlert_Interval" || ta.Interval > 0)
                                 {
-                                    if (ta.Action != 3)
+                                    if (ta.Action != (int)Define.TRADE_ALERT.Operator_Delete)
                                     {
                                         intUpDown_interval.Value = ta.Interval;
                                         checkBox_interval.IsChecked = ta.Status == 1 ? true : false;
@@ -656,7 +656,7 @@ namespace APPManager.SystemManager
                                 // throws, and the catch only logs it.
                                 if (ta.UserKey == "TradeAlert_Frequency" || (ta.Frequency != null && ta.Frequency != "" && ta.Frequency != "/"))
                                 {
-                                    if (ta.Action != 3)
+                                    if (ta.Action != (int)Define.TRADE_ALERT.Operator_Delete)
                                     {
                                         string[] frq = ta.Frequency.Split('/');
                                         if (frq.Length > 1)
@@ -675,7 +675,7 @@ namespace APPManager.SystemManager
                                 // alert field and 1 fills the block field.
                                 if (ta.UserKey == "TradeAlert_TradesAlert" || (ta.Trades > 0 && ta.ConditionType == 0))
                                 {
-                                    if (ta.Action != 3)
+                                    if (ta.Action != (int)Define.TRADE_ALERT.Operator_Delete)
                                     {
                                         intUpDown_trades_alert.Value = ta.Trades;
                                         checkBox_trades_alert.IsChecked = ta.Status == 1 ? true : false;
@@ -684,7 +684,7 @@ namespace APPManager.SystemManager
                                 }
                                 if (ta.UserKey == "TradeAlert_TradesBlock" || (ta.Trades > 0 && ta.ConditionType == 1))
                                 {
-                                    if (ta.Action != 3)
+                                    if (ta.Action != (int)Define.TRADE_ALERT.Operator_Delete)
                                     {
                                         intUpDown_trades_block.Value = ta.Trades;
                                         checkBox_trades_block.IsChecked = ta.Status == 1 ? true : false;

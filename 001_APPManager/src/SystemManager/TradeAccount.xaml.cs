@@ -551,7 +551,7 @@ namespace APPManager.SystemManager
 									// filled just above.
 									if (item.UserKey == null || item.UserKey == "") DeleteTradeAlertItem(item);
 									else if (item.Account != "ALL" && !list_tradeAlertAccount.Contains(item.Account)) DeleteTradeAlertItem(item);
-									else if (item.Action != 3)
+									else if (item.Action != (int)Define.TRADE_ALERT.Operator_Delete)
 									{
 										List<TradeAlertItem> list = null;
 										if (dict_tradeAlertItem.ContainsKey(item.Account))
@@ -1881,7 +1881,7 @@ namespace APPManager.SystemManager
 				{
 					// Items already marked with Action 3 are skipped, so deleted entries left in
 					// the list are never matched again.
-					if (item.Action == 3) continue;
+					if (item.Action == (int)Define.TRADE_ALERT.Operator_Delete) continue;
 
 					if (item.Symbol != symbol) continue;
 
