@@ -22,7 +22,6 @@ using TCTradeAdvAPILib;
 using APPManager.SystemManager;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using Define2 = Newtonsoft.Json;
 
 namespace APPManager
 {
