@@ -72,19 +72,15 @@ namespace Service
                 string g = Group as String;
                 if (g == "OrderBox_PlaceOrder")
                 {
-                    var tt = accountGroupMap.Select(x => x.BrokerID + "," + x.Account).Concat(AccountList.Select(x => x.BrokerID + "," + x.Account)).ToList();
-                    var orderbox = MsgData as DataObject;
-                    var userAcc = NewUseAccount == null ? "" : NewUseAccount.Account;
-                    var symbol = orderbox.Symbol;
+                    var order = MsgData as DataObject;
+                    var symbol = order.Symbol;
                     // A quantity of "0" or none becomes 1. Any other non-numeric text throws and is
                     // logged by the catch below.
-                    var qty = (orderbox.Qty == "0" || string.IsNullOrWhiteSpace(orderbox.Qty)) ? 1 : Convert.ToInt32(orderbox.Qty);
-                    var exchange = string.IsNullOrEmpty(orderbox.Exchange) ? "" : orderbox.Exchange;
-                    var seil = string.IsNullOrWhiteSpace(orderbox.Side) ? 0 : Convert.ToInt32(orderbox.Side);
-                    var trigType = string.IsNullOrWhiteSpace(orderbox.Side) ? 1 : Convert.ToInt32(orderbox.Side);
+                    var qty = (order.Qty == "0" || string.IsNullOrWhiteSpace(order.Qty)) ? 1 : Convert.ToInt32(order.Qty);
+                    var side = string.IsNullOrWhiteSpace(order.Side) ? 1 : Convert.ToInt32(order.Side);
                     // Side "0" always sends price "0", whatever Price holds. An empty Price also
                     // gives "0".
-                    var price = (orderbox.Side == "0") ? "0" : (string.IsNullOrWhiteSpace(orderbox.Price) ? "0" : orderbox.Price);
+                    var price = (order.Side == "0") ? "0" : (string.IsNullOrWhiteSpace(order.Price) ? "0" : order.Price);
                     // Group accounts come first, then single accounts, each written as
                     // "BrokerID,Account", for example "B1,12345".
                     var accList = accountGroupMap.Select(x => x.BrokerID + "," + x.Account).Concat(AccountList.Select(x => x.BrokerID + "," + x.Account)).ToList();
@@ -94,7 +90,7 @@ namespace Service
                     var useBroker = NewUseAccount == null ? "" : NewUseAccount.BrokerID;
                     // No underlying is passed (the exchange is none): the box takes an option's
                     // underlying from its first quote.
-                    NewOrderBox.MutilControl.ShowOrderBox(0, useAccount, useBroker, symbol, qty, trigType, "", accList, price == "0" ? 0 : 2, price);
+                    NewOrderBox.MutilControl.ShowOrderBox(0, useAccount, useBroker, symbol, qty, side, "", accList, price == "0" ? 0 : 2, price);
                 }
                 else if (g == "OrderBox_QuoteMonitor")
                 {
@@ -126,11 +122,8 @@ namespace Service
                     }
                     else
                     {
-                        Acc = Acc;
                         // An unknown group leaves the chosen account as it was.
                         NewUseAccount = accountGroupMap.FirstOrDefault(x => x.Account == Acc) ?? NewUseAccount;
-                        var _tmpAccName = NewUseAccount?.AccountName;
-                        var _tmpAcc = NewUseAccount?.Account;
                     }
                 }
             }
