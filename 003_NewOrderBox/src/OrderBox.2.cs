@@ -887,7 +887,7 @@ namespace NewOrderBox
         public static string server_date = "";
         public static Dictionary<string, List<PositionData>> dict_position = new Dictionary<string, List<PositionData>>(); // 资金账户 仓位
 
-        private void q()
+        private void SubSymbolAndGreeks()
         {
             Func.SystemLogger(Define.LogStatus.SYS, this, "SubSymbol:" + this.orderData.Symbol);
             Func.SystemLogger(Define.LogStatus.SYS, this, "SubGreeks:" + this.orderData.Symbol);
@@ -895,13 +895,13 @@ namespace NewOrderBox
             TCoreAPI.Quote.SubGreeks(this.QuoteAPI, this.orderData.Symbol, "");
         }
 
-        private void r()
+        private void SubUnderlying()
         {
             Func.SystemLogger(Define.LogStatus.SYS, this, "SubSymbol:" + this.symbol_underlying);
             TCoreAPI.Quote.SubSymbol(this.QuoteAPI, orderData.MarketID, this.symbol_underlying);
         }
 
-        private void u()
+        private void ShowExpiryNotice()
         {
             this.grid_msg.Visibility = Visibility.Visible;
             this.stackPanel_msg1.Visibility = Visibility.Visible;
@@ -915,7 +915,7 @@ namespace NewOrderBox
             this.text_leftday.Text = "(" + m_left_day + Func.GetResource("NewOrderBox.k40", "day to end").ToString() + ")";
         }
 
-        private void v()
+        private void HideExpiryNotice()
         {
             // grid_msg is hidden only when the other message panel is already collapsed. This
             // keeps the grid visible while either notice is showing.
@@ -926,9 +926,9 @@ namespace NewOrderBox
             this.stackPanel_msg1.Visibility = Visibility.Collapsed;
         }
 
-        private void w()
+        private void ClearExpiryNotice()
         {
-            // This does the same as v.
+            // This does the same as HideExpiryNotice.
             if (this.stackPanel_msg2.Visibility == Visibility.Collapsed)
             {
                 this.grid_msg.Visibility = Visibility.Collapsed;
@@ -939,7 +939,7 @@ namespace NewOrderBox
         /// <summary>
         /// 尝试取消订阅，先缓存序列
         /// </summary>
-        private void ah()
+        private void UnSubListedSymbols()
         {
             // The list is cleared only after every unsubscribe succeeds. If an exception occurs
             // partway through, the remaining entries stay listed.
@@ -961,35 +961,35 @@ namespace NewOrderBox
 
         }
 
-        private void ai()
+        private void UnSubSymbolAndGreeks()
         {
             Func.SystemLogger(Define.LogStatus.SYS, this, "UnSubSymbol:" + this.orderData.Symbol);
             Func.SystemLogger(Define.LogStatus.SYS, this, "UnSubGreeks:" + this.orderData.Symbol);
-            // Symbol and greeks are unsubscribed as a pair to match the paired subscribe in q.
+            // Symbol and greeks are unsubscribed as a pair to match the paired subscribe in SubSymbolAndGreeks.
             TCoreAPI.Quote.UnSubSymbol(this.QuoteAPI, orderData.MarketID, this.orderData.Symbol);
             TCoreAPI.Quote.UnSubGreeks(this.QuoteAPI, this.orderData.Symbol, "");
         }
 
-        private void aj()
+        private void UnSubUnderlying()
         {
             Func.SystemLogger(Define.LogStatus.SYS, this, "UnSubSymbol:" + this.symbol_underlying);
-            // Only the quote is dropped for the underlying, since r subscribes to no greeks for
+            // Only the quote is dropped for the underlying, since SubUnderlying subscribes to no greeks for
             // it.
             TCoreAPI.Quote.UnSubSymbol(this.QuoteAPI, orderData.MarketID, this.symbol_underlying);
         }
         /// <summary>
         /// 显示greeks数值
         /// </summary>
-        private void ak()
+        private void ShowDelta()
         {
             this.grid_msg.Visibility = Visibility.Visible;
             this.stackPanel_msg2.Visibility = Visibility.Visible;
             this.text_delta.Text = this.m_delta;
         }
 
-        private void al()
+        private void HideDelta()
         {
-            // This is the mirror of v: grid_msg collapses only when the expiry notice is also
+            // This is the mirror of HideExpiryNotice: grid_msg collapses only when the expiry notice is also
             // collapsed.
             if (stackPanel_msg1.Visibility == Visibility.Collapsed)
             {
@@ -999,7 +999,7 @@ namespace NewOrderBox
             this.text_delta.Text = this.m_delta;
         }
 
-        private void am()
+        private void FillPriceFromQuote()
         {
             // OrderType codes are "1" market, "2" limit, "3" stop and "4" stop-limit. Market needs
             // no prefill.
