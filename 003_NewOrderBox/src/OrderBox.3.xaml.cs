@@ -69,15 +69,15 @@ namespace NewOrderBox
 
                         // Scales back to the 1e10 unit; the long cast truncates any digits below
                         // that scale.
-                        long _tmpsss = (long)(_MidPriceOrg * 10000000000m);
-                        _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                        long _priceUnits = (long)(_MidPriceOrg * 10000000000m);
+                        _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                         break;
                     }
                     else if (_tmpMidPrice1 == _MidPriceOrg)
                     {
 
-                        long _tmpsss = (long)(_MidPriceOrg * 10000000000m);
-                        _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                        long _priceUnits = (long)(_MidPriceOrg * 10000000000m);
+                        _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                         break;
                     }
                     else if (_tmpMidPrice0 > _MidPriceOrg)
@@ -87,20 +87,20 @@ namespace NewOrderBox
                         decimal dRange1 = Math.Abs(_tmpMidPrice0 - _tradePrice);
                         if (dRange0 > dRange1)
                         {
-                            long _tmpsss = (long)(_tmpMidPrice0 * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_tmpMidPrice0 * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                         else if (dRange0 < dRange1)
                         {
-                            long _tmpsss = (long)(_Bid * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_Bid * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                         else
                         {
-                            long _tmpsss = (long)(_Bid * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_Bid * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                     }
@@ -110,20 +110,20 @@ namespace NewOrderBox
                         decimal dRange1 = Math.Abs(_tmpMidPrice1 - _tradePrice);
                         if (dRange0 > dRange1)
                         {
-                            long _tmpsss = (long)(_tmpMidPrice1 * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_tmpMidPrice1 * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                         else if (dRange0 < dRange1)
                         {
-                            long _tmpsss = (long)(_Ask * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_Ask * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                         else
                         {
-                            long _tmpsss = (long)(_Ask * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_Ask * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                     }
@@ -135,20 +135,20 @@ namespace NewOrderBox
 
                         if (dRange0 > dRange1)
                         {
-                            long _tmpsss = (long)(_tmpMidPrice1 * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_tmpMidPrice1 * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                         else if (dRange0 < dRange1)
                         {
-                            long _tmpsss = (long)(_tmpMidPrice0 * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_tmpMidPrice0 * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                         else
                         {
-                            long _tmpsss = (long)(_tmpMidPrice0 * 10000000000m);
-                            _MidPrice = Util.ConvertToDisplay(Symbol, _tmpsss);
+                            long _priceUnits = (long)(_tmpMidPrice0 * 10000000000m);
+                            _MidPrice = Util.ConvertToDisplay(Symbol, _priceUnits);
                             break;
                         }
                     }

@@ -76,7 +76,7 @@ namespace NewOrderBox
                 {
                     order.Variance = Variance;
                 }
-                long tmp;
+                long priceUnits;
 
                 #region 觸發價
                 long price = 0;
@@ -90,10 +90,10 @@ namespace NewOrderBox
                     // prices pass.
                     if (new int[] { 3, 4, 5, 6, 12, 13, 300, 400 }.Contains(OrderType))
                     {
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
                         if (order.Side == 1) //買賣別:1.買,2.賣
                         {
-                            if (tmp < m_ask)
+                            if (priceUnits < m_ask)
                             {
                                 new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k53").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } }.ShowDialog();
                                 // Clearing this flag keeps the ticket open after a rejected entry
@@ -105,7 +105,7 @@ namespace NewOrderBox
                         }
                         else if (order.Side == 2)
                         {
-                            if (tmp > m_bid)
+                            if (priceUnits > m_bid)
                             {
                                 new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k54").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } }.ShowDialog();
                                 auto_close_order_window = false;
@@ -118,10 +118,10 @@ namespace NewOrderBox
                     // ask and a sell trigger at or above the bid.
                     if (new int[] { 7, 8 }.Contains(OrderType))
                     {
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
                         if (order.Side == 1)
                         {
-                            if (tmp > m_ask)
+                            if (priceUnits > m_ask)
                             {
                                 new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k55").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } }.ShowDialog();
                                 auto_close_order_window = false;
@@ -130,7 +130,7 @@ namespace NewOrderBox
                         }
                         else if (order.Side == 2)
                         {
-                            if (tmp < m_bid)
+                            if (priceUnits < m_bid)
                             {
                                 new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k56").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } }.ShowDialog();
                                 auto_close_order_window = false;
@@ -200,9 +200,9 @@ namespace NewOrderBox
                         // allow the order type with code 6. A "FALSE" answer shows a prompt, and
                         // only an explicit No from that dialog cancels; closing it any other way
                         // still sends the market order.
-                        string r = TradeAPI.GetOrderTypeMatrix(order.BrokerID, order.Account, order.Symbol, 6);
+                        string orderTypeAnswer = TradeAPI.GetOrderTypeMatrix(order.BrokerID, order.Account, order.Symbol, 6);
 
-                        if (r.ToUpper().ToUpper() == "FALSE")
+                        if (orderTypeAnswer.ToUpper().ToUpper() == "FALSE")
                         {
                             string show_string = Util.GetSymbolName(order.Symbol);
                             Window dialogWindow = Util.ShowDialogMessage(1, show_string, Window.GetWindow(this));
@@ -214,7 +214,7 @@ namespace NewOrderBox
                         }
                         break;
                     case 2://限價單 Limit
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_price.Text);
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_price.Text);
                         // A nonzero tick shifts the limit price by that many tick sizes in trade
                         // units, where one price unit is 10^10. With TickSize "0.25" and tick = 2,
                         // the price moves by 2 × 2,500,000,000 = 5,000,000,000. If TickSize does
@@ -223,24 +223,24 @@ namespace NewOrderBox
                         {
                             decimal decimal_ticksize = 0;
                             decimal.TryParse(Util.GetInstrumentInfo(orderData.Symbol).TickSize, out decimal_ticksize);
-                            long longtick = (long)(decimal_ticksize * (long)10000000000);
-                            tmp = tmp + (tick * longtick);
+                            long longtick = (long)(decimal_ticksize * 10000000000);
+                            priceUnits = priceUnits + (tick * longtick);
                         }
-                        order.Price = tmp.ToString();
+                        order.Price = priceUnits.ToString();
                         break;
                     case 3://停損單 SL
                         order.Synthetic = 0;
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
-                        order.StopPrice = tmp.ToString();
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
+                        order.StopPrice = priceUnits.ToString();
                         order.Price = 0.ToString();
                         order.TouchField = 1;
                         break;
                     case 4://停損限價 SLL
                         order.Synthetic = 0;
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
-                        order.StopPrice = tmp.ToString();
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_limitPrice.Text);
-                        order.Price = tmp.ToString();
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
+                        order.StopPrice = priceUnits.ToString();
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_limitPrice.Text);
+                        order.Price = priceUnits.ToString();
 
                         order.TouchField = 1;
                         break;
@@ -250,18 +250,18 @@ namespace NewOrderBox
                         // and 400, which is why both codes appear in the check lists above.
                         order.OrderType = 3;
                         order.Synthetic = 1;
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
-                        order.StopPrice = tmp.ToString();
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
+                        order.StopPrice = priceUnits.ToString();
                         order.Price = 0.ToString();
                         order.TouchField = 1;
                         break;
                     case 400://內盤停損限價
                         order.OrderType = 4;
                         order.Synthetic = 1;
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
-                        order.StopPrice = tmp.ToString();
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_limitPrice.Text);
-                        order.Price = tmp.ToString();
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
+                        order.StopPrice = priceUnits.ToString();
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_limitPrice.Text);
+                        order.Price = priceUnits.ToString();
 
                         order.TouchField = 1;
                         break;
@@ -272,8 +272,8 @@ namespace NewOrderBox
                         order.TouchField = 1;
                         break;
                     case 7://雙向市價 MPB
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
-                        order.TouchPrice = tmp.ToString();
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
+                        order.TouchPrice = priceUnits.ToString();
                         order.TouchField = 1;
                         // The touch condition follows the side: a buy uses 4 and a sell uses 2,
                         // the same pairing the stop-profit leg uses further down.
@@ -287,8 +287,8 @@ namespace NewOrderBox
                         }
                         break;
                     case 8://雙向限價 MPBL
-                        tmp = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
-                        order.TouchPrice = tmp.ToString();
+                        priceUnits = Util.ConvertToTrade(orderData.Symbol, this.textBox_stopPrice.Text);
+                        order.TouchPrice = priceUnits.ToString();
                         long limit_price = Util.ConvertToTrade(orderData.Symbol, this.textBox_limitPrice.Text);
                         order.Price = limit_price.ToString();
                         order.TouchField = 1;
