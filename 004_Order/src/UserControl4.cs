@@ -118,7 +118,7 @@ namespace Order
             // still null, so it is set up once per process and not once per control.
             if (QuoteAPI == null)
             {
-                new Thread(new ThreadStart(this.br)).Start();
+                new Thread(new ThreadStart(this.ConnectQuoteAPI)).Start();
             }
             this.floatingFilter.Placement = PlacementMode.Center;
             if (Common.AppExtendedResources == "Dark")
@@ -1977,7 +1977,7 @@ namespace Order
         /// <summary>
         /// The quote API thread: creates and connects the shared quote API and hooks its events.
         /// </summary>
-        private void br()
+        private void ConnectQuoteAPI()
         {
             try
             {
