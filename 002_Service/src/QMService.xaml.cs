@@ -146,7 +146,7 @@ namespace Service
                 // other type is ignored.
                 switch (dataType)
                 {
-                    case 1:
+                    case (int)Define.ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT:
                         {
                             // The whole list is rebuilt from indexes 0 to itemCount-1. An
                             // itemCount of 0 leaves it empty.
@@ -182,7 +182,7 @@ namespace Service
                                 Qwin.ReSetAcc(AccountList, accountGroupMap, NewUseAccount);
                         }
                         break;
-                    case 31:
+                    case (int)Define.ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNTGROUP:
                         {
                             accountGroupMap.Clear();
                             Func.SystemLogger(LogStatus.INFO, this, $"[TradeAPI_OnAccountUpdate] (Group) itemCount={itemCount}");

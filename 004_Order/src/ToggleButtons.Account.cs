@@ -31,7 +31,7 @@ namespace Order
                 {
                     switch (dataType)
                     {
-                        case 1:
+                        case (int)I4Framework.Define.ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT:
                             Common.accountMap.Clear();
                             for (int i = 0; i < itemCount; i++)
                             {
@@ -45,7 +45,7 @@ namespace Order
                             GetMarginData();
                             GetClosedPositionData();
                             break;
-                        case 31:
+                        case (int)I4Framework.Define.ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNTGROUP:
                             Common.accountGroupMap.Clear();
                             Common.accountGroupDetail.Clear();
                             for (int i = 0; i < itemCount; i++)
@@ -73,7 +73,7 @@ namespace Order
                             // An account with a base-currency row lists only that row.
                             ManagerMargin(ref list_margin, list_margin.Any(m => m.CurrencyToClient == Common.BaseCurrencyString), itemCount);
                             break;
-                        case 6:
+                        case (int)I4Framework.Define.ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_SYMBOL_POSITION:
                         case 10:
                             ManagerPosition20(itemCount, AccMask, dataType);
                             List<string> list_symbol = new List<string>();
