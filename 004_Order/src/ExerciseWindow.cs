@@ -203,7 +203,7 @@ namespace Order
                     // the same format as the account combobox Tag.
                     string sSendData = "SYMBOL=" + data.Symbol + "&VOLUME=" + qty + "&ACTIONTYPE=2&LONGQTY=" + data.SumLongQty;
                     string sSendKey = data.BrokerID + "-" + data.Account;
-                    ToggleButtons.TradeAPI.GeneralQuery(0, "ExecEtfOptExercise", sSendData, (int)1, sSendKey);
+                    ToggleButtons.TradeAPI.GeneralQuery(0, "ExecEtfOptExercise", sSendData, 1, sSendKey);
                     I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.info, this, "TradeAPI.GeneralQuery ExecEtfOptExercise " + sSendData + " " + sSendKey);
                 }
             }
@@ -544,7 +544,7 @@ namespace Order
                     {
                         string sSendData = "SYMBOL=" + data.Symbol + "&VOLUME=" + data.SumLongQty + "&ACTIONTYPE=2&LONGQTY=" + data.SumLongQty;
                         string sSendKey = data.BrokerID + "-" + data.Account;
-                        ToggleButtons.TradeAPI.GeneralQuery(0, "ExecEtfOptExercise", sSendData, (int)1, sSendKey);
+                        ToggleButtons.TradeAPI.GeneralQuery(0, "ExecEtfOptExercise", sSendData, 1, sSendKey);
                         I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.info, this, "TradeAPI.GeneralQuery ExecEtfOptExercise " + sSendData + " " + sSendKey);
                     }
                 }
@@ -585,7 +585,7 @@ namespace Order
                                 sSendData += "&CLOSEFLAG=" + "1";
                             }
                             string sSendKey = data.BrokerID + "-" + data.Account;
-                            ToggleButtons.TradeAPI.GeneralQuery(0, "ExecEtfOptExercise", sSendData, (int)1, sSendKey);
+                            ToggleButtons.TradeAPI.GeneralQuery(0, "ExecEtfOptExercise", sSendData, 1, sSendKey);
                             I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.info, this, "TradeAPI.GeneralQuery ExecEtfOptExercise " + sSendData + " " + sSendKey);
                         }
                     }
@@ -608,7 +608,7 @@ namespace Order
                                 sSendData += "&CLOSEFLAG=" + "1";
                             }
                             string sSendKey = data.BrokerID + "-" + data.Account;
-                            ToggleButtons.TradeAPI.GeneralQuery(0, "ExecEtfOptExercise", sSendData, (int)1, sSendKey);
+                            ToggleButtons.TradeAPI.GeneralQuery(0, "ExecEtfOptExercise", sSendData, 1, sSendKey);
                             I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.info, this, "TradeAPI.GeneralQuery ExecEtfOptExercise " + sSendData + " " + sSendKey);
                         }
                     }
