@@ -11,7 +11,7 @@ namespace Order
 {
     public partial class ToggleButtons : UserControl
     {
-        // The controls InitializeComponent (ToggleButtons.5) builds in code.
+        // The controls InitializeComponent (ToggleButtons.Messages.cs) builds in code.
         private bool _contentLoaded;
         private CheckBox checkBox_all;
         private WrapPanel wrapPanel;
