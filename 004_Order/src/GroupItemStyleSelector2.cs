@@ -15,7 +15,7 @@ namespace Order {
         public override Style SelectStyle(object item, DependencyObject container) {
             Style style;
           CollectionViewGroup group = item as CollectionViewGroup; 
-          DependencyObject levelParent = abc.GetParentObject(container);
+          DependencyObject levelParent = VisualTreeUtil.GetParentObject(container);
           // Creates UserControl4.self on first use, because both the group count and the style
           // resources are read from it.
           if (UserControl4.self == null) {

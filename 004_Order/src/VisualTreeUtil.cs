@@ -4,7 +4,7 @@ using System.Windows.Media;
 namespace Order
 {
     /// <summary>Visual-tree helper.</summary>
-    public static class abc
+    public static class VisualTreeUtil
     {
         public static DependencyObject GetParentObject(DependencyObject child)
         {
