@@ -465,9 +465,9 @@ namespace Order
                                 List<string> list = (List<string>)MsgData;
                                 string group_id = list[0];
                                 string pl_str = list[1];
-                                string baa = list[2];
+                                string broker_acc = list[2];
                                 decimal position_pl;
-                                position_pl = (decimal)0;
+                                position_pl = 0;
                                 // The result of TryParse is ignored; text that does not parse
                                 // leaves 0, which is then stored and shown as "0.00".
                                 decimal.TryParse(pl_str, out position_pl);
@@ -480,7 +480,7 @@ namespace Order
                                 int checkCount = 0;
                                 foreach (MarginData marginData in Common.marginData)
                                 {
-                                    if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                    if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                     {
                                         checkCount += 1;
                                     }
@@ -489,7 +489,7 @@ namespace Order
                                 {
                                     foreach (MarginData marginData in Common.marginData)
                                     {
-                                        if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                        if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                         {
                                             if (marginData.CurrencyToClient == Common.BaseCurrencyString)
                                             {
@@ -505,7 +505,7 @@ namespace Order
                                 {
                                     foreach (MarginData marginData in Common.marginData)
                                     {
-                                        if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                        if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                         {
                                             marginData.OpenTradeEquity = position_pl.ToString("N");
                                             Func.SendMessage(this, MessageType.Global, group_id, "OrderManager_AccountMarginUpdate");
@@ -531,10 +531,10 @@ namespace Order
                                 List<string> list = (List<string>)MsgData;
                                 string group_id = list[0];
                                 string pl_str = list[1];
-                                string baa = list[2];
+                                string broker_acc = list[2];
 
                                 decimal position_pl;
-                                position_pl = (decimal)0;
+                                position_pl = 0;
                                 // The same message shape and zero-on-failure rule as the position
                                 // P/L case, but the value goes to the future equity field and its
                                 // own dictionary.
@@ -545,7 +545,7 @@ namespace Order
                                 int checkCount = 0;
                                 foreach (MarginData marginData in Common.marginData)
                                 {
-                                    if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                    if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                     {
                                         checkCount += 1;
                                     }
@@ -554,7 +554,7 @@ namespace Order
                                 {
                                     foreach (MarginData marginData in Common.marginData)
                                     {
-                                        if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                        if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                         {
                                             if (marginData.CurrencyToClient == Common.BaseCurrencyString)
                                             {
@@ -568,7 +568,7 @@ namespace Order
                                 {
                                     foreach (MarginData marginData in Common.marginData)
                                     {
-                                        if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                        if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                         {
                                             marginData.OpenTradeEquityFuture = position_pl.ToString("N");
                                             Func.SendMessage(this, MessageType.Global, group_id, "OrderManager_AccountMarginUpdate");
@@ -638,9 +638,9 @@ namespace Order
                                 List<string> list = (List<string>)MsgData;
                                 string group_id = list[0];
                                 string pl_str = list[1];
-                                string baa = list[2];
+                                string broker_acc = list[2];
                                 decimal pl;
-                                pl = (decimal)0;
+                                pl = 0;
                                 // Text that does not parse gives 0. Unlike the P/L cases, no
                                 // margin-update message is sent here, so the row change shows only
                                 // when something else refreshes it.
@@ -652,7 +652,7 @@ namespace Order
                                 int checkCount = 0;
                                 foreach (MarginData marginData in Common.marginData)
                                 {
-                                    if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                    if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                     {
                                         checkCount += 1;
                                     }
@@ -661,7 +661,7 @@ namespace Order
                                 {
                                     foreach (MarginData marginData in Common.marginData)
                                     {
-                                        if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                        if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                         {
                                             if (marginData.CurrencyToClient == Common.BaseCurrencyString)
                                             {
@@ -674,7 +674,7 @@ namespace Order
                                 {
                                     foreach (MarginData marginData in Common.marginData)
                                     {
-                                        if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                        if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                         {
                                             marginData.MVO = pl.ToString("N");
                                             break;
@@ -695,9 +695,9 @@ namespace Order
                                 List<string> list = (List<string>)MsgData;
                                 string group_id = list[0];
                                 string pl_str = list[1];
-                                string baa = list[2];
+                                string broker_acc = list[2];
                                 decimal pl;
-                                pl = (decimal)0;
+                                pl = 0;
                                 // The same rules as the MVO case, but the value is written to
                                 // StockMarketValue and to m_dict_AccMVS.
                                 decimal.TryParse(pl_str, out pl);
@@ -708,7 +708,7 @@ namespace Order
                                 int checkCount = 0;
                                 foreach (MarginData marginData in Common.marginData)
                                 {
-                                    if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                    if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                     {
                                         checkCount += 1;
                                     }
@@ -717,7 +717,7 @@ namespace Order
                                 {
                                     foreach (MarginData marginData in Common.marginData)
                                     {
-                                        if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                        if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                         {
                                             if (marginData.CurrencyToClient == Common.BaseCurrencyString)
                                             {
@@ -730,7 +730,7 @@ namespace Order
                                 {
                                     foreach (MarginData marginData in Common.marginData)
                                     {
-                                        if (marginData.BrokerID + "-" + marginData.Account == baa)
+                                        if (marginData.BrokerID + "-" + marginData.Account == broker_acc)
                                         {
                                             marginData.StockMarketValue = pl.ToString("N");
                                             break;
