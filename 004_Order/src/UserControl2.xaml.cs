@@ -2005,21 +2005,21 @@ namespace Order
                 a = x as ReportData;
                 ReportData b;
                 b = y as ReportData;
-                int s = b.Date.CompareTo(a.Date);
+                int byDate = b.Date.CompareTo(a.Date);
              
-                int ss = b.Time.CompareTo(a.Time);       
+                int byTime = b.Time.CompareTo(a.Time);       
                     
-                int sss = b.ReportID.CompareTo(a.ReportID);
+                int byReportID = b.ReportID.CompareTo(a.ReportID);
           
-                if (s == 0)
+                if (byDate == 0)
                 {
-                    if (ss == 0)
+                    if (byTime == 0)
                     {
-                        return sss;
+                        return byReportID;
                     }
-                    return ss;
+                    return byTime;
                 }
-                return s;
+                return byDate;
             }
         }
 
