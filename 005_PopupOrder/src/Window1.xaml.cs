@@ -47,8 +47,7 @@ namespace PopupOrder
 
             for (Int32 i = 0; i < 5; i++)
             {
-                var x = new ListBox1Data();
-                this._DataList1.Add(x);
+                this._DataList1.Add(new ListBox1Data());
             }
 
             this._DataList1[0].ListItem = I4Framework.Func.GetResource("Popup.order01").ToString();
@@ -137,8 +136,7 @@ namespace PopupOrder
         {
             if ((Group as string) == Defines.GROUP_PLACE_ORDER && (MsgType == I4Framework.Define.MessageType.EVENT))
             {
-                var sys = MsgData as string[]; 
-                SetOrderData(sys);
+                SetOrderData(MsgData as string[]);
                 ShowDialog();
             }
 
@@ -619,11 +617,10 @@ namespace PopupOrder
         {
             if (e.AddedItems.Count > 0)
             {
-                var d = e.AddedItems[0] as ListBox1Data;
-                if (d != null)
+                var item = e.AddedItems[0] as ListBox1Data;
+                if (item != null)
                 {
-                    var q = d.ListItem;
-                    var data = q.Split(' ');
+                    var data = item.ListItem.Split(' ');
                     // Lines without a price have no space-separated second part and leave the
                     // price unchanged.
                     if (data.Count() < 2) return; //沒價格不做填入動作
