@@ -5,11 +5,11 @@
 // MessageType names that share one value, because a sender and its receiver name the same message
 // differently (the receiver compares MsgType, so with different values the message would be dropped):
 //   Request = Response = Notify = ReplyMessage = EVENT:
-//     "UpdateAlertStatus" is sent as Response (005 WindowI) and accepted as Notify (006 UserControl6),
+//     "UpdateAlertStatus" is sent as Response (005 Window2) and accepted as Notify (006 UserControl6),
 //     Request (006 UserControl7) and ReplyMessage (006 UserControl3); "PlaceOrder" is sent as Request
 //     (006 UserControl6) and accepted as EVENT (005 Window1); "AlertSetting" is accepted as Request
-//     (005 WindowI).
-//   Query = Group: "RequestAlertStatus" is sent as Query (006 UserControl6) and accepted as Group (005 WindowI).
+//     (005 Window2).
+//   Query = Group: "RequestAlertStatus" is sent as Query (006 UserControl6) and accepted as Group (005 Window2).
 // 004 UserControl4 names (MessageType)5 "broadcast", hence Broadcast = 5.
 // LogStatus: 004 UserControl4 logs errors as (LogStatus)0 and information as (LogStatus)4; every other
 // spelling has a value of its own, so the log shows the level as the caller wrote it.
