@@ -123,7 +123,7 @@ namespace Quote
         /// Gets the tree's quote API, hooks the classification updates and the login message, connects, and
         /// loads the categories the core already holds.
         /// </summary>
-        private void av()
+        private void ConnectQuoteAPI()
         {
             QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
             if (QuoteAPI == null)
@@ -211,7 +211,7 @@ namespace Quote
             }
 
             Func.SendMessage(this, Define.MessageType.Demand, "", "QuoteMoniterMessage");
-            new Thread(new ThreadStart(this.av)).Start();
+            new Thread(new ThreadStart(this.ConnectQuoteAPI)).Start();
         }
 
         #region groups window resizing and moving

@@ -453,7 +453,7 @@ namespace Quote {
         {
             if(QuoteAPI == null)
             {
-                Thread t = new Thread(new ThreadStart(bt));
+                Thread t = new Thread(new ThreadStart(ConnectQuoteAPI));
                 t.Start();
                 
             }
@@ -463,7 +463,7 @@ namespace Quote {
         /// Gets the tile's quote API, hooks its quotes, login message and symbol updates, and connects; the login
         /// message subscribes the tile's symbol.
         /// </summary>
-        private void bt()
+        private void ConnectQuoteAPI()
         {
             QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
             if (QuoteAPI == null)

@@ -48,7 +48,7 @@ namespace TQuote
             // a repeated Loaded event does not start a second thread once it is set.
             if (QuoteAPI == null)
             {
-                Thread thread = new Thread(q);
+                Thread thread = new Thread(ConnectQuoteAPI);
                 thread.Start();
             }
 
@@ -86,7 +86,7 @@ namespace TQuote
         /// Gets the panel's quote API, hooks its login message and the board's quote handler (the panel's
         /// quotes show through the board), then connects; the login message subscribes the target symbols.
         /// </summary>
-        private void q()
+        private void ConnectQuoteAPI()
         {
             QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
             if (QuoteAPI == null)
