@@ -89,15 +89,15 @@ namespace Quote
                     accountMap.Clear();
                     for (int index = 0; index < itemCount; index++)
                     {
-                        TCTradeWrapperAPILib.IADIAccount iAcc = new TCTradeWrapperAPILib.ADIAccount();
+                        TCTradeWrapperAPILib.ADIAccount account = new TCTradeWrapperAPILib.ADIAccount();
                         // The key is the position in the account data set, so keys can change
                         // between updates.
-                        TradeAPI.GetAccountData(1, index, "", (TCTradeWrapperAPILib.ADIAccount)iAcc);
+                        TradeAPI.GetAccountData(1, index, "", account);
                         // Only accounts whose Status text is "2" are kept. All other statuses are
                         // left out of accountMap.
-                        if (iAcc.Status.ToString() == "2")
+                        if (account.Status.ToString() == "2")
                         {
-                            accountMap.Add(index, (TCTradeWrapperAPILib.ADIAccount)iAcc);
+                            accountMap.Add(index, account);
                         }
                     }
                 }
