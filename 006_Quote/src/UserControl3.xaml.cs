@@ -234,11 +234,8 @@ namespace Quote
                         // children_index, the quote is unsubscribed and the layout is saved.
                         if (de == DragDropEffects.None)
                         {
-                            // The handler is attached to the tile itself, so sender is this tile.
-                            UserControl3 uc = sender as UserControl3;
-
                             UserControl5.self.RemoveIdIntoList(this.children_index);
-                            uc.ClearData();
+                            ClearData();
                             UserControl5.self.SaveCustom();
                         }
                         else if (de == DragDropEffects.Move && data.GetDataPresent("b_symbol") && data.GetData("b_symbol").ToString() != m_symbol)
@@ -541,11 +538,11 @@ namespace Quote
         {
             try
             {
-                if (DataType == 1)
+                if (DataType == (int)EnumQuote.EnumDataType.eDataQuote)
                 {
                     switch (SecurityType)
                     {
-                        case 1:
+                        case (int)EnumQuote.EnumSecurityType.eSTOCK:
                             {
                                 QuoteDataStock qd = ((QuoteDataStock)QuoteData);
                                 string symbol = qd.Security;
@@ -586,7 +583,7 @@ namespace Quote
                                 {
                                     // The percentage is change over reference price, for example
                                     // change 150 and reference 10000 give 1.50%.
-                                    strChangePer = string.Format("{0:0.00}%", ((double)qd.Change / (double)qd.ReferencePrice) * 100.0);
+                                    strChangePer = string.Format("{0:0.00}%", ((double)qd.Change / qd.ReferencePrice) * 100.0);
                                 }
 
                                 // A name that is already set, from the drag or drop, wins over the
@@ -623,7 +620,7 @@ namespace Quote
                                 numberBox.IsEnabled = true;
                             }
                             break;
-                        case 2:
+                        case (int)EnumQuote.EnumSecurityType.eFUTURE:
                             {
                                 QuoteDataFuture qd = ((QuoteDataFuture)QuoteData);
                                 string symbol = qd.Security;
@@ -653,7 +650,7 @@ namespace Quote
                                 string strChangePer = "0.00%";
                                 if (qd.Change != long.MinValue && qd.ReferencePrice != long.MinValue)
                                 {
-                                    strChangePer = string.Format("{0:0.00}%", ((double)qd.Change / (double)qd.ReferencePrice) * 100.0);
+                                    strChangePer = string.Format("{0:0.00}%", ((double)qd.Change / qd.ReferencePrice) * 100.0);
                                 }
 
                                 if (m_name == "")
@@ -699,7 +696,7 @@ namespace Quote
                                 }));
                             }
                             break;
-                        case 3:
+                        case (int)EnumQuote.EnumSecurityType.eOPTION:
                             {
                                 QuoteDataOption qd = ((QuoteDataOption)QuoteData);
                                 string symbol = qd.Security;
@@ -729,7 +726,7 @@ namespace Quote
                                 string strChangePer = "0.00%";
                                 if (qd.Change != long.MinValue && qd.ReferencePrice != long.MinValue)
                                 {
-                                    strChangePer = string.Format("{0:0.00}%", ((double)qd.Change / (double)qd.ReferencePrice) * 100.0);
+                                    strChangePer = string.Format("{0:0.00}%", ((double)qd.Change / qd.ReferencePrice) * 100.0);
                                 }
 
                                 if (m_name == "")
