@@ -152,13 +152,13 @@ namespace Quote {
                     return;
                 }
 
-                string[] ss = results[0].Split(',');
-                m_name = ss[1];
+                string[] fields = results[0].Split(',');
+                m_name = fields[1];
                 CD.Name = m_name;
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                     {
                         MyGrid.ContextMenu = this.CreateContentMenu();
-                        UserControl5.self.AddIdIntoList(children_index, ss[0], m_name);
+                        UserControl5.self.AddIdIntoList(children_index, fields[0], m_name);
                         UserControl5.self.SaveCustom();
                     }));
             }
@@ -384,11 +384,8 @@ namespace Quote {
                             // cursor case, so the tile is cleared and removed from the saved list.
                             if (de == DragDropEffects.None)
                             {
-                                // sender is the tile that raised MouseMove, which is this control.
-                                UserControl7 item = sender as UserControl7;
-
                                 UserControl5.self.RemoveIdIntoList(children_index);
-                                item.ClearData();
+                                ClearData();
                                 UserControl5.self.SaveCustom();
                                 isRemoving = false;
                             }
@@ -549,16 +546,16 @@ namespace Quote {
                 {
                     if (e.Data.GetDataPresent("AddToPanel"))
                     {   //目標 gridlist or sql
-                        symbolandname i = e.Data.GetData("AddToPanel") as symbolandname;
+                        symbolandname item = e.Data.GetData("AddToPanel") as symbolandname;
                         // Quantities for new symbols default to 100 when the second symbol part is
                         // "S" and the symbol has more than two parts, otherwise 1.
                         int num = 1;
-                        if (i.Symbol != "")
+                        if (item.Symbol != "")
                         {
-                            string[] a = i.Symbol.Split('.');
-                            if (a.Length > 2)
+                            string[] parts = item.Symbol.Split('.');
+                            if (parts.Length > 2)
                             {
-                                if (a[1] == "S")
+                                if (parts[1] == "S")
                                 {
                                     num = 100;
                                 }
@@ -568,13 +565,13 @@ namespace Quote {
                                 }
                             }
                         }
-                        AddIdFromOther(i.Symbol, i.Name, num);
+                        AddIdFromOther(item.Symbol, item.Name, num);
                     }
                     else if (e.Data.GetDataPresent("AddToPanelT"))
                     {   //目標 tquote
-                        TQuoteMouseEvents i = e.Data.GetData("AddToPanelT") as TQuoteMouseEvents;
+                        TQuoteMouseEvents item = e.Data.GetData("AddToPanelT") as TQuoteMouseEvents;
 
-                        AddIdFromOther(i.strSymbol, i.strName,1);
+                        AddIdFromOther(item.strSymbol, item.strName,1);
                     }
                     else if (e.Data.GetDataPresent("RemoveFromPanel"))
                     {   //目標 自定義 UserControl7
@@ -615,7 +612,7 @@ namespace Quote {
 
         public ContextMenu CreateContentMenu()
         {
-            ContextMenu TmpMenu = new ContextMenu();
+            ContextMenu menu = new ContextMenu();
             try
             {
                 MenuItem item1 = new MenuItem();
@@ -629,14 +626,14 @@ namespace Quote {
                 item1.FontSize = 14;
                 item1.Click += item1_Click;
 
-                TmpMenu.Items.Add(item1);
+                menu.Items.Add(item1);
 
             }
             catch (Exception exp)
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, this, new string[] { exp.Message + Environment.NewLine + exp.StackTrace });
             }
-            return TmpMenu;
+            return menu;
         }
         private void item1_Click(object sender, RoutedEventArgs e)
         {
@@ -751,14 +748,14 @@ namespace Quote {
                 m_symbol = symbol;
                 if (symbol != "")
                 {
-                    string[] a = symbol.Split('.');
-                    if (a.Length > 2)
+                    string[] parts = symbol.Split('.');
+                    if (parts.Length > 2)
                     {
                         // For "S" symbols the quantity box steps by 100 with a minimum of 100;
                         // other symbols step by 1 with a minimum of 1. The passed quantity is kept
                         // either way, and symbols with two or fewer parts leave the box as set
                         // above.
-                        if (a[1] == "S")
+                        if (parts[1] == "S")
                         {
                             if (num != 100)
                                 CD.DefaultValue = num;
@@ -847,8 +844,8 @@ namespace Quote {
                     }));
                     return;
                 }
-                string[] ss = results[0].Split(',');
-                m_name = ss[1];
+                string[] fields = results[0].Split(',');
+                m_name = fields[1];
                 CD.Name = m_name;
                 TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, symbol);
 
@@ -904,12 +901,12 @@ namespace Quote {
                             try
                             {
                                 QuoteDataStock Quote = (QuoteDataStock)QuoteData;
-                                string[] ssa = Quote.Symbol.Split('.');
+                                string[] symbolParts = Quote.Symbol.Split('.');
                                 // Only symbols whose second dot-separated part is "S" are shown in
                                 // the stock case; other data is ignored. The symbol must have at
                                 // least four parts, since index 3 is read below, or the catch logs
                                 // the error.
-                                if (ssa[1] != "S") break;
+                                if (symbolParts[1] != "S") break;
                                 // An empty name means the tile has been cleared, so a late update
                                 // for the old symbol unsubscribes it instead of refilling the
                                 // tile.
@@ -954,10 +951,6 @@ namespace Quote {
                                 }
                                 #endregion
                                 #region 現價、漲幅、漲跌
-                                string temp_Exchange = Quote.Exchange;
-
-                                string temp_SecurityName = Quote.SecurityName;
-
                                 string change = "";
                                 // long.MinValue marks a missing change. A negative change is shown
                                 // with ▼ and its absolute value, a positive one with ▲, and zero
@@ -993,10 +986,6 @@ namespace Quote {
                                 #region 判斷Id
                                 string[] symbolArray = Quote.Symbol.Split('.');
                                 string ProdId = symbolArray[3];
-                                if (symbolArray.Length >= 5)
-                                {
-                                    string Year = symbolArray[4];
-                                }
                                 #endregion
                                 #region Bid, Ask VB
 
@@ -1115,10 +1104,6 @@ namespace Quote {
                                 }
                                 #endregion
                                 #region 現價、漲幅、漲跌
-                                string temp_Exchange = Quote.Exchange;
-
-                                string temp_SecurityName = Quote.SecurityName;
-
                                 string change = "";
                                 if (Quote.Change != long.MinValue)
                                 {
@@ -1220,10 +1205,10 @@ namespace Quote {
                             try
                             {
                                 QuoteDataOption Quote = (QuoteDataOption)QuoteData;
-                                string[] ssa = Quote.Symbol.Split('.');
+                                string[] symbolParts = Quote.Symbol.Split('.');
                                 // Only symbols whose second part is "O" are shown in the option
                                 // case.
-                                if (ssa[1] != "O") break;
+                                if (symbolParts[1] != "O") break;
                                 if (CD.Name == "")
                                 {
                                     TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, Quote.Symbol);
@@ -1253,10 +1238,6 @@ namespace Quote {
                                 }
                                 #endregion
                                 #region 現價、漲幅、漲跌
-
-                                string temp_Exchange = Quote.Exchange;
-
-                                string temp_SecurityName = Quote.SecurityName;
 
                                 string change = "";
                                 if (Quote.Change != long.MinValue)
@@ -1371,7 +1352,7 @@ namespace Quote {
         /// </summary>
         private string GetRealSymbolString(string symbol)
         {
-        var s = "";
+        var result = "";
             try {
                 string[] arrSymbol = symbol.Split('.');
                 for(int i=0; i<arrSymbol.Count(); i++)
@@ -1380,14 +1361,14 @@ namespace Quote {
                    {
                        arrSymbol[i] = arrSymbol[i].Substring(2);
                    }
-                   s += (i==0?"":".") + arrSymbol[i];   
+                   result += (i==0?"":".") + arrSymbol[i];   
                 }
             }
             catch (Exception exp)
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, this, new string[] { exp.Message + Environment.NewLine + exp.StackTrace });
             }
-            return s;
+            return result;
         }
         /// <summary>
         /// Handles framework messages. QuoteCustomClearBorder unfocuses whichever tile is focused.
@@ -1412,7 +1393,7 @@ namespace Quote {
                     string[] aryMsg = MsgData as string[];
                     if (aryMsg == null || aryMsg.GetLength(0) < 4) return;
                     string symbol = aryMsg[2];
-                    if (Convert.ToInt32(aryMsg[3]) == 2)
+                    if (Convert.ToInt32(aryMsg[3]) == (int)ProductAlert.OrderStatus.Enabled)
                     {   //alert run
                         if (!alert_symbol.Contains(symbol))
                         {
