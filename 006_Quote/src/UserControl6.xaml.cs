@@ -101,7 +101,7 @@ namespace Quote
             }
 
 
-            // ***130103*** 高亮顯示樣式
+            // 高亮顯示樣式
             #region "高亮顯示樣式"
             BidAskData quoteData;
             // The first nBidAskCount rows are the ask side and the rest the bid side, so 5 levels
@@ -272,7 +272,7 @@ namespace Quote
 
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(() =>
                     {
-                        if (nStatus == 2)
+                        if (nStatus == (int)ProductAlert.OrderStatus.Enabled)
                         {
                             alertImage.Visibility = System.Windows.Visibility.Visible;
                         }
@@ -545,7 +545,7 @@ namespace Quote
                                 QuoteMatchData qd;
 
 
-                                // ***130103*** 買賣交叉顯示
+                                // 買賣交叉顯示
                                 if (j < _QuoteMatch.Count())
                                 {
                                     qd = _QuoteMatch.ElementAt(j);
@@ -627,28 +627,28 @@ namespace Quote
                     {
                         var model = _BidAskList.ElementAt(i);
 
-                        //***130103*** 高亮五檔報價行內容
+                        //高亮五檔報價行內容
                         #region "高亮五檔報價行內容處理"
                         if (i < nBidAskCount)  // 賣
                         {
                             // Ask rows are filled deepest level first, so the best ask sits just
                             // above the bid rows. With nBidAskCount = 5, row 0 shows Ask4 and row
                             // 4 shows Ask.
-                            var TempIdx = nBidAskCount - j - 1;
+                            var levelIndex = nBidAskCount - j - 1;
 
-                            if (TempIdx < 0 || TempIdx > AskPrice.GetUpperBound(0))
+                            if (levelIndex < 0 || levelIndex > AskPrice.GetUpperBound(0))
                             {
                                 continue;
                             }
 
                             // 價
-                            if (AskPrice[TempIdx] <= 0)
+                            if (AskPrice[levelIndex] <= 0)
                             {
                                 model.Price = string.Empty;
                             }
                             else
                             {
-                                model.Price = string.Format("{0:0.##########}", AskPrice[TempIdx] / factor);
+                                model.Price = string.Format("{0:0.##########}", AskPrice[levelIndex] / factor);
                             }
 
                             // 委買量
@@ -658,20 +658,19 @@ namespace Quote
                             model.BidBar = 0;
 
                             // 委賣量
-                            if (AskVolume[TempIdx] <= 0)
+                            if (AskVolume[levelIndex] <= 0)
                             {
                                 model.AskVolume = string.Empty;
                             }
                             else
                             {
-                                model.AskVolume = string.Format("{0}", AskVolume[TempIdx]);
+                                model.AskVolume = string.Format("{0}", AskVolume[levelIndex]);
                             }
 
                             // The bar is the level's volume as a fraction of the largest displayed
                             // ask volume, e.g. 30 / 120 = 0.25. Zero or negative volumes give a
                             // bar of 0 or below.
-                            var AskBar_ = nAskVolMax == 0 ? 0 : (double)AskVolume[TempIdx] / (double)nAskVolMax;
-                            model.AskBar = AskBar_;
+                            model.AskBar = nAskVolMax == 0 ? 0 : (double)AskVolume[levelIndex] / nAskVolMax;
 
 
 
@@ -680,22 +679,22 @@ namespace Quote
                         }
                         else // 買
                         {
-                            // ***130103*** 新增報價個數五檔以上可以調整
-                            var TempIdx = j - nBidAskCount;
+                            // 新增報價個數五檔以上可以調整
+                            var levelIndex = j - nBidAskCount;
 
-                            if (TempIdx < 0 || TempIdx > BidPrice.GetUpperBound(0))
+                            if (levelIndex < 0 || levelIndex > BidPrice.GetUpperBound(0))
                             {
                                 continue;
                             }
 
                             // 價
-                            if (BidPrice[TempIdx] <= 0)
+                            if (BidPrice[levelIndex] <= 0)
                             {
                                 model.Price = string.Empty;
                             }
                             else
                             {
-                                model.Price = string.Format("{0:0.##########}", BidPrice[TempIdx] / factor);
+                                model.Price = string.Format("{0:0.##########}", BidPrice[levelIndex] / factor);
                             }
 
                             // 委賣量
@@ -705,17 +704,16 @@ namespace Quote
                             model.AskBar = 0;
 
                             // 委買量
-                            if (BidVolume[TempIdx] <= 0)
+                            if (BidVolume[levelIndex] <= 0)
                             {
                                 model.BidVolume = string.Empty;
                             }
                             else
                             {
-                                model.BidVolume = string.Format("{0}", BidVolume[TempIdx]);
+                                model.BidVolume = string.Format("{0}", BidVolume[levelIndex]);
                             }
 
-                            var BidBar_ = nBidVolMax == 0 ? 0 : (double)BidVolume[TempIdx] / (double)nBidVolMax;
-                            model.BidBar = BidBar_;
+                            model.BidBar = nBidVolMax == 0 ? 0 : (double)BidVolume[levelIndex] / nBidVolMax;
 
 
                             // 色系
@@ -725,12 +723,12 @@ namespace Quote
                     }
 
                     // 時間
-                    var strTmp = string.Format("{0:00}:{1:00}:{2:00}", FilledTime / 10000 % 100, FilledTime / 100 % 100, FilledTime % 100);
-                    var PriceTime = DateTime.SpecifyKind(DateTime.Parse(strTmp), DateTimeKind.Utc);
+                    var strTime = string.Format("{0:00}:{1:00}:{2:00}", FilledTime / 10000 % 100, FilledTime / 100 % 100, FilledTime % 100);
+                    var PriceTime = DateTime.SpecifyKind(DateTime.Parse(strTime), DateTimeKind.Utc);
                     var localTime = PriceTime.ToLocalTime();
-                    strTmp = localTime.TimeOfDay.ToString();
+                    strTime = localTime.TimeOfDay.ToString();
 
-                    timeLabel.Content = strTmp;
+                    timeLabel.Content = strTime;
                 }
                 catch (Exception ex)
                 {
@@ -816,7 +814,7 @@ namespace Quote
 
 
 
-                // ***0215*** 請求警示狀態
+                // 請求警示狀態
                 string[] strArray = { strLastSubSymbol };
                 Func.SendMessage(this, Define.MessageType.Query, strArray, "RequestAlertStatus");
             }
@@ -921,15 +919,15 @@ namespace Quote
 
             // The cell under the pointer decides the side, because the selected row alone does not
             // tell which column was clicked.
-            var row_ = I4Framework.Utilities.TreeHelper.TryFindFromPoint<DataGridCell>((UIElement)sender, e.GetPosition(BidAskDataGrid));
-            if (row_ == null)
+            var cell = I4Framework.Utilities.TreeHelper.TryFindFromPoint<DataGridCell>((UIElement)sender, e.GetPosition(BidAskDataGrid));
+            if (cell == null)
             {
                 return;
             }
 
             // The column header decides the side: the bid-volume column sends Buy and the
             // ask-volume column sends Sell, both at the row's price; the headerless price column sends nothing.
-            var strOrderShipWay = Convert.ToString(row_.Column.Header);
+            var strOrderShipWay = Convert.ToString(cell.Column.Header);
 
 
 
@@ -950,16 +948,16 @@ namespace Quote
             }
 
 
-            var JOSN = new string[10];
-            JOSN[0] = Convert.ToString(nLastSymbolType);                                                             // 商品類型
-            JOSN[1] = strArray[0];                                                                                    // 交易所
-            JOSN[2] = strArray[1];                                                                                    // 商品代號
-            JOSN[3] = strLastSymbolName;                                                                              // 商品名稱
+            var orderRequest = new string[10];
+            orderRequest[0] = Convert.ToString(nLastSymbolType);                                                             // 商品類型
+            orderRequest[1] = strArray[0];                                                                                    // 交易所
+            orderRequest[2] = strArray[1];                                                                                    // 商品代號
+            orderRequest[3] = strLastSymbolName;                                                                              // 商品名稱
             // A future id has three parts and an option id has five, so entries 5 and 6 stay empty
             // unless the id has five or more parts.
-            JOSN[4] = (strArray.Count() >= 3) ? strArray[2] : string.Empty;                                           // 商品月份/履約價格
-            JOSN[5] = (strArray.Count() >= 5) ? strArray[3] : string.Empty;
-            JOSN[6] = (strArray.Count() >= 5) ? strArray[4] : string.Empty;
+            orderRequest[4] = (strArray.Count() >= 3) ? strArray[2] : string.Empty;                                           // 商品月份/履約價格
+            orderRequest[5] = (strArray.Count() >= 5) ? strArray[3] : string.Empty;
+            orderRequest[6] = (strArray.Count() >= 5) ? strArray[4] : string.Empty;
 
             //交易面板
             if (strOrderShipWay == Func.GetResource("Quote.ba01", null).ToString())
@@ -970,10 +968,10 @@ namespace Quote
                     return;
                 }
 
-                JOSN[7] = "Buy";
+                orderRequest[7] = "Buy";
                 // The displayed price is scaled back to feed units, e.g. 123.45 * 1e10.
-                JOSN[8] = Convert.ToString(double.Parse(row.Price == "" ? "0" : row.Price) * factor);
-                Func.SendMessage(this, MessageType.Request, JOSN, "PlaceOrder");
+                orderRequest[8] = Convert.ToString(double.Parse(row.Price == "" ? "0" : row.Price) * factor);
+                Func.SendMessage(this, MessageType.Request, orderRequest, "PlaceOrder");
             }
             else if (strOrderShipWay == Func.GetResource("Quote.ba02", null).ToString())
             {
@@ -982,9 +980,9 @@ namespace Quote
                     return;
                 }
 
-                JOSN[7] = "Sell";
-                JOSN[8] = Convert.ToString(double.Parse(row.Price == "" ? "0" : row.Price) * factor);
-                Func.SendMessage(this, MessageType.Request, JOSN, "PlaceOrder");
+                orderRequest[7] = "Sell";
+                orderRequest[8] = Convert.ToString(double.Parse(row.Price == "" ? "0" : row.Price) * factor);
+                Func.SendMessage(this, MessageType.Request, orderRequest, "PlaceOrder");
             }
         }
 
