@@ -462,19 +462,19 @@ namespace Quote
                                     }
                                     tvItem.Items.Add(item);
                                 }
-                                catch (Exception value)
+                                catch (Exception ex)
                                 {
                                     Func.SystemLogger(Define.LogStatus.FAIL, this, symbolClassificationarr[i]);
-                                    Func.SystemLogger(Define.LogStatus.FAIL, this, value.Message + Environment.NewLine + value.StackTrace);
+                                    Func.SystemLogger(Define.LogStatus.FAIL, this, ex.Message + Environment.NewLine + ex.StackTrace);
                                 }
                             }
                         }
                     }
                 }
             }
-            catch (Exception value)
+            catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.FAIL, this, value.Message + Environment.NewLine + value.StackTrace);
+                Func.SystemLogger(Define.LogStatus.FAIL, this, ex.Message + Environment.NewLine + ex.StackTrace);
                 result = false;
             }
             return result;
@@ -590,7 +590,7 @@ namespace Quote
                     int activeIndex = 0;
 
                     // Clearing sets the selection to -1 and raises SelectionChanged with no item,
-                    // which the handler ignores. Assigning activeIndex at 622 therefore always
+                    // which the handler ignores. Assigning activeIndex after the loop therefore always
                     // raises it again, even for index 0.
                     comboBox.Items.Clear();
                     for (int i = 0; i < array.Length; i++) {
@@ -634,8 +634,8 @@ namespace Quote
                     
                     comboBox.SelectedIndex = activeIndex; //呼叫 comboBox_SelectionChanged
                 }
-                catch (Exception value) {
-                    Func.SystemLogger(Define.LogStatus.FAIL, this, value.Message + Environment.NewLine + value.StackTrace);
+                catch (Exception ex) {
+                    Func.SystemLogger(Define.LogStatus.FAIL, this, ex.Message + Environment.NewLine + ex.StackTrace);
                 }
             }));
         }
@@ -664,7 +664,7 @@ namespace Quote
         private void GetGroupList()
         {
             // Rebuilds the root level for m_classification and then restores the last selection.
-            // It is called off the UI thread, so only the reads at 659–661 and 723 run here.
+            // It is called off the UI thread, so only the field resets and the DefaultClassID read run here.
             // Everything else is posted to the Dispatcher.
             try {
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() =>
@@ -689,33 +689,33 @@ namespace Quote
                     try
                     {
                         // The handler is detached while the roots are cleared and re-added, so
-                        // those changes do not start lazy loads; it is attached again at 706,
+                        // those changes do not start lazy loads; it is attached again once they are added,
                         // before the ContextIdle restore below runs, so selecting the saved root
                         // does load its children.
                         treeView.SelectedItemChanged -= new System.Windows.RoutedPropertyChangedEventHandler<object>(this.treeView_SelectedItemChanged);
                         this.treeView.Items.Clear();
                         if (this.QuoteAPI != null)
                         {
-                            string temp1 = this.QuoteAPI.GetSymbolClassifications(m_classification, "", "", "", "");
-                            Func.SystemLogger(Define.LogStatus.DEBUG, this, "s = " + temp1);
-                            string[] array = temp1.Split(new char[] { '|' });
+                            string rootClassifications = this.QuoteAPI.GetSymbolClassifications(m_classification, "", "", "", "");
+                            Func.SystemLogger(Define.LogStatus.DEBUG, this, "s = " + rootClassifications);
+                            string[] array = rootClassifications.Split(new char[] { '|' });
                             for (int i = 0; i < array.Length; i++)
                             {
                                 try
                                 {
-                                    string[] array2 = array[i].Split(new char[] { ',' });
-                                    string text = array2[0];
-                                    string text2 = array2[1];
+                                    string[] fields = array[i].Split(new char[] { ',' });
+                                    string itemKey = fields[0];
+                                    string itemName = fields[1];
                                     TreeViewItem item = new TreeViewItem();
                                     // Every root gets a placeholder child so it shows an expander
                                     // and loads on first selection. With category "A", the entry
                                     // "k,Name" becomes Tag "A,k".
-                                    item.Tag = m_classification + "," + text;
-                                    item.Header = text2;
+                                    item.Tag = m_classification + "," + itemKey;
+                                    item.Header = itemName;
 
                                     if (string.IsNullOrWhiteSpace(firstitem))
                                     {
-                                        firstitem = text;
+                                        firstitem = itemKey;
                                     }
                                     TreeViewItem preitem = new TreeViewItem();
                                     preitem.Tag = "";
@@ -802,9 +802,9 @@ namespace Quote
                     }
                 }));
             }
-            catch (Exception value)
+            catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.FAIL, this, value.Message + Environment.NewLine + value.StackTrace);
+                Func.SystemLogger(Define.LogStatus.FAIL, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -1157,17 +1157,16 @@ namespace Quote
         /// </summary>
         private GifImage GenerateGif()
         {
-            GifImage LoadingIndicator = new GifImage();
-            Grid.SetRow(LoadingIndicator, 0);
-            Grid.SetColumn(LoadingIndicator, 0);
-            Grid.SetRowSpan(LoadingIndicator, 3);
-            Grid.SetColumnSpan(LoadingIndicator, 2);
-            LoadingIndicator.Style = (Style)Func.GetResource("LoadingIndicator", null);
-            string AppDictionariesRPath = Prop.AppDictionariesRPath;
-            LoadingIndicator.GifSource = "pack://siteoforigin:,,,/" + AppDictionariesRPath + @"Images/loading.gif";
-            Grid.SetRow(LoadingIndicator, 1);
-            this.myGrid.Children.Add(LoadingIndicator);
-            return LoadingIndicator;
+            GifImage indicator = new GifImage();
+            Grid.SetRow(indicator, 0);
+            Grid.SetColumn(indicator, 0);
+            Grid.SetRowSpan(indicator, 3);
+            Grid.SetColumnSpan(indicator, 2);
+            indicator.Style = (Style)Func.GetResource("LoadingIndicator", null);
+            indicator.GifSource = "pack://siteoforigin:,,,/" + Prop.AppDictionariesRPath + @"Images/loading.gif";
+            Grid.SetRow(indicator, 1);
+            this.myGrid.Children.Add(indicator);
+            return indicator;
         }
 
 
