@@ -107,22 +107,22 @@ namespace Quote
         {
             try
             {
-                if (DataType != 1)
+                if (DataType != (int)EnumQuote.EnumDataType.eDataQuote)
                     return;
-                if (SecurityType == 1)
+                if (SecurityType == (int)EnumQuote.EnumSecurityType.eSTOCK)
                 {
-                    QuoteDataStock q = (QuoteDataStock)QuoteData;
-                    SetQuote(q.Symbol, q.Bid, q.Ask, q.TradingPrice, q.Change, q.ReferencePrice, q.TradeQuantity, q.TradeVolume, q.TradeDate, q.FilledTime);
+                    QuoteDataStock quote = (QuoteDataStock)QuoteData;
+                    SetQuote(quote.Symbol, quote.Bid, quote.Ask, quote.TradingPrice, quote.Change, quote.ReferencePrice, quote.TradeQuantity, quote.TradeVolume, quote.TradeDate, quote.FilledTime);
                 }
-                else if (SecurityType == 2)
+                else if (SecurityType == (int)EnumQuote.EnumSecurityType.eFUTURE)
                 {
-                    QuoteDataFuture q = (QuoteDataFuture)QuoteData;
-                    SetQuote(q.Symbol, q.Bid, q.Ask, q.TradingPrice, q.Change, q.ReferencePrice, q.TradeQuantity, q.TradeVolume, q.TradeDate, q.FilledTime);
+                    QuoteDataFuture quote = (QuoteDataFuture)QuoteData;
+                    SetQuote(quote.Symbol, quote.Bid, quote.Ask, quote.TradingPrice, quote.Change, quote.ReferencePrice, quote.TradeQuantity, quote.TradeVolume, quote.TradeDate, quote.FilledTime);
                 }
-                else if (SecurityType == 3)
+                else if (SecurityType == (int)EnumQuote.EnumSecurityType.eOPTION)
                 {
-                    QuoteDataOption q = (QuoteDataOption)QuoteData;
-                    SetQuote(q.Symbol, q.Bid, q.Ask, q.TradingPrice, q.Change, q.ReferencePrice, q.TradeQuantity, q.TradeVolume, q.TradeDate, q.FilledTime);
+                    QuoteDataOption quote = (QuoteDataOption)QuoteData;
+                    SetQuote(quote.Symbol, quote.Bid, quote.Ask, quote.TradingPrice, quote.Change, quote.ReferencePrice, quote.TradeQuantity, quote.TradeVolume, quote.TradeDate, quote.FilledTime);
                 }
             }
             catch (Exception ex)
