@@ -40,7 +40,6 @@ namespace TickDownloader
                     // must be created there to be used by this control's Image.
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                     {
-                        string path = AppDomain.CurrentDomain.BaseDirectory;
                         img_white = GetImageFromUri("folder.png");
                         img_black = GetImageFromUri("folder2.png");
                     }));
@@ -175,7 +174,7 @@ namespace TickDownloader
 
                 //delete
                 case "3":
-                    bool lookFlag = true;
+                    bool noTaskRunning = true;
                     // The event is reset first so nothing proceeds while the item is being
                     // removed; it is set again only if no other task is downloading or importing.
                     MainWindow.self.event_task_finish.Reset();
@@ -185,12 +184,12 @@ namespace TickDownloader
                     {
                         if (item.status == DownloadItemStatus.Downloading || item.status == DownloadItemStatus.Importing)
                         {
-                            lookFlag = false;
+                            noTaskRunning = false;
                             break;
                         }
                     }
-                    Global.logger.Info("unlook:" + lookFlag);
-                    if (lookFlag) MainWindow.self.event_task_finish.Set();
+                    Global.logger.Info("unlook:" + noTaskRunning);
+                    if (noTaskRunning) MainWindow.self.event_task_finish.Set();
                     break;
                 default:
                     break;
@@ -275,9 +274,9 @@ namespace TickDownloader
             {
                 // Expects three '|' separated fields: status extra, downloaded size, total size;
                 // fewer fields throw IndexOutOfRangeException inside the dispatched action.
-                string[] ss = text.Split('|');
-                this.text_status.Text = current_status + "(" + ss[0] + ")";
-                this.text_download_size.Text = ss[1] + "/" + ss[2];
+                string[] fields = text.Split('|');
+                this.text_status.Text = current_status + "(" + fields[0] + ")";
+                this.text_download_size.Text = fields[1] + "/" + fields[2];
             }));
         }
 

@@ -34,7 +34,6 @@ namespace TickDownloader
                     // so only the first items built before loading completes start a loader.
                     this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new ThreadStart(() =>
                     {
-                        string path = AppDomain.CurrentDomain.BaseDirectory;
                         img_white = GetImageFromUri("right_arrow_white.png");
                         img_black = GetImageFromUri("right_arrow_black.png");
                     }));
