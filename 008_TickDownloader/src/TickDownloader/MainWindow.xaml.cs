@@ -498,7 +498,7 @@ namespace TickDownloader
         }
         private void ExecuteCommandArgument()
         {
-            string temp;
+            string value;
             try {
                 if (App.command != null && App.argument != null)
                 {
@@ -509,24 +509,24 @@ namespace TickDownloader
                         {
                             case "display":
                                 {
-                                    temp = App.argument.Split('&')[textIndex];
-                                    if (temp == "0")
+                                    value = App.argument.Split('&')[textIndex];
+                                    if (value == "0")
                                     {
                                         Hide();
                                     }
-                                    else if (temp == "1")
+                                    else if (value == "1")
                                     {
                                         DisplayFormToForeground();
                                     }
                                 } break;
                             case "syn_days":
                                 {
-                                    temp = App.argument.Split('&')[textIndex];
+                                    value = App.argument.Split('&')[textIndex];
                                 } break;
                             case "file":
                                 {
-                                    temp = App.argument.Split('&')[textIndex];
-                                        LoadArgumentFile(temp);
+                                    value = App.argument.Split('&')[textIndex];
+                                        LoadArgumentFile(value);
                                 } break;
                         } //end switch    
                     } //end for
