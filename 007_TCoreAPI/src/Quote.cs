@@ -93,12 +93,12 @@ namespace TCoreAPI
 
                     // Registry.GetValue gives null for a missing key and "" for a missing value;
                     // either way File.Exists fails and the CLSID route is taken.
-                    Object obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + _TCSystemName, "TCore", "");
+                    Object registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + _TCSystemName, "TCore", "");
                     string TCorePath = "";
 
-                    if (obj != null)
+                    if (registryValue != null)
                     {
-                        TCorePath = obj.ToString();
+                        TCorePath = registryValue.ToString();
                     }
 
 
