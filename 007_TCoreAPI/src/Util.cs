@@ -314,7 +314,7 @@ namespace TCoreAPI
                     info.TickSizeList = new List<TickSize>();
                     info.OrderTypeMatrix = new Dictionary<string, string>();
                     #region 產生交易時段的時數
-                    double tradableTimeTotalSeconds = 0;
+                    double tradableTimeTotalHours = 0;
                     // TradableTime is a ';'-separated list of "HH:mm~HH:mm" ranges whose hours are
                     // summed. For example, "08:45~13:45;15:00~17:00" gives 5 + 2 = 7.
                     if (info.TradableTime != "")
@@ -332,16 +332,16 @@ namespace TCoreAPI
                                 {
                                     ts = ts.Add(TimeSpan.FromDays(1));
                                 }
-                                tradableTimeTotalSeconds += ts.TotalHours;
+                                tradableTimeTotalHours += ts.TotalHours;
                             }
                         }
                     }
                     // When no range could be summed, a 24-hour day is assumed.
-                    if (tradableTimeTotalSeconds == 0)
+                    if (tradableTimeTotalHours == 0)
                     {
-                        tradableTimeTotalSeconds = 24 * 1;
+                        tradableTimeTotalHours = 24 * 1;
                     }
-                    info.TotalTradableHour = tradableTimeTotalSeconds;
+                    info.TotalTradableHour = tradableTimeTotalHours;
                     #endregion
 
                     if (order_type_martix.StartsWith("["))
@@ -368,12 +368,12 @@ namespace TCoreAPI
                         }
                     }
 
-                    decimal temp = 0;
+                    decimal fixedTickSize = 0;
                     // TickSize comes in one of three forms. A plain number is a fixed tick. A JSON
                     // array of {"p","v"} objects and a "price:value;price:value" string both give
                     // price bands. The band lookups below expect the bands in ascending price
                     // order.
-                    if (!decimal.TryParse(info.TickSize, out temp))
+                    if (!decimal.TryParse(info.TickSize, out fixedTickSize))
                     {
                         if (info.TickSize.StartsWith("["))
                         {
@@ -454,7 +454,7 @@ namespace TCoreAPI
                         // tick-step methods check for a count of 1 to take their fixed path.
                         TickSize ts = new TickSize();
                         ts.price = 0;
-                        ts.value = temp;
+                        ts.value = fixedTickSize;
                         info.TickSizeList.Add(ts);
                     }
 
@@ -475,10 +475,10 @@ namespace TCoreAPI
                         info.Denominator = "1";
                     }
 
-                    decimal price = 0;
+                    decimal pointValue = 0;
                     // The entry is cached only when PointValue parses as a decimal. Otherwise the
                     // service is queried again on every call.
-                    if (decimal.TryParse(info.PointValue, out price))
+                    if (decimal.TryParse(info.PointValue, out pointValue))
                     {
                         hash_InstrumentInfo[symbol] = info;
                     }
@@ -1081,7 +1081,7 @@ namespace TCoreAPI
                                 fractionalString = tempDouble.ToString();
                             }
 
-                            string decimalString = info.Denominator;
+                            string denominatorString = info.Denominator;
 
                             // When both parts are zero the price shows as "-" rather than "0
                             // 0/den".
@@ -1092,7 +1092,7 @@ namespace TCoreAPI
                             }
                             else
                             {
-                                ret = integerString + " " + fractionalString + "/" + decimalString;
+                                ret = integerString + " " + fractionalString + "/" + denominatorString;
                                 return ret;
                             }
                         }
@@ -1129,17 +1129,17 @@ namespace TCoreAPI
                     // gives exactly 1234.5.
                     if (digit == -1)
                     {
-                        ret = (((decimal)price) / 10000000000M).ToString();
+                        ret = (price / 10000000000M).ToString();
                         return ret;
                     }
                     else if (digit == 0)
                     {
-                        ret = Math.Round(((decimal)price) / 10000000000M, digit, MidpointRounding.AwayFromZero).ToString();
+                        ret = Math.Round(price / 10000000000M, digit, MidpointRounding.AwayFromZero).ToString();
                         return ret;
                     }
                     else
                     {
-                        ret = Math.Round(((decimal)price) / 10000000000M, digit, MidpointRounding.AwayFromZero).ToString();
+                        ret = Math.Round(price / 10000000000M, digit, MidpointRounding.AwayFromZero).ToString();
                         return ret;
                     }
                 }
@@ -1245,8 +1245,7 @@ namespace TCoreAPI
                                 // place. For example, Numerator "100" with a digit count of 4
                                 // formats as "f2".
                                 int thisLegth = info.Numerator.Length - 1;
-                                string temp1 = temp.ToString("f" + (digit - thisLegth));
-                                ret = temp1;
+                                ret = temp.ToString("f" + (digit - thisLegth));
                                 return ret;
                             }
                         }
@@ -1280,7 +1279,7 @@ namespace TCoreAPI
                                 fractionalString = tempDouble.ToString();
                             }
 
-                            string decimalString = info.Denominator;
+                            string denominatorString = info.Denominator;
 
                             // Here the fraction is compared as a decimal, so "0.0" also counts as
                             // zero and shows "-".
@@ -1291,7 +1290,7 @@ namespace TCoreAPI
                             }
                             else
                             {
-                                ret = integerString + " " + fractionalString + "/" + decimalString;
+                                ret = integerString + " " + fractionalString + "/" + denominatorString;
                                 return ret;
                             }
                         }
@@ -1325,19 +1324,19 @@ namespace TCoreAPI
                     {
                         if (digit == -1)
                         {
-                            ret = (((decimal)price) / 10000000000M).ToString();
+                            ret = (price / 10000000000M).ToString();
                             return ret;
                         }
                         else if (digit == 0)
                         {
-                            ret = Math.Round((((decimal)price) / 10000000000M), digit, MidpointRounding.AwayFromZero).ToString();
+                            ret = Math.Round((price / 10000000000M), digit, MidpointRounding.AwayFromZero).ToString();
                             return ret;
                         }
                         else
                         {
                             // The "f" format pads with trailing zeros to a fixed width. For
                             // example, 1234.5 with 2 digits shows as "1234.50".
-                            ret = Math.Round((((decimal)price) / 10000000000M), digit, MidpointRounding.AwayFromZero).ToString("f" + digit);
+                            ret = Math.Round((price / 10000000000M), digit, MidpointRounding.AwayFromZero).ToString("f" + digit);
                             return ret;
                         }
                     }
@@ -1345,17 +1344,17 @@ namespace TCoreAPI
                     {
                         if (digit == -1)
                         {
-                            ret = (((decimal)price) / 10000000000M).ToString();
+                            ret = (price / 10000000000M).ToString();
                             return ret;
                         }
                         else if (digit == 0)
                         {
-                            ret = (((decimal)price) / 10000000000M).ToString();
+                            ret = (price / 10000000000M).ToString();
                             return ret;
                         }
                         else
                         {
-                            ret = Math.Round((((decimal)price) / 10000000000M), digit, MidpointRounding.AwayFromZero).ToString();
+                            ret = Math.Round((price / 10000000000M), digit, MidpointRounding.AwayFromZero).ToString();
                             return ret;
                         }
                     }
@@ -1408,10 +1407,10 @@ namespace TCoreAPI
 
                             string[] spl2 = spl[1].Split(new char[] { '/' });
                             string fractionalPart = spl2[0];
-                            string decimalPart = spl2[1];
+                            string denominatorPart = spl2[1];
 
 
-                            ret = (long)(((decimal.Parse(integerPart) + (decimal.Parse(fractionalPart) / decimal.Parse(decimalPart))) * 10000000000) / Numerator);
+                            ret = (long)(((decimal.Parse(integerPart) + (decimal.Parse(fractionalPart) / decimal.Parse(denominatorPart))) * 10000000000) / Numerator);
                             return ret;
                         }
                         else
@@ -1783,11 +1782,11 @@ namespace TCoreAPI
             {
                 DirectoryInfo di = new DirectoryInfo(Prop.AppUsersRootPath);
 
-                string parentFolder = di.Parent.FullName + "\\broker_name.txt";
-                Trace.WriteLine("file = " + parentFolder);
-                if (File.Exists(parentFolder))
+                string brokerNameFile = di.Parent.FullName + "\\broker_name.txt";
+                Trace.WriteLine("file = " + brokerNameFile);
+                if (File.Exists(brokerNameFile))
                 {
-                    StreamReader sr = new StreamReader(parentFolder);
+                    StreamReader sr = new StreamReader(brokerNameFile);
                     string line = null;
                     while ((line = sr.ReadLine()) != null)
                     {
@@ -2175,7 +2174,6 @@ namespace TCoreAPI
             SQLiteConnection m_dbconn;
             SQLiteDataReader sqlite_datareader;
             Dictionary<string, string[]> ret = new Dictionary<string, string[]>();
-            StringBuilder result = new StringBuilder();
 
             try
             {
@@ -2187,7 +2185,6 @@ namespace TCoreAPI
                 while (sqlite_datareader.Read())
                 {
                     string returnstring = "";
-                    string[] splstring = sqlite_datareader[1].ToString().Split(new char[] { '.' });
                     string[] typesplit = sqlite_datareader[2].ToString().Split(new char[] { '.' });
                     if (typesplit[0] == "SYMBOL SEARCH")
                     {
