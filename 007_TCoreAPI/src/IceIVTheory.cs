@@ -2,8 +2,8 @@ using System;
 namespace TCoreAPI
 {
 	/// <summary>
-	/// Keeps state between calls: each pricing call overwrites d1, d2 and the dtmp fields that
-	/// calAll turns into Greeks.
+	/// Keeps state between calls: each pricing call overwrites d1, d2 and the cdfD1, pdfD1 and
+	/// discountedCdfD2 fields that calAll turns into Greeks.
 	/// </summary>
 	internal class IceIVTheory
 	{
@@ -17,21 +17,21 @@ namespace TCoreAPI
 		
 		public double TM;
 		
-		private double ptmp0;
+		private double rootTM;
 		
-		private double ptmp5;
+		private double sqrtTM;
 		
-		private double ptmp4;
+		private double discount;
 		
 		private double d1;
 		
 		private double d2;
 		
-		private double dtmp1;
+		private double cdfD1;
 		
-		private double dtmp2;
+		private double pdfD1;
 		
-		private double dtmp3;
+		private double discountedCdfD2;
 		
 		public double theory;
 		
@@ -67,10 +67,10 @@ namespace TCoreAPI
 		private void calRateValues()
 		{
 			this.theory = (this.delta = (this.gamma = (this.vega = (this.theta = (this.rho = 0.0)))));
-			this.ptmp0 = Math.Pow(this.TM, 0.5);
-			this.ptmp5 = Math.Sqrt(this.TM);
+			this.rootTM = Math.Pow(this.TM, 0.5);
+			this.sqrtTM = Math.Sqrt(this.TM);
 			// Discount factor, e.g. Rf 0.01 and TM 1 give about 0.99005.
-			this.ptmp4 = Math.Exp(-this.Rf * this.TM);
+			this.discount = Math.Exp(-this.Rf * this.TM);
 		}
 		
 		private void calD1D2Values(double SV, double SP, double TP)
@@ -78,8 +78,8 @@ namespace TCoreAPI
 			this.theory = (this.delta = (this.gamma = (this.vega = (this.theta = (this.rho = 0.0)))));
 			// TP and SP must be positive for the log; an SV of 0, which calIV tries first, makes
 			// d1 infinite, or NaN if the numerator is 0.
-			this.d1 = (Math.Log(TP / SP) + (this.Rf + Math.Pow(SV, 2.0) / 2.0) * this.TM) / SV / this.ptmp0;
-			this.d2 = this.d1 - SV * this.ptmp0;
+			this.d1 = (Math.Log(TP / SP) + (this.Rf + Math.Pow(SV, 2.0) / 2.0) * this.TM) / SV / this.rootTM;
+			this.d2 = this.d1 - SV * this.rootTM;
 		}
 		
 		public double calTheory(double SV, double SP, double TP)
@@ -99,21 +99,21 @@ namespace TCoreAPI
 		private double calCallTheory(double SV, double SP, double TP)
 		{
 			this.calD1D2Values(SV, SP, TP);
-			this.dtmp1 = this.normal.CDF(this.d1);
-			this.dtmp2 = this.normal.PDF(this.d1);
-			this.dtmp3 = this.ptmp4 * this.normal.CDF(this.d2);
-			this.theory = TP * this.dtmp1 - SP * this.dtmp3;
+			this.cdfD1 = this.normal.CDF(this.d1);
+			this.pdfD1 = this.normal.PDF(this.d1);
+			this.discountedCdfD2 = this.discount * this.normal.CDF(this.d2);
+			this.theory = TP * this.cdfD1 - SP * this.discountedCdfD2;
 			return this.theory;
 		}
 		
 		private double calPutTheory(double SV, double SP, double TP)
 		{
 			this.calD1D2Values(SV, SP, TP);
-			this.dtmp1 = this.normal.CDF(-this.d1);
+			this.cdfD1 = this.normal.CDF(-this.d1);
 			// The normal density is symmetric, so PDF(d1) also serves puts.
-			this.dtmp2 = this.normal.PDF(this.d1);
-			this.dtmp3 = this.ptmp4 * this.normal.CDF(-this.d2);
-			this.theory = -TP * this.dtmp1 + SP * this.dtmp3;
+			this.pdfD1 = this.normal.PDF(this.d1);
+			this.discountedCdfD2 = this.discount * this.normal.CDF(-this.d2);
+			this.theory = -TP * this.cdfD1 + SP * this.discountedCdfD2;
 			return this.theory;
 		}
 		
@@ -132,12 +132,12 @@ namespace TCoreAPI
 		private void calCallAll(double SV, double SP, double TP)
 		{
 			this.calCallTheory(SV, SP, TP);
-			this.delta = this.dtmp1;
-			this.gamma = this.dtmp2 / (TP * SV * this.ptmp5);
-			this.vega = TP * this.ptmp5 * this.dtmp2;
+			this.delta = this.cdfD1;
+			this.gamma = this.pdfD1 / (TP * SV * this.sqrtTM);
+			this.vega = TP * this.sqrtTM * this.pdfD1;
 			// Divided by 365 to give theta per day.
-			this.theta = (-TP * this.dtmp2 * SV / (2.0 * this.ptmp5) - this.Rf * SP * this.dtmp3) / 365.0;
-			this.rho = SP * this.TM * this.dtmp3;
+			this.theta = (-TP * this.pdfD1 * SV / (2.0 * this.sqrtTM) - this.Rf * SP * this.discountedCdfD2) / 365.0;
+			this.rho = SP * this.TM * this.discountedCdfD2;
 			// Example SP 100, TP 105: ivalue 5 and ovalue 0; the put version swaps them.
 			this.ivalue = Math.Max(0.0, TP - SP);
 			this.ovalue = Math.Max(0.0, SP - TP);
@@ -146,11 +146,11 @@ namespace TCoreAPI
 		private void calPutAll(double SV, double SP, double TP)
 		{
 			this.calPutTheory(SV, SP, TP);
-			this.delta = -this.dtmp1;
-			this.gamma = this.dtmp2 / (TP * SV * this.ptmp5);
-			this.vega = TP * this.ptmp5 * this.dtmp2;
-			this.theta = (-TP * this.dtmp2 * SV / (2.0 * this.ptmp5) + this.Rf * SP * this.dtmp3) / 365.0;
-			this.rho = -SP * this.TM * this.dtmp3;
+			this.delta = -this.cdfD1;
+			this.gamma = this.pdfD1 / (TP * SV * this.sqrtTM);
+			this.vega = TP * this.sqrtTM * this.pdfD1;
+			this.theta = (-TP * this.pdfD1 * SV / (2.0 * this.sqrtTM) + this.Rf * SP * this.discountedCdfD2) / 365.0;
+			this.rho = -SP * this.TM * this.discountedCdfD2;
 			this.ivalue = Math.Max(0.0, SP - TP);
 			this.ovalue = Math.Max(0.0, TP - SP);
 		}
@@ -162,17 +162,17 @@ namespace TCoreAPI
 		/// </summary>
 		public double calIV(double SP, double TP, double DEAL)
 		{
-			double num = 0.0;
-			double num2 = 1.0;
+			double low = 0.0;
+			double high = 1.0;
 			double result = -1.0;
-			if (this.calTheory(num, SP, TP) > DEAL)
+			if (this.calTheory(low, SP, TP) > DEAL)
 			{
 				return 0.0;
 			}
-			while (this.calTheory(num2, SP, TP) < DEAL)
+			while (this.calTheory(high, SP, TP) < DEAL)
 			{
-				num2 *= 10.0;
-				if (num2 >= 1000.0)
+				high *= 10.0;
+				if (high >= 1000.0)
 				{
 					return 0.0;
 				}
@@ -180,18 +180,18 @@ namespace TCoreAPI
 			int i;
 			for (i = 1; i <= IceIVTheory.LIMIT; i++)
 			{
-				result = (num + num2) / 2.0;
+				result = (low + high) / 2.0;
 				if (this.calTheory(result, SP, TP) - DEAL > 0.0)
 				{
-					num2 = result;
+					high = result;
 				}
 				else
 				{
-					num = result;
+					low = result;
 				}
 				// Relative width test, e.g. it stops below 0.00002 near 0.2; it cannot pass while
-				// num is still 0.
-				if (this.calTheory(result, SP, TP) - DEAL == 0.0 || Math.Abs(num2 - num) < Math.Abs(num) * IceIVTheory.EPS)
+				// low is still 0.
+				if (this.calTheory(result, SP, TP) - DEAL == 0.0 || Math.Abs(high - low) < Math.Abs(low) * IceIVTheory.EPS)
 				{
 					break;
 				}
