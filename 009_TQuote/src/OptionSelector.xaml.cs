@@ -27,7 +27,7 @@ namespace TQuote
         private string SelectMonth = "";
         private Dictionary<string, string> dict_exchange = new Dictionary<string, string>();
         private Dictionary<string, string> dict_product = new Dictionary<string, string>();
-        private string s_lv1 = "";
+        private string lastTopLevel = "";
 
         public OptionSelector()
         {
@@ -49,7 +49,7 @@ namespace TQuote
             SelectExchange = Func.GetAppCommonProperty("SelectExchange", "").ToString();
             SelectProduct = Func.GetAppCommonProperty("SelectProduct", "").ToString();
             SelectMonth = Func.GetAppCommonProperty("SelectMonth", "").ToString();
-            LoadSelectExchangeProducMonthtHash();
+            LoadSelectExchangeProductMonthHash();
 
         }
 
@@ -58,7 +58,7 @@ namespace TQuote
         /// "key:value,key:value", for example "A:B,C:D" gives A to B and C to D. An entry with no
         /// ':' throws, and the entries after it are not loaded.
         /// </summary>
-        private void LoadSelectExchangeProducMonthtHash()
+        private void LoadSelectExchangeProductMonthHash()
         {
             try
             {
@@ -66,20 +66,20 @@ namespace TQuote
                 string product_hash_str = Func.GetAppCommonProperty("SelectProductMonthHash", "").ToString();
                 if (exchange_hash_str != "")
                 {
-                    string[] strs = exchange_hash_str.Split(',');
-                    for (int i = 0; i < strs.Length; i++)
+                    string[] entries = exchange_hash_str.Split(',');
+                    for (int i = 0; i < entries.Length; i++)
                     {
-                        string[] strs2 = strs[i].Split(':');
-                        dict_exchange[strs2[0]] = strs2[1];
+                        string[] pair = entries[i].Split(':');
+                        dict_exchange[pair[0]] = pair[1];
                     }
                 }
                 if (product_hash_str != "")
                 {
-                    string[] strs = product_hash_str.Split(',');
-                    for (int i = 0; i < strs.Length; i++)
+                    string[] entries = product_hash_str.Split(',');
+                    for (int i = 0; i < entries.Length; i++)
                     {
-                        string[] strs2 = strs[i].Split(':');
-                        dict_product[strs2[0]] = strs2[1];
+                        string[] pair = entries[i].Split(':');
+                        dict_product[pair[0]] = pair[1];
                     }
                 }
             }
@@ -298,7 +298,7 @@ namespace TQuote
         }
 
         /// <summary>
-        /// Writes both maps back in the format LoadSelectExchangeProducMonthtHash reads. A key or
+        /// Writes both maps back in the format LoadSelectExchangeProductMonthHash reads. A key or
         /// value containing ',' or ':' would not read back the same way.
         /// </summary>
         private void SaveSelectExchangeProductMonthHash()
@@ -334,13 +334,13 @@ namespace TQuote
         {
             try
             {
-                string temp = QuoteAPI.GetSymbolClassifications(param1, param2, param3, param4, param5);
+                string classifications = QuoteAPI.GetSymbolClassifications(param1, param2, param3, param4, param5);
 
-                if (temp != "")
+                if (classifications != "")
                 {
                     // Entries are separated by '|' and each one is "tag,text". An entry with no
                     // comma throws at index 1, and the exception is only logged.
-                    if (!temp.StartsWith("TC.O."))
+                    if (!classifications.StartsWith("TC.O."))
                     {
                         if (param2 == "")
                         {
@@ -349,7 +349,7 @@ namespace TQuote
                             combobox_exchange.SelectionChanged -= new SelectionChangedEventHandler(combobox_exchange_SelectionChanged);
                         
                             combobox_exchange.Items.Clear();
-                            string[] split = temp.Split('|');
+                            string[] split = classifications.Split('|');
                             int selected = -1;
                             for (int i = 0; i < split.Length; i++)
                             {
@@ -405,7 +405,7 @@ namespace TQuote
                             combobox_product.SelectionChanged -= new SelectionChangedEventHandler(combobox_product_SelectionChanged);
                        
                             combobox_product.Items.Clear();
-                            string[] split = temp.Split('|');
+                            string[] split = classifications.Split('|');
                             int selected = -1;
                             for (int i = 0; i < split.Length; i++)
                             {
@@ -470,7 +470,7 @@ namespace TQuote
                             combobox_month.SelectionChanged -= new SelectionChangedEventHandler(combobox_month_SelectionChanged);
                        
                             combobox_month.Items.Clear();
-                            string[] split = temp.Split('|');
+                            string[] split = classifications.Split('|');
                             int selected = -1;
                             for (int i = 0; i < split.Length; i++)
                             {
@@ -479,9 +479,6 @@ namespace TQuote
                                 item.Content = split[i].Split(',')[1];
                                 combobox_month.Items.Add(item);
 
-                                ComboBoxItem m_item = new ComboBoxItem();
-                                m_item.Tag = split[i].Split(',')[0];
-                                m_item.Content = split[i].Split(',')[1];
                                 // Selection order for months: SelectMonth, then the month last
                                 // used for this product (dict_product), then DefaultMonth, then
                                 // the first item.
@@ -538,7 +535,7 @@ namespace TQuote
                             // Each entry at this level, for example a call and a put side, is
                             // loaded into the same strike collections by recursion with the entry
                             // as param5.
-                            string[] split = temp.Split('|');
+                            string[] split = classifications.Split('|');
                             for (int i = 0; i < split.Length; i++)
                             {
                                 string symbol = split[i].Split(',')[0];
@@ -552,7 +549,7 @@ namespace TQuote
                         // Option symbols end in the strike, so the text after the last '.' is
                         // parsed as a decimal. For example "X.C.18000" gives 18000. A strike
                         // already seen from another side is not added again.
-                        string[] split = temp.Split('|');
+                        string[] split = classifications.Split('|');
                         for (int i = 0; i < split.Length; i++)
                         {
                             string symbol = split[i].Split(',')[0];
@@ -571,15 +568,15 @@ namespace TQuote
                                     // Each strike gets both a call and a put row. The opposite leg
                                     // is derived by swapping ".C." and ".P." in the symbol, even
                                     // when only one side was listed.
-                                    string temp_symbol = symbol.Replace(".P.", ".C.");
-                                    OptionData data = new OptionData(temp_symbol, price);
+                                    string callSymbol = symbol.Replace(".P.", ".C.");
+                                    OptionData data = new OptionData(callSymbol, price);
                                     Common.dict_optionDatas_call[price] = data;
                                     Common.optionDatasCall.Add(data);
                                 }
                                 if (!Common.dict_optionDatas_put.ContainsKey(price))
                                 {
-                                    string temp_symbol = symbol.Replace(".C.", ".P.");
-                                    OptionData data = new OptionData(temp_symbol, price);
+                                    string putSymbol = symbol.Replace(".C.", ".P.");
+                                    OptionData data = new OptionData(putSymbol, price);
                                     Common.dict_optionDatas_put[price] = data;
                                     Common.optionDatasPut.Add(data);
                                 }
@@ -589,16 +586,16 @@ namespace TQuote
                             // is queued while TQuoteUC.QuoteAPI is null.
                             if (!Common.list_sub_symbols.Contains(symbol))
                             {
-                                string temp_sym = symbol.Replace(".C.", ".P.");
-                                if (!Common.list_sub_symbols.Contains(temp_sym) && TQuoteUC.QuoteAPI != null)
+                                string putSymbol = symbol.Replace(".C.", ".P.");
+                                if (!Common.list_sub_symbols.Contains(putSymbol) && TQuoteUC.QuoteAPI != null)
                                 {
-                                    Common.list_sub_symbols.Add(temp_sym);
+                                    Common.list_sub_symbols.Add(putSymbol);
                                 }
 
-                                string temp_sym1 = symbol.Replace(".P.", ".C.");
-                                if (!Common.list_sub_symbols.Contains(temp_sym1) && TQuoteUC.QuoteAPI != null)
+                                string callSymbol = symbol.Replace(".P.", ".C.");
+                                if (!Common.list_sub_symbols.Contains(callSymbol) && TQuoteUC.QuoteAPI != null)
                                 {
-                                    Common.list_sub_symbols.Add(temp_sym1);
+                                    Common.list_sub_symbols.Add(callSymbol);
                                 }
                             }
                         }
@@ -632,8 +629,8 @@ namespace TQuote
 
                         // "1" sorts all three grids ascending and "2" sorts them descending. Any
                         // other value leaves the views' existing sort unchanged.
-                        string value2 = Func.GetAppCommonProperty("StrikePriceSortType", "1").ToString();
-                        if (value2 == "1")
+                        string sortType = Func.GetAppCommonProperty("StrikePriceSortType", "1").ToString();
+                        if (sortType == "1")
                         {
                             TQuoteUC.view1.SortDescriptions.Clear();
                             TQuoteUC.view1.SortDescriptions.Add(new SortDescription("Price", ListSortDirection.Ascending));
@@ -642,7 +639,7 @@ namespace TQuote
                             TQuoteUC.view3.SortDescriptions.Clear();
                             TQuoteUC.view3.SortDescriptions.Add(new SortDescription("StrikePrice", ListSortDirection.Ascending));
                         }
-                        else if (value2 == "2")
+                        else if (sortType == "2")
                         {
                             TQuoteUC.view1.SortDescriptions.Clear();
                             TQuoteUC.view1.SortDescriptions.Add(new SortDescription("Price", ListSortDirection.Descending));
@@ -662,9 +659,9 @@ namespace TQuote
 
        
         /// <summary>
-        /// Rebuilds the selectors only when the top-level list for tag0 has changed. s_lv1 holds
-        /// the last list seen, so repeated notifications with the same content do nothing. Nothing
-        /// happens when DefaultKey is empty.
+        /// Rebuilds the selectors only when the top-level list for tag0 has changed. lastTopLevel
+        /// holds the last list seen, so repeated notifications with the same content do nothing.
+        /// Nothing happens when DefaultKey is empty.
         /// </summary>
         private void QuoteAPI_OnSymbolClassificationsUpdate()
         {
@@ -678,10 +675,10 @@ namespace TQuote
                         string tag0 = "";
                         if (split.Length > 0)
                             tag0 = split[0];
-                        string temp = QuoteAPI.GetSymbolClassifications(tag0, "", "", "", "");
-                        if (s_lv1 == temp)
+                        string classifications = QuoteAPI.GetSymbolClassifications(tag0, "", "", "", "");
+                        if (lastTopLevel == classifications)
                             return;
-                        s_lv1 = temp;
+                        lastTopLevel = classifications;
                         // All three handlers are detached and the boxes are emptied, so GetData
                         // starts again from the first open level. Selections are restored from the
                         // remembered values.
