@@ -144,7 +144,7 @@ namespace TQuote.Converter
             {
                 // Here status is a signed value rather than a state code. Any negative is green,
                 // and zero or above, including zero, is red.
-                if ((int)status < 0)
+                if (status < 0)
                     return Brushes.Green;
                 else return Brushes.Red;
             }
@@ -155,13 +155,13 @@ namespace TQuote.Converter
                 LinearGradientBrush myGradient = new LinearGradientBrush();
                 myGradient.StartPoint = new Point(0, 0);
                 myGradient.EndPoint = new Point(0, 1);
-                SolidColorBrush ret1 = Func.GetResource("OptionTrader.TargetQuote.Background1") as SolidColorBrush;
-                SolidColorBrush ret2 = Func.GetResource("OptionTrader.TargetQuote.Background2") as SolidColorBrush;
+                SolidColorBrush background1 = Func.GetResource("OptionTrader.TargetQuote.Background1") as SolidColorBrush;
+                SolidColorBrush background2 = Func.GetResource("OptionTrader.TargetQuote.Background2") as SolidColorBrush;
                 // The first stop at offset 0.5 makes the top half a solid Background1, which then
-                // blends into Background2 at the bottom. If either resource is missing, ret1 or
-                // ret2 is null and .Color throws NullReferenceException.
-                myGradient.GradientStops.Add(new GradientStop(ret1.Color, 0.5));
-                myGradient.GradientStops.Add(new GradientStop(ret2.Color, 1.0));
+                // blends into Background2 at the bottom. If either resource is missing, background1
+                // or background2 is null and .Color throws NullReferenceException.
+                myGradient.GradientStops.Add(new GradientStop(background1.Color, 0.5));
+                myGradient.GradientStops.Add(new GradientStop(background2.Color, 1.0));
                 // Only the two limit states replace the gradient with a solid brush. Every other
                 // status keeps the gradient.
                 if (status == 0)
