@@ -349,7 +349,7 @@ namespace I4Framework
         /// <summary>Queues the call at the priority on the dispatcher of each receiver that has one, and returns.</summary>
         public static void SendMessage(object sender, MessageType type, object data, DispatcherPriority priority, string group)
         {
-            Send(sender, type, data, group, (object)priority);
+            Send(sender, type, data, group, priority);
         }
 
         private static void Send(object sender, MessageType type, object data, string group, object priority)
