@@ -1026,9 +1026,9 @@ namespace TCoreAPI
                 {
                     // The scaled price is multiplied by Numerator. ConvertToTrade divides by the
                     // same Numerator, so a display and trade round trip uses the same factor.
-                    var temp = (((double)price) / 10000000000) * Numerator;
+                    var scaledPrice = (((double)price) / 10000000000) * Numerator;
 
-                    string str = temp.ToString();
+                    string str = scaledPrice.ToString();
 
                     // This compares the raw Denominator string, not the parsed value. A fractional
                     // display happens only when that string is not exactly "1".
@@ -1036,20 +1036,20 @@ namespace TCoreAPI
                     {
                         if (digit == -1)
                         {
-                            ret = temp.ToString();
+                            ret = scaledPrice.ToString();
                             return ret;
                         }
                         else if (digit == 0) //無條件捨去
                         {
                             // With zero decimals the value is floored, not rounded. For example,
                             // 99.9 shows as "99".
-                            tempDouble = Math.Floor(temp);
+                            tempDouble = Math.Floor(scaledPrice);
                             ret = tempDouble.ToString();
                             return ret;
                         }
                         else //四捨五入至小數位數
                         {
-                            tempDouble = Math.Round(temp, digit, MidpointRounding.AwayFromZero);
+                            tempDouble = Math.Round(scaledPrice, digit, MidpointRounding.AwayFromZero);
                             ret = tempDouble.ToString();
                             return ret;
                         }
@@ -1220,9 +1220,9 @@ namespace TCoreAPI
                 double tempDouble;
                 if (Numerator != 1 || Denominator != 1)
                 {
-                    var temp = (((double)price) / 10000000000) * Numerator;
+                    var scaledPrice = (((double)price) / 10000000000) * Numerator;
 
-                    string str = temp.ToString();
+                    string str = scaledPrice.ToString();
 
                     if (info.Denominator == "1")
                     {
@@ -1230,12 +1230,12 @@ namespace TCoreAPI
                         {
                             if (digit == -1)
                             {
-                                ret = temp.ToString();
+                                ret = scaledPrice.ToString();
                                 return ret;
                             }
                             else if (digit == 0) //無條件捨去
                             {
-                                tempDouble = Math.Floor(temp);
+                                tempDouble = Math.Floor(scaledPrice);
                                 ret = tempDouble.ToString();
                                 return ret;
                             }
@@ -1245,13 +1245,13 @@ namespace TCoreAPI
                                 // place. For example, Numerator "100" with a digit count of 4
                                 // formats as "f2".
                                 int thisLegth = info.Numerator.Length - 1;
-                                ret = temp.ToString("f" + (digit - thisLegth));
+                                ret = scaledPrice.ToString("f" + (digit - thisLegth));
                                 return ret;
                             }
                         }
                         else
                         {
-                            ret = temp.ToString();
+                            ret = scaledPrice.ToString();
                             return ret;
                         }
                     }
@@ -1453,10 +1453,10 @@ namespace TCoreAPI
             List<string> arr = new List<string>();
             try
             {
-                string temp = ConnectChecker.QuoteAPI.SymbolLookup(LookupType, Keyword);
-                if (!string.IsNullOrEmpty(temp))
+                string reply = ConnectChecker.QuoteAPI.SymbolLookup(LookupType, Keyword);
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    arr.AddRange(temp.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
+                    arr.AddRange(reply.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
                 }
             }
             catch (Exception e)
@@ -1728,17 +1728,17 @@ namespace TCoreAPI
             try
             {
 
-                string temp = "";
+                string errorText = "";
 
                 if (ErrorCode < 0 && ErrorCode != -777) //需為 負數, -777 則為交易逾時或無法處理
                 {
-                    temp = GetErrorCodeString(ErrorCode.ToString());
+                    errorText = GetErrorCodeString(ErrorCode.ToString());
                 }
 
-                if (temp != "")
+                if (errorText != "")
                 {
-                    temp = temp + "(" + ErrorCode + ")";
-                    retString = temp;
+                    errorText = errorText + "(" + ErrorCode + ")";
+                    retString = errorText;
                 }
                 else
                 {
