@@ -322,12 +322,12 @@ namespace TCoreAPI
                         string[] timeRange = info.TradableTime.Split(new char[] { ';' });
                         foreach (string range in timeRange)
                         {
-                            string[] tempArr = range.Split(new char[] { '~' });
-                            if (tempArr.Length > 1)
+                            string[] bounds = range.Split(new char[] { '~' });
+                            if (bounds.Length > 1)
                             {
-                                DateTime a = DateTime.ParseExact(tempArr[0], "HH:mm", CultureInfo.InvariantCulture);
-                                DateTime b = DateTime.ParseExact(tempArr[1], "HH:mm", CultureInfo.InvariantCulture);
-                                TimeSpan ts = b - a;
+                                DateTime start = DateTime.ParseExact(bounds[0], "HH:mm", CultureInfo.InvariantCulture);
+                                DateTime end = DateTime.ParseExact(bounds[1], "HH:mm", CultureInfo.InvariantCulture);
+                                TimeSpan ts = end - start;
                                 if (ts < TimeSpan.Zero)
                                 {
                                     ts = ts.Add(TimeSpan.FromDays(1));
