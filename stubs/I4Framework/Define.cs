@@ -5,13 +5,13 @@
 // MessageType names that share one value, because a sender and its receiver name the same message
 // differently (the receiver compares MsgType, so with different values the message would be dropped):
 //   Request = Response = Notify = ReplyMessage = EVENT:
-//     "UpdateAlertStatus" is sent as Response (005 Window2) and accepted as Notify (006 UserControl6),
-//     Request (006 UserControl7) and ReplyMessage (006 UserControl3); "PlaceOrder" is sent as Request
-//     (006 UserControl6) and accepted as EVENT (005 Window1); "AlertSetting" is accepted as Request
-//     (005 Window2).
-//   Query = Group: "RequestAlertStatus" is sent as Query (006 UserControl6) and accepted as Group (005 Window2).
-// 004 UserControl4 names (MessageType)5 "broadcast", hence Broadcast = 5.
-// LogStatus: 004 UserControl4 logs errors as (LogStatus)0 and information as (LogStatus)4; every other
+//     "UpdateAlertStatus" is sent as Response (PopupOrder Window2) and accepted as Notify (Quote UserControl6),
+//     Request (Quote UserControl7) and ReplyMessage (Quote UserControl3); "PlaceOrder" is sent as Request
+//     (Quote UserControl6) and accepted as EVENT (PopupOrder Window1); "AlertSetting" is accepted as Request
+//     (PopupOrder Window2).
+//   Query = Group: "RequestAlertStatus" is sent as Query (Quote UserControl6) and accepted as Group (PopupOrder Window2).
+// Order UserControl4 names (MessageType)5 "broadcast", hence Broadcast = 5.
+// LogStatus: Order UserControl4 logs errors as (LogStatus)0 and information as (LogStatus)4; every other
 // spelling has a value of its own, so the log shows the level as the caller wrote it.
 namespace I4Framework.Define
 {
@@ -96,8 +96,8 @@ namespace I4Framework.Define
     }
 
     /// <summary>
-    /// OnAccountUpdate data types: 1 accounts and 31 account groups (002 QMService); positions are 6, the
-    /// type 004 queries them with.
+    /// OnAccountUpdate data types: 1 accounts and 31 account groups (Service QMService); positions are 6, the
+    /// type Order queries them with.
     /// </summary>
     public enum ACCOUNT_DATA_TYPE
     {
@@ -106,7 +106,7 @@ namespace I4Framework.Define
         ACCOUNT_DATA_TYPE_ACCOUNTGROUP = 31,
     }
 
-    /// <summary>Trade alert kinds, actions (1 add, 2 change, 3 delete as 001 TradeAccount writes them) and sides.</summary>
+    /// <summary>Trade alert kinds, actions (1 add, 2 change, 3 delete as APPManager TradeAccount writes them) and sides.</summary>
     public enum TRADE_ALERT
     {
         GUI_Normal = 0,
@@ -117,13 +117,13 @@ namespace I4Framework.Define
         Side_All = 0,
     }
 
-    /// <summary>Dialog types, passed as the int type of 001's DialogWindow: 6 is "stopping the running program".</summary>
+    /// <summary>Dialog types, passed as the int type of APPManager's DialogWindow: 6 is "stopping the running program".</summary>
     public static class POPUP_TYPE
     {
         public const int STOP_EXISTING_PROCESS = 6;
     }
 
-    /// <summary>Pages of 001's MainContent.ShowPage(int): 1 is the app store.</summary>
+    /// <summary>Pages of APPManager's MainContent.ShowPage(int): 1 is the app store.</summary>
     public static class TabPage
     {
         public const int GOAPPSTORE = 1;

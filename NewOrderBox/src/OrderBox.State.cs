@@ -146,7 +146,7 @@ namespace NewOrderBox
         }
 
         /// <summary>
-        /// The position window (004) passes the price as a number.
+        /// The position window (Order) passes the price as a number.
         /// </summary>
         public OrderBox(int type, string account, string brokerid, string symbol, int qty, int side, string underlying, List<string> list_account, int OrderTypes, double Price)
             : this(type, account, brokerid, symbol, qty, side, underlying, list_account, OrderTypes, Price.ToString())

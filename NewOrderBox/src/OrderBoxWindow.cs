@@ -7,7 +7,7 @@ namespace NewOrderBox
     /// <summary>
     /// The window an OrderBox is shown in. MutilControl shows it modeless and keeps it in its list;
     /// once closed it leaves that list, so the next ShowOrderBox opens a new window. A caller that
-    /// keeps one window and shows it with ShowDialog again and again (004) gets it hidden instead
+    /// keeps one window and shows it with ShowDialog again and again (Order) gets it hidden instead
     /// of closed.
     /// </summary>
     public class OrderBoxWindow : Window
