@@ -794,7 +794,7 @@ namespace APPManager
                      result = Func.GetResource("APPM.k706", "Submit fail").ToString()  + Environment.NewLine + result;
                      // upload_result_ok is shared by both uploads of one submit; a failure of the
                      // .txt upload stays false, so the later .7z message shows the failure text
-                     // even if the archive succeeded.
+                     // even if the archive succeeded. A retry sets it true again before it resends.
                      upload_result_ok = false;
                      upload_error_msg = result;
                  }
@@ -877,6 +877,7 @@ namespace APPManager
                      }
                      Thread thread = new Thread(new ThreadStart(delegate()
                      {
+                         upload_result_ok = true;
                          UploadFile(url, file, showMsg);                    
                      }));
                      thread.SetApartmentState(System.Threading.ApartmentState.MTA);
