@@ -57,6 +57,7 @@ namespace APPManager.Download
         public string cate;
         public bool isExternalApp;
         public static bool cancelDownload = false;
+        private bool isCancelled = false;       //this window's own cancel, which no other window resets
 
         public string sid;                      //SERVICEID
 
@@ -81,8 +82,8 @@ namespace APPManager.Download
                 "[DownloadingApp] appid="+ appid +" appname=" + appname + " oldVersion=" + oldVersion
             });
 
-            // The flag is static, so creating any new window clears a cancel requested by another
-            // window still running.
+            // The flag is static, so creating any new window clears it for every window; the
+            // steps of this class read isCancelled instead, and only AppBinary reads this flag.
             cancelDownload = false;
 
             appId = appid;
@@ -176,8 +177,9 @@ namespace APPManager.Download
         }
 
         /// <summary>
-        /// Aborts each stage that exists and closes the window. The static flag also stops the
-        /// backup and restore steps, and "CancelUpdateAll" is broadcast to other listeners.
+        /// Aborts each stage that exists and closes the window. isCancelled also stops this
+        /// window's backup, download and restore steps, and "CancelUpdateAll" is broadcast to other
+        /// listeners.
         /// </summary>
         public bool CancelDownloadApp()
         {
@@ -188,6 +190,7 @@ namespace APPManager.Download
             try
             {
                 cancelDownload = true;
+                isCancelled = true;
                 Func.SendMessage(this, I4Framework.Define.MessageType.CustomMessage, null, "CancelUpdateAll");
 
                 if (this.appInfo != null && this.appInfo.webReq != null)
@@ -307,7 +310,7 @@ namespace APPManager.Download
                     // so a first install has nothing to back up. An existing .bak.zip is never
                     // overwritten, so the first backup stays the one restored even if a later
                     // update runs.
-                    if (appBinaryEncoding != null && !DownloadingApp.cancelDownload && !File.Exists(appInstallPath.TrimEnd('\\') + ".bak.zip"))
+                    if (appBinaryEncoding != null && !isCancelled && !File.Exists(appInstallPath.TrimEnd('\\') + ".bak.zip"))
                     {
                         Trace.WriteLine("-------開始備份App " + appInstallPath.TrimEnd('\\') + ".bak.zip " + DateTime.Now.ToString("HH:mm:ss"));
 
@@ -324,7 +327,7 @@ namespace APPManager.Download
 
                     // Cancel may arrive while the backup is being compressed. Checking again here
                     // keeps a cancelled update from starting the binary download.
-                    if (DownloadingApp.cancelDownload == true)
+                    if (isCancelled == true)
                         return;
 
                     /*從Server下載主程式*/
@@ -354,7 +357,7 @@ namespace APPManager.Download
                                 // A cancel never restores the backup; the folder is left as the
                                 // aborted download left it, and only the end-of-update dialog and
                                 // close still run.
-                                if (DownloadingApp.cancelDownload == false)
+                                if (isCancelled == false)
                                 {
                                     FileInfo info = new FileInfo(appInstallPath.TrimEnd('\\') + ".bak.zip");
 
@@ -484,7 +487,7 @@ namespace APPManager.Download
                     // while the backup is made or the thread is started.
                     try
                     {
-                        if (DownloadingApp.cancelDownload == false)
+                        if (isCancelled == false)
                         {
                             FileInfo info = new FileInfo(appInstallPath.TrimEnd('\\') + ".bak.zip");
 
@@ -592,7 +595,7 @@ namespace APPManager.Download
         {
             try
             {
-                if (DownloadingApp.cancelDownload == false)
+                if (isCancelled == false)
                 {
                     FileInfo info = new FileInfo(appInstallPath.TrimEnd('\\') + ".bak.zip");
 
