@@ -479,7 +479,7 @@ namespace APPManager
                     foreach (var obj in m_notifyIcon.ContextMenuStrip.Items)
                     {
                         tsi = obj as System.Windows.Forms.ToolStripMenuItem;
-                        if (tsi.Tag != null)
+                        if (tsi != null && tsi.Tag != null)
                         {
                             if (tsi.Tag.ToString() != "unlock" && tsi.Tag.ToString() != "close")
                             {
@@ -521,7 +521,7 @@ namespace APPManager
                     foreach (var obj in m_notifyIcon.ContextMenuStrip.Items)
                     {
                         tsi = obj as System.Windows.Forms.ToolStripMenuItem;
-                        if (tsi.Tag != null)
+                        if (tsi != null && tsi.Tag != null)
                         {
                             if (tsi.Tag.ToString() == "unlock")
                             {
