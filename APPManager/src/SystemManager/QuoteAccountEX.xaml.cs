@@ -303,16 +303,16 @@ namespace APPManager.SystemManager
 
                             dict_greeks_id[greeksid] = brokername;
 
-                            // Every Greeks entry shares the single "Greeks_ICE" row; each pass
-                            // overwrites its greeks ID and broker, so the last entry wins.
+                            // Each broker has its own "Greeks_" plus broker name row, like its
+                            // group; a later entry for the same broker overwrites its greeks ID.
                             QuoteListItemEX quoteitem = null;
-                            if (dict_quoteListItem.ContainsKey("Greeks_ICE"))
-                                quoteitem = dict_quoteListItem["Greeks_ICE"];
+                            if (dict_quoteListItem.ContainsKey("Greeks_" + brokername))
+                                quoteitem = dict_quoteListItem["Greeks_" + brokername];
 
                             if (quoteitem == null)
                             {
                                 quoteitem = new QuoteListItemEX();
-                                quoteitem.quoteid = "Greeks_ICE";
+                                quoteitem.quoteid = "Greeks_" + brokername;
                                 dict_quoteListItem[quoteitem.quoteid] = quoteitem;
                             }
                             quoteitem.greeksID = greeksid;
