@@ -1554,12 +1554,17 @@ namespace Order
                     var tmpString = Func.GetResource("CancelOrder.k" + ret, "").ToString();
                     if (tmpString != "")
                     {
-                        TCoreAPI.DialogWindow alertWindow = new TCoreAPI.DialogWindow(false);
-                        alertWindow.Owner = Application.Current.MainWindow;
-                        alertWindow.txtBlock1.Text = tmpString;
-                        alertWindow.btn_no.Visibility = Visibility.Collapsed;
-                        alertWindow.btn_ok.Margin = new Thickness(0);
-                        alertWindow.ShowDialog();
+                        // Cancel-all calls this from worker threads, so the dialog is made on the
+                        // UI thread.
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
+                        {
+                            TCoreAPI.DialogWindow alertWindow = new TCoreAPI.DialogWindow(false);
+                            alertWindow.Owner = Application.Current.MainWindow;
+                            alertWindow.txtBlock1.Text = tmpString;
+                            alertWindow.btn_no.Visibility = Visibility.Collapsed;
+                            alertWindow.btn_ok.Margin = new Thickness(0);
+                            alertWindow.ShowDialog();
+                        }));
                     }
                 }
             }
