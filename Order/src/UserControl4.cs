@@ -3428,11 +3428,15 @@ namespace Order
                     {
                         Func.SystemLogger(LogInfo, this, new string[] { pdata.Symbol + " 平倉支援單別找不到 OrderTypeMatrix=" + orderTypeMatrix });
                         string symbolName = TCoreAPI.Util.GetSymbolName(pdata.Symbol);
-                        DialogWindow window = new DialogWindow(6, true, "", "") {
-                            Owner = Prop.MainWindow
-                        };
-                        window.text1.Text = Func.GetResource("CloseAllPosition.k11", "Order type not support").ToString() + Environment.NewLine + "(" + symbolName + ")";
-                        window.ShowDialog();
+                        // Close-all runs this on worker threads, so the dialog is made on the UI
+                        // thread.
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart) delegate {
+                            DialogWindow window = new DialogWindow(6, true, "", "") {
+                                Owner = Prop.MainWindow
+                            };
+                            window.text1.Text = Func.GetResource("CloseAllPosition.k11", "Order type not support").ToString() + Environment.NewLine + "(" + symbolName + ")";
+                            window.ShowDialog();
+                        });
                         return;
                     }
                 }
@@ -3642,11 +3646,15 @@ namespace Order
                             string symbolName = TCoreAPI.Util.GetSymbolName(order.Symbol);
                             string errorMessage = TCoreAPI.Util.GetNewOrderErrorMsg(result);
                             Func.SystemLogger(LogInfo, this, new string[] { "[New Order] error message = " + errorMessage + " symbol = " + order.Symbol });
-                            DialogWindow window = new DialogWindow(6, true, "", "") {
-                                Owner = Prop.MainWindow
-                            };
-                            window.text1.Text = errorMessage + Environment.NewLine + "(" + symbolName + ")";
-                            window.ShowDialog();
+                            // Close-all runs this on worker threads, so the dialog is made on the
+                            // UI thread.
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart) delegate {
+                                DialogWindow window = new DialogWindow(6, true, "", "") {
+                                    Owner = Prop.MainWindow
+                                };
+                                window.text1.Text = errorMessage + Environment.NewLine + "(" + symbolName + ")";
+                                window.ShowDialog();
+                            });
                         }
                     }
                     order.PositionEffect = 11;
@@ -3684,11 +3692,13 @@ namespace Order
                             string symbolName = TCoreAPI.Util.GetSymbolName(order.Symbol);
                             string errorMessage = TCoreAPI.Util.GetNewOrderErrorMsg(result);
                             Func.SystemLogger(LogInfo, this, new string[] { "[New Order] error message = " + errorMessage + " symbol = " + order.Symbol });
-                            DialogWindow window = new DialogWindow(6, true, "", "") {
-                                Owner = Prop.MainWindow
-                            };
-                            window.text1.Text = errorMessage + Environment.NewLine + "(" + symbolName + ")";
-                            window.ShowDialog();
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart) delegate {
+                                DialogWindow window = new DialogWindow(6, true, "", "") {
+                                    Owner = Prop.MainWindow
+                                };
+                                window.text1.Text = errorMessage + Environment.NewLine + "(" + symbolName + ")";
+                                window.ShowDialog();
+                            });
                         }
                     }
                 }
@@ -3729,11 +3739,13 @@ namespace Order
                             string symbolName = TCoreAPI.Util.GetSymbolName(order.Symbol);
                             string errorMessage = TCoreAPI.Util.GetNewOrderErrorMsg(result);
                             Func.SystemLogger(LogInfo, this, new string[] { "[New Order] error message = " + errorMessage + " symbol = " + order.Symbol });
-                            DialogWindow window = new DialogWindow(6, true, "", "") {
-                                Owner = Prop.MainWindow
-                            };
-                            window.text1.Text = errorMessage + Environment.NewLine + "(" + symbolName + ")";
-                            window.ShowDialog();
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart) delegate {
+                                DialogWindow window = new DialogWindow(6, true, "", "") {
+                                    Owner = Prop.MainWindow
+                                };
+                                window.text1.Text = errorMessage + Environment.NewLine + "(" + symbolName + ")";
+                                window.ShowDialog();
+                            });
                         }
                     }
                 }
@@ -3839,11 +3851,15 @@ namespace Order
                             string symbolName = TCoreAPI.Util.GetSymbolName(order.Symbol);
                             string errorMessage = TCoreAPI.Util.GetNewOrderErrorMsg(result);
                             Func.SystemLogger(LogInfo, this, new string[] { "[New Order] error message = " + errorMessage + " symbol = " + order.Symbol });
-                            DialogWindow window = new DialogWindow(6, true, "", "") {
-                                Owner = Prop.MainWindow
-                            };
-                            window.text1.Text = errorMessage + Environment.NewLine + "(" + symbolName + ")";
-                            window.ShowDialog();
+                            // Close-all runs this on worker threads, so the dialog is made on the
+                            // UI thread.
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart) delegate {
+                                DialogWindow window = new DialogWindow(6, true, "", "") {
+                                    Owner = Prop.MainWindow
+                                };
+                                window.text1.Text = errorMessage + Environment.NewLine + "(" + symbolName + ")";
+                                window.ShowDialog();
+                            });
                         }
                     }
                 }
