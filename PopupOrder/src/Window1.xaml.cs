@@ -489,6 +489,10 @@ namespace PopupOrder
 
             var account = this.accountMap[this.AccountComboBox.SelectedIndex];
 
+            // An empty or unreadable price or quantity sends nothing either.
+            if (!double.TryParse(this.PriceBox.Text, out double price) || !Int32.TryParse(this.QtyBox.Text, out Int32 qty))
+                return;
+
             if (this.nSecurityType == 1)
             {
                 var nop = new NOPStock();
@@ -498,8 +502,8 @@ namespace PopupOrder
                 nop.Account = account.Account;
                 // The price box value is scaled by 10^10 and rounded, e.g. 12.345 becomes
                 // "123450000000".
-                nop.Price = ((Int64)Math.Round(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
-                nop.OrderQty = Convert.ToInt32(this.QtyBox.Text);
+                nop.Price = ((Int64)Math.Round(price * factor)).ToString();
+                nop.OrderQty = qty;
                 if ((bool)this.RadioBuy.IsChecked)
                 {
                     nop.Side = 1;
@@ -535,8 +539,8 @@ namespace PopupOrder
                 nop.BrokerID = account.BrokerID;
                 nop.Account = account.Account;
                 nop.Month = objects[2];
-                nop.Price = ((Int64)Math.Round(Convert.ToDouble(this.PriceBox.Text) * factor)).ToString();
-                nop.OrderQty = Convert.ToInt32(this.QtyBox.Text);
+                nop.Price = ((Int64)Math.Round(price * factor)).ToString();
+                nop.OrderQty = qty;
                 if ((bool)this.RadioBuy.IsChecked)
                 {
                     nop.Side = 1;
