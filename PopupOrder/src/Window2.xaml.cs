@@ -563,7 +563,8 @@ namespace PopupOrder
         /// <summary>
         /// Replaces the alert for the current security. The grid row's settings are copied into the
         /// stored alert, any server alert it had is removed, and a new one is registered under a
-        /// fresh key. On failure the stored alert is restored from a full backup.
+        /// fresh key. If the server rejects it, the stored alert gets its settings back from a full
+        /// backup, without the server alert that was removed.
         /// </summary>
         private void AddButton_Click(object sender, RoutedEventArgs e)
         {
@@ -599,7 +600,7 @@ namespace PopupOrder
                 //back up previous setting
                 AlertData temp = new AlertData();
                 // CopyAll keeps the AlertID and Status too, which Copy does not overwrite. That
-                // lets a failed add put back the exact previous state.
+                // lets a failed add put back the previous state, less a server alert removed below.
                 temp.CopyAll(objAlert);
 
                 objAlert.Copy(_AlertData[0]);
@@ -639,9 +640,16 @@ namespace PopupOrder
                 }
                 else
                 {
-                    // The old server alert has already been deleted above. Restoring the backup
-                    // brings back its settings and AlertID, not its registration.
+                    // A rejected add releases its key. The old server alert has already been
+                    // deleted above, so the backup brings back its settings but not its
+                    // registration: its AlertID is cleared and it stays deactivated.
+                    objAlgoCompute.DelAlgoCompute(objAlert.AlertID);
                     objAlert.CopyAll(temp);
+                    if (objAlert.AlertID != string.Empty)
+                    {
+                        objAlert.AlertID = string.Empty;
+                        objAlert.Status = (int)AlertData.AlertStatus.Deactivated;
+                    }
 
                     ShowLabel1(SettingStatus.AddFail, true);
                 }
