@@ -608,11 +608,13 @@ namespace TQuote
 
                         // Subscriptions start only on the pass whose param5 is "CALL". At that
                         // point list_sub_symbols holds the legs of every strike loaded so far. The
-                        // subscribe calls run on a separate thread, off the dispatcher.
+                        // subscribe calls run on a separate thread, off the dispatcher, over a copy
+                        // taken here, as later passes and selections change the list.
                         if (param5.ToUpper() == "CALL")
                         {
+                            string[] sub_symbols = Common.list_sub_symbols.ToArray();
                             new Thread(new ThreadStart(delegate() { 
-                                foreach(string symbol in Common.list_sub_symbols)
+                                foreach(string symbol in sub_symbols)
                                 {
                                     Quote.SubSymbol(TQuoteUC.QuoteAPI, 1, symbol);
                                     Quote.SubGreeks(TQuoteUC.QuoteAPI, symbol,"");
