@@ -179,7 +179,21 @@ namespace TickDownloader
                 }
             }
             catch (Exception)
-            {}
+            {
+                // A failed compression or extraction raises no finished event, so ZIPFinished runs
+                // here as for a cancel (OK enabled, temp folder put back, no success message), and
+                // the failure is shown unless the user cancelled.
+                bool cancelled = this.abort;
+                this.abort = true;
+                ZIPFinished(this, EventArgs.Empty);
+                if (!cancelled)
+                {
+                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                    {
+                        MessageBox.Show(string.Format("发生例外错误 发生点:{0}，请稍后再试", "-1011"), "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }));
+                }
+            }
         }
 
         private Thread thread;
