@@ -865,27 +865,26 @@ namespace NewOrderBox
                             this.symbolData.Mid = midO;
 
 
-                            // For options, the depth ladder is only filled along with the one-time
-                            // price pre-fill, not on every quote.
+                            // The depth ladder is refreshed on every quote, as for stocks and futures.
+                            fiveData.Bid1 = StrBid1O;
+                            fiveData.Bid2 = StrBid2O;
+                            fiveData.Bid3 = StrBid3O;
+                            fiveData.Bid4 = StrBid4O;
+                            fiveData.Ask1 = StrAsk1O;
+                            fiveData.Ask2 = StrAsk2O;
+                            fiveData.Ask3 = StrAsk3O;
+                            fiveData.Ask4 = StrAsk4O;
+                            fiveData.BidVolume1 = Bidqty1O;
+                            fiveData.BidVolume2 = Bidqty2O;
+                            fiveData.BidVolume3 = Bidqty3O;
+                            fiveData.BidVolume4 = Bidqty4O;
+                            fiveData.AskVolume1 = Askqty1O;
+                            fiveData.AskVolume2 = Askqty2O;
+                            fiveData.AskVolume3 = Askqty3O;
+                            fiveData.AskVolume4 = Askqty4O;
+
                             if (needSetPrice)
                             {
-                                fiveData.Bid1 = StrBid1O;
-                                fiveData.Bid2 = StrBid2O;
-                                fiveData.Bid3 = StrBid3O;
-                                fiveData.Bid4 = StrBid4O;
-                                fiveData.Ask1 = StrAsk1O;
-                                fiveData.Ask2 = StrAsk2O;
-                                fiveData.Ask3 = StrAsk3O;
-                                fiveData.Ask4 = StrAsk4O;
-                                fiveData.BidVolume1 = Bidqty1O;
-                                fiveData.BidVolume2 = Bidqty2O;
-                                fiveData.BidVolume3 = Bidqty3O;
-                                fiveData.BidVolume4 = Bidqty4O;
-                                fiveData.AskVolume1 = Askqty1O;
-                                fiveData.AskVolume2 = Askqty2O;
-                                fiveData.AskVolume3 = Askqty3O;
-                                fiveData.AskVolume4 = Askqty4O;
-
                                 needSetPrice = false;
                                 //處理限價單
                                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(delegate ()
