@@ -418,6 +418,8 @@ namespace NewOrderBox
                 {
                     m_list_account = list_account;
                 }
+                // The disclose quantity starts at 1 unless the sliced settings give one.
+                intUpDown_disclose.Value = 1;
                 SlicedSetting(brokerid, account, symbol);
                 IcebergSetting(brokerid, account, symbol);
                 ClearFiveData();
@@ -536,7 +538,6 @@ namespace NewOrderBox
                 intUpDown_stopLoss.IsEnabled = false;
                 intUpDown_stopLoss.Value = 0;
 
-                intUpDown_disclose.Value = 1;
                 intUpDown_tick.Value = m_tick;
 
                 orderData.TQty = 0;
