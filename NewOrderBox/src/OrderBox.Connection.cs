@@ -309,8 +309,9 @@ namespace NewOrderBox
                         IcebergSetting(m_brokerid, m_account, m_symbol);
                         SlicedSetting(m_brokerid, m_account, m_symbol);
                         ShowHideIceberg();
-                        // SelectedItem is cast without a null check; when no time-in-force item is
-                        // selected the exception is caught and logged below.
+                        // SelectedItem is never null here: the layout selects the first time-in-force
+                        // item and nothing clears the selection. This runs on the dispatcher, outside
+                        // the try below.
                         ComboBoxItem tic = combobox_TimeInForce.SelectedItem as ComboBoxItem;
                         // When the Iceberg duration is the active choice, the separate iceberg
                         // checkbox is hidden and the disclose and slice inputs are restored from
