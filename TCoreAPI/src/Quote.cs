@@ -138,10 +138,18 @@ namespace TCoreAPI
                 {
                     Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex.Message + Environment.NewLine + ex.StackTrace);
 
-                    Type type = Type.GetTypeFromCLSID(new Guid("A9728003-7B76-47BF-9F13-5D4102534292"));
+                    // A second failure, such as an unregistered class, is logged and null is returned.
+                    try
+                    {
+                        Type type = Type.GetTypeFromCLSID(new Guid("A9728003-7B76-47BF-9F13-5D4102534292"));
 
-                    QuoteAPI = (TCQuoteAPIEx)Activator.CreateInstance(type);
-                    Func.SystemLogger(I4Framework.Define.LogStatus.LOG_INFO, "TCoreAPI.Quote", "[GetQuoteAPI] new api");
+                        QuoteAPI = (TCQuoteAPIEx)Activator.CreateInstance(type);
+                        Func.SystemLogger(I4Framework.Define.LogStatus.LOG_INFO, "TCoreAPI.Quote", "[GetQuoteAPI] new api");
+                    }
+                    catch (Exception ex2)
+                    {
+                        Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, "TCoreAPI.Quote", ex2.Message + Environment.NewLine + ex2.StackTrace);
+                    }
                 }
             });
 
